@@ -1,0 +1,6 @@
+/// <summary>
+/// Enemy with no behaviour of its own beyond Enemy.
+/// </summary>
+public class Guest : Enemy
+{
+}
