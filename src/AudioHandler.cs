@@ -71,7 +71,7 @@ public class AudioHandler : MonoBehaviour
         audioClipDictionary = new Dictionary<AudioClip, ArrayList>();
     }
 
-    public void PlayClipAtLocation(AudioClip clip, Vector3 positionToPlayFrom, float volume, float pitchBasis = 1, bool shouldVaryPitch = true) {
+    public void PlayClipAtLocation(AudioClip clip, Vector3 positionToPlayFrom, float volume, float pitchBasis = 1, bool randomPitch = true) {
         
         //This is a safety check, but cuts down on cheap sound effects being very loud
         if (audioClipDictionary.ContainsKey(clip)) {
@@ -99,11 +99,11 @@ public class AudioHandler : MonoBehaviour
             }
 
             //Create a new object
-            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, shouldVaryPitch));
+            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
         } 
         else {
             ArrayList arrayList = new ArrayList();
-            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, shouldVaryPitch));
+            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
             audioClipDictionary.Add(clip, arrayList);
         }      
     }

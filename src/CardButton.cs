@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// Perk card in the menu: flips to reveal a perk, collects it, and handles the status, hint and
 /// level-up menu modes.
 /// </summary>
-public class CardButton : MonoBehaviour, ISelectHandler, IPointerEnterHandler
+public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPointerEnterHandler, IPointerExitHandler
 {
     public Perk perk;
 

@@ -75,7 +75,7 @@ public class DeathMenu : GameMenu
         EventSystem.current.SetSelectedGameObject(null);
         restartLevelButton.GetComponent<MenuButton>().InitialSelect();
 
-        if (GameCoordinator.Instance.gameMode == GameCoordinator.GameMode.vsComputer) {
+        if (GameCoordinator.Instance.gameMode == GameCoordinator.GameMode.Normal) {
             if (!GameCoordinator.Instance.hasSaveData) {
                 ES3.Save<bool>("HasSaveData", true);
                 GameCoordinator.Instance.hasSaveData = true;

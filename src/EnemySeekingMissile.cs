@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PathologicalGames;
-using UnityEngine.Tilemaps;
 
 /// <summary>
 /// Homing missile that steers toward the nearest living enemy and explodes on its first trigger

@@ -28,7 +28,8 @@ public class Fruit : Enemy
 			collision.gameObject.GetComponent<Cake>().receiveFruitDamage();
 			// Health is zeroed so CheckForDeath kills the fruit at once, with no loot.
 			health = 0f;
-			CheckForDeath(-1, Vector2.zero, 0f, noLoot: true);
+			shouldDropXp = false;
+			CheckForDeath(-1, Vector2.zero, 0f, true);
 		}
 	}
 

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using yaSingleton;
-using Yarn.Unity;
 using Rewired;
 
 /// <summary>
@@ -32,6 +31,7 @@ public class MenuPresenter : Singleton<MenuPresenter>
     [SerializeField] ReviveOverlay reviveOverlayPrefab;
     [SerializeField] DialogBox dialogBoxPrefab;
     [SerializeField] DialogChoicesMenu dialogChoicesPrefab;
+    [SerializeField] GamePanel gamePanelPrefab;
     [SerializeField] GameObject selectionImagePrefab;
     [SerializeField] protected AudioClip menuErrorClip;
     [SerializeField] protected float menuErrorVolume = 0.5f;
@@ -464,6 +464,27 @@ public class MenuPresenter : Singleton<MenuPresenter>
 
         //if there is already one open, just return null
         return null;
+    }
+
+    /// <summary>
+    /// The in-game HUD frame; PlayerInputManager opens it when a floor starts.
+    /// </summary>
+    public void OpenGamePanel()
+    {
+        bool gamePanelFound = false;
+        foreach (GameMenu activeMenu in activeMenus)
+        {
+            if (activeMenu.GetType() == typeof(GamePanel))
+            {
+                gamePanelFound = true;
+                break;
+            }
+        }
+
+        if (!gamePanelFound)
+        {
+            ValidateAndCreateMenuPrefab(gamePanelPrefab);
+        }
     }
 
     public void RestartFromBeginning()

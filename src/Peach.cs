@@ -70,7 +70,7 @@ public class Peach : EnemyBoss
         {
             if (hurtAudioClip)
             {
-                AudioHandler.Instance.PlayClipAtLocation(hurtAudioClip, transform.position, hurtAudioVolume, extraVolumeMultiplier: true);
+                AudioHandler.Instance.PlayClipAtLocation(hurtAudioClip, transform.position, hurtAudioVolume, 1f, true);
             }
 
             canPlayHurt = false;

@@ -211,7 +211,7 @@ public class PerkMenu : GameMenu
             foreach (PlayerHealth playerHealth in playerHealths)
             {
                 playerHealth.IncrementMaxHealth(button.perk.perkTypeValue);
-                playerHealth.IncrementHealth(button.perk.perkTypeValue);
+                playerHealth.IncrementHealth(button.perk.perkTypeValue, false, false);
             }
         }
 

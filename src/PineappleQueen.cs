@@ -4,7 +4,6 @@ using PathologicalGames;
 using Rewired;
 using Pathfinding;
 using yaSingleton;
-using UnityEngine.Serialization;
 using Time = UnityEngine.Time;
 
 public class PineappleQueen : EnemyBoss

@@ -690,6 +690,7 @@ public class PlayerController : MovingObject
         // Super weapons fire every frame with no button press. The fireable flag and the weapon's
         // cooldown alone set their rate of fire.
         if (player.GetButton("Fire") 
+            || this.autoFire
             || (!this.setLookDirectionByMousePosition && (player.GetAxis("Look Horizontal") != 0 || player.GetAxis("Look Vertical") != 0))
             || (equippedWeapon == Weapon.PistolSuper || equippedWeapon == Weapon.ShotgunSuper))
         {

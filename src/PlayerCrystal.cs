@@ -1,6 +1,5 @@
 using PathologicalGames;
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using yaSingleton;
 

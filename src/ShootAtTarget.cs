@@ -347,7 +347,7 @@ public class ShootAtTarget : MonoBehaviour
                     Mathf.Atan2(targetDirection.y, targetDirection.x) * Mathf.Rad2Deg;
 
                 AudioHandler.Instance.PlayClipAtLocation(fireSound, transform.position,
-                    volume: fireSoundVolume, volumeVariation: 1f, raisePitchWhenNull: true);
+                    volume: fireSoundVolume, pitchBasis: 1f, randomPitch: true);
 
                 if (projectileSpawnPositions.Length == 0)
                 {

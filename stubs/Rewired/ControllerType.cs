@@ -1,0 +1,11 @@
+// Stand-in for the Rewired input library: the kinds of controller.
+namespace Rewired
+{
+    public enum ControllerType
+    {
+        Keyboard,
+        Mouse,
+        Joystick,
+        Custom
+    }
+}

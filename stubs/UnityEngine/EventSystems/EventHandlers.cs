@@ -1,0 +1,21 @@
+// Stand-in for the UnityEngine.EventSystems handler interfaces the UI sends events to.
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+
+    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+}

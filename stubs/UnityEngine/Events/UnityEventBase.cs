@@ -1,0 +1,58 @@
+// Stand-in for UnityEngine.Events.UnityEventBase: the persistent (inspector-wired) calls, kept as target and method name.
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+
+namespace UnityEngine.Events
+{
+    [System.Serializable]
+    public abstract class UnityEventBase
+    {
+        [SerializeField] protected List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        /// <summary>Stand-in extra: wires the event as the inspector would (serialized, so Instantiate copies it).
+        /// The method may be private; it takes the event's argument or no parameter.</summary>
+        public void AddPersistentListener(Object target, string methodName)
+        {
+            if (m_PersistentCalls == null) m_PersistentCalls = new List<PersistentCall>();
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+        }
+
+        protected void InvokePersistent(object[] arguments)
+        {
+            if (m_PersistentCalls == null) return;
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.target == null) continue;
+                MethodInfo method = Find(call.target.GetType(), call.methodName, arguments.Length)
+                    ?? Find(call.target.GetType(), call.methodName, 0);
+                if (method == null)
+                {
+                    Debug.LogError("UnityEvent: no method " + call.methodName + " on " + call.target.GetType().Name);
+                    continue;
+                }
+                try { method.Invoke(call.target, method.GetParameters().Length == 0 ? null : arguments); }
+                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
+        }
+
+        private static MethodInfo Find(System.Type type, string name, int parameterCount)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (m.Name == name && m.GetParameters().Length == parameterCount) return m;
+                }
+            }
+            return null;
+        }
+    }
+
+    [System.Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string methodName;
+    }
+}
