@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PathologicalGames;
+using UnityEngine.Tilemaps;
 
 /// <summary>
 /// Homing missile that steers toward the nearest living enemy and explodes on its first trigger

@@ -4,6 +4,7 @@ using PathologicalGames;
 using Rewired;
 using Pathfinding;
 using yaSingleton;
+using UnityEngine.Serialization;
 using Time = UnityEngine.Time;
 
 public class PineappleQueen : EnemyBoss

@@ -1,5 +1,6 @@
 using PathologicalGames;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using yaSingleton;
 

@@ -366,6 +366,7 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
             if (xpGUI) { xpGUI.EnableLeftXPBar(); }
             if (superGUI) { superGUI.EnableLeftSuperBar(); }
             if (crystalGUI) { crystalGUI.EnableLeftCrystals(); }
+            if (healthGUI) { healthGUI.EnableLeftHealthBar(); }
             if (portraitGUI)
             {
                 portraitGUI.EnableLeftPortrait();
@@ -378,6 +379,7 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
             if (xpGUI) { xpGUI.EnableRightXPBar(); }
             if (superGUI) { superGUI.EnableRightSuperBar(); }
             if (crystalGUI) { crystalGUI.EnableRightCrystals(); }
+            if (healthGUI) { healthGUI.EnableRightHealthBar(); }
             if (portraitGUI)
             {
                 portraitGUI.EnableRightPortrait();

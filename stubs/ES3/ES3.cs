@@ -14,7 +14,6 @@ public static class ES3
     {
         JsonObject data = Read() ?? new JsonObject();
         data[key] = JsonSerializer.SerializeToNode(value);
-        Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
         File.WriteAllText(FilePath, data.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
     }
 

@@ -30,7 +30,6 @@ namespace UnityEngine
         internal static readonly List<Object> DestroyQueue = new List<Object>();
         internal static readonly List<PendingInvoke> Invokes = new List<PendingInvoke>();
         internal static bool InFrame;
-        static bool s_Resetting;
 
         // Exceptions thrown by game callbacks, in order; the frame goes on unless RethrowExceptions.
         public static readonly List<Exception> Errors = new List<Exception>();
@@ -43,12 +42,13 @@ namespace UnityEngine
         {
             Debug.LogException(e);
             Errors.Add(e);
-            if (RethrowExceptions && !s_Resetting)
+            if (RethrowExceptions)
                 ExceptionDispatchInfo.Capture(e).Throw();
         }
 
-        // One frame: Destroy calls made between frames (as if at the end of the previous one), Start, fixed steps on scaled time (FixedUpdate + physics), Update, Invoke timers,
-        // coroutines, LateUpdate, then the Destroy queue and a pending scene load.
+        // One frame: Destroy calls made between frames (as if at the end of the previous one), Start,
+        // fixed steps on scaled time (FixedUpdate + physics), Update, Invoke timers, coroutines,
+        // LateUpdate, then the Destroy queue and a pending scene load.
         public static void Frame(float deltaTime)
         {
             if (InFrame)

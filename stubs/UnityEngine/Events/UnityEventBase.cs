@@ -8,7 +8,7 @@ namespace UnityEngine.Events
     [System.Serializable]
     public abstract class UnityEventBase
     {
-        [SerializeField] protected List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
         /// <summary>Stand-in extra: wires the event as the inspector would (serialized, so Instantiate copies it).
         /// The method may be private; it takes the event's argument or no parameter.</summary>
@@ -50,7 +50,7 @@ namespace UnityEngine.Events
     }
 
     [System.Serializable]
-    public class PersistentCall
+    internal class PersistentCall
     {
         public Object target;
         public string methodName;

@@ -7,14 +7,11 @@ namespace UnityEngine
 
         public Vector3 center { get; set; }
         internal Vector3 extents { get; set; }
-        internal Vector3 size => extents * 2f;
-        internal Vector3 min => center - extents;
-        internal Vector3 max => center + extents;
 
         public Vector3 ClosestPoint(Vector3 point)
         {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
+            Vector3 c = center, e = extents;
+            return new Vector3(Mathf.Clamp(point.x, c.x - e.x, c.x + e.x), Mathf.Clamp(point.y, c.y - e.y, c.y + e.y), Mathf.Clamp(point.z, c.z - e.z, c.z + e.z));
         }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         internal static Vector3 one => new Vector3(1f, 1f, 1f);
         internal static Vector3 right => new Vector3(1f, 0f, 0f);
-        internal static Vector3 up => new Vector3(0f, 1f, 0f);
 
         public float magnitude => Mathf.Sqrt(x * x + y * y + z * z);
         internal float sqrMagnitude => x * x + y * y + z * z;
@@ -27,9 +26,6 @@ namespace UnityEngine
         }
 
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        internal static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-        internal static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        internal static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {

@@ -34,8 +34,7 @@ namespace UnityEngine
 
         internal Shape2D WorldShape()
         {
-            Vector3 scale = Vector3.one;
-            for (Transform t = transform; t != null; t = t.parent) scale = Vector3.Scale(scale, t.localScale);
+            Vector3 scale = transform.lossyScale;
             Vector2 s = new Vector2(Math.Abs(scale.x), Math.Abs(scale.y));
             Vector3 local = offset * s;
             Vector2 center = transform.position + transform.rotation * local;

@@ -30,6 +30,7 @@ namespace UnityEngine
             public Collider2D collider;
             public Rigidbody2D body;
             public RigidbodyType2D type;
+            public int layer;
             public Shape2D shape;
         }
 
@@ -101,21 +102,21 @@ namespace UnityEngine
             foreach (Rigidbody2D rb in bodies.ToArray())
                 if (rb != null) rb.Step(dt);
 
-            Entry[] entries = Snapshot();
-            for (int i = 0; i < entries.Length; i++)
+            Entry[] entries = Snapshot(out int moving);
+            for (int i = 0; i < moving; i++)
                 for (int j = i + 1; j < entries.Length; j++)
-                    if (Interacts(entries[i], entries[j]) && !entries[i].collider.isTrigger && !entries[j].collider.isTrigger)
+                    if (Interacts(in entries[i], in entries[j]) && !entries[i].collider.isTrigger && !entries[j].collider.isTrigger)
                         PushApart(entries, i, j);
 
-            entries = Snapshot();
+            entries = Snapshot(out moving);
             var previous = new Dictionary<long, Contact>(contacts);
             var events = new List<(Contact, string)>();
             contacts.Clear();
-            for (int i = 0; i < entries.Length; i++)
+            for (int i = 0; i < moving; i++)
                 for (int j = i + 1; j < entries.Length; j++)
                 {
-                    Entry a = entries[i], b = entries[j];
-                    if (!Interacts(a, b)) continue;
+                    ref Entry a = ref entries[i], b = ref entries[j];
+                    if (!Interacts(in a, in b)) continue;
                     bool trigger = a.collider.isTrigger || b.collider.isTrigger;
                     float separation = Shape2D.Separation(a.shape, b.shape, out _);
                     if (separation >= (trigger ? 0f : ContactOffset)) continue;
@@ -137,27 +138,32 @@ namespace UnityEngine
             foreach (var (k, phase) in events) Send(k, phase);
         }
 
-        static Entry[] Snapshot()
+        /// <summary>The registered colliders with their bodies and world shapes; the moving ones (non-static) first.</summary>
+        static Entry[] Snapshot(out int moving)
         {
-            var list = new List<Entry>(colliders.Count);
+            var movers = new List<Entry>();
+            var statics = new List<Entry>();
             foreach (Collider2D c in colliders)
             {
                 if (c == null) continue;
                 Rigidbody2D rb = c.attachedRigidbody;
-                list.Add(new Entry { collider = c, body = rb, type = rb != null ? rb.bodyType : RigidbodyType2D.Static, shape = c.WorldShape() });
+                var e = new Entry { collider = c, body = rb, type = rb != null ? rb.bodyType : RigidbodyType2D.Static, layer = c.gameObject.layer, shape = c.WorldShape() };
+                (e.type == RigidbodyType2D.Static ? statics : movers).Add(e);
             }
-            return list.ToArray();
+            moving = movers.Count;
+            movers.AddRange(statics);
+            return movers.ToArray();
         }
 
         /// <summary>
         /// Pairs that get contacts: not the same body, not both static, layers that collide; solid pairs only
         /// with a dynamic side (kinematic bodies get trigger contacts only, as by default in the engine).
         /// </summary>
-        static bool Interacts(Entry a, Entry b)
+        static bool Interacts(in Entry a, in Entry b)
         {
             if (a.body != null && ReferenceEquals(a.body, b.body)) return false;
             if (a.type == RigidbodyType2D.Static && b.type == RigidbodyType2D.Static) return false;
-            if ((collisionMasks[a.collider.gameObject.layer] & (1 << b.collider.gameObject.layer)) == 0) return false;
+            if ((collisionMasks[a.layer] & (1 << b.layer)) == 0) return false;
             return a.collider.isTrigger || b.collider.isTrigger
                 || a.type == RigidbodyType2D.Dynamic || b.type == RigidbodyType2D.Dynamic;
         }

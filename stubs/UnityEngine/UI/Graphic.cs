@@ -6,7 +6,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
-        [SerializeField] protected Color m_Color = Color.white;
+        [SerializeField] private Color m_Color = Color.white;
 
         public virtual Color color
         {

@@ -8,8 +8,8 @@ namespace UnityEngine.UI
     {
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
 
-        [SerializeField] protected bool m_Interactable = true;
-        [SerializeField] protected Image m_Image;
+        [SerializeField] private bool m_Interactable = true;
+        [SerializeField] private Image m_Image;
 
         static Selectable()
         {
