@@ -41,7 +41,7 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
             perkCollected = true;
 
             // HasMatchTwoBonus returns a negative value when none is held.
-            if(yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
+            if(this.perk.matchTwoBonus && yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
             {
                 goldBorderImage.gameObject.SetActive(true);
             }
@@ -194,7 +194,7 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         yaSingleton.Singleton<PerkContainer>.Instance.AddPerk(perk);
 
         perkCollected = true;
-        if(yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
+        if(this.perk.matchTwoBonus && yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
         {
             goldBorderImage.gameObject.SetActive(true);
         }

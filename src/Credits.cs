@@ -73,7 +73,7 @@ public class Credits : MonoBehaviour {
             fadingCreditsMusic = true;
         }
 
-        if (creditsContainer.anchoredPosition.y >= -300f) {
+        if (creditsContainer.anchoredPosition.y >= -300f && !gameOverMenuOpened) {
             // testGameOver forces the game over path, and gameOverMenuOpened keeps that menu from
             // opening more than once.
             if (PlayerInputManager.Instance.gameStarted || testGameOver) {

@@ -211,7 +211,7 @@ public class FloorGenerator : MonoBehaviour
             if (preBossRoom)
             {
                 // Any overlap lets the pre-boss in. The side then used is the first one present in
-                // preBossRoom.entryWays, checked in the order Right, Left, Top, Bottom.
+                // that overlap, checked in the order Right, Left, Top, Bottom.
                 HallwayTrigger.HallwayTriggerDirection possibleConnections4 = preBossRoom.entryWays & possibleEntranceIndices;
                 if (possibleConnections4 == 0) 
                 {
@@ -222,7 +222,7 @@ public class FloorGenerator : MonoBehaviour
                 }
                 
                 // Else, just choose one and break loop
-                if ((preBossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
+                if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
                 {
                     // A Right entry means the pre-boss sits one cell to the left, so Left is
                     // recorded as the exit of the cell being left behind. The index moves before
@@ -240,7 +240,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 }
-                else if ((preBossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
+                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                     currentIndex.x++;
@@ -253,7 +253,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 } 
-                else if ((preBossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
+                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y--;
@@ -266,7 +266,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 }
-                else if ((preBossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
+                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                 {
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
                     currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
@@ -302,8 +302,8 @@ public class FloorGenerator : MonoBehaviour
             }
             
             // The boss attaches the same way as the pre-boss: any overlap is enough, and it takes
-            // the first side of bossRoom.entryWays in the order Right, Left, Top, Bottom. The
-            // boss's own exits are never read.
+            // the first side of that overlap in the order Right, Left, Top, Bottom. The boss's own
+            // exits are never read.
             HallwayTrigger.HallwayTriggerDirection possibleConnections = bossRoom.entryWays & possibleEntranceIndices;
             if (possibleConnections == 0) 
             {
@@ -314,7 +314,7 @@ public class FloorGenerator : MonoBehaviour
             }
             
             // Else, just choose one and break loop
-            if ((bossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
+            if ((possibleConnections & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
             {
                 exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
                 currentIndex.x--;
@@ -326,7 +326,7 @@ public class FloorGenerator : MonoBehaviour
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
             }
-            else if ((bossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
+            else if ((possibleConnections & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
             {
                 exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                 currentIndex.x++;
@@ -338,7 +338,7 @@ public class FloorGenerator : MonoBehaviour
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
             } 
-            else if ((bossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
+            else if ((possibleConnections & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
             {
                 exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                 currentIndex.y--;
@@ -350,7 +350,7 @@ public class FloorGenerator : MonoBehaviour
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
             }
-            else if ((bossRoom.entryWays & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
+            else if ((possibleConnections & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
             {
                 exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
                 currentIndex.y++;

@@ -167,7 +167,7 @@ public class PauseMenu : GameMenu
 
         // Runs every time the main choices are shown, including on return from the confirmation
         // step.
-        CurrencyContainer.instance.AddFloorCrystals();
+        CurrencyContainer.Instance.AddFloorCrystals();
         StartCoroutine(HighlightLastButtonClicked());
     }
 

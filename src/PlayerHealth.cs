@@ -106,9 +106,9 @@ public class PlayerHealth : MonoBehaviour
 
     public void Respawn()
     {
-        // A revived player comes back with 2 health, enough to stop the red low-health flash, and
-        // with heal FX but no sound.
-        IncrementHealth(2f, true, false);
+        // A revived player comes back with 2 health, however far below zero the killing blow
+        // left it, enough to stop the red low-health flash, and with heal FX but no sound.
+        IncrementHealth(2f - currentHealth, true, false);
         isInvincible = true;
         
         GetComponent<Collider2D>().enabled = true;

@@ -294,7 +294,7 @@ public class RoomSpawnCoordinator : MonoBehaviour
             // This branch repeats every frame once the room is clear, so RoomFinished and
             // AddFloorCrystals are called each frame; the flags below guard only the audio, end
             // behaviour, perk menu and doors.
-            CurrencyContainer.instance.AddFloorCrystals();
+            CurrencyContainer.Instance.AddFloorCrystals();
             GameCoordinator.Instance.RoomFinished(enemyPrefabs.Length > 0);
             if (roomClearAudio && !hasPlayedRoomClearAudio)
             {

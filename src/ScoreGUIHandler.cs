@@ -34,7 +34,7 @@ public class ScoreGUIHandler : MonoBehaviour
     }
 
     public void EnableRightScore() {
-        for (int i = 0; i < leftScoreSprites.Length; i++) {
+        for (int i = 0; i < rightScoreSprites.Length; i++) {
             rightScoreSprites[i].enabled = true;
         }
         scoreTitleRight.enabled = true;
@@ -55,6 +55,8 @@ public class ScoreGUIHandler : MonoBehaviour
         //Disable all score sprites on spawn
         for (int i = 0; i < leftScoreSprites.Length; i++) {
             leftScoreSprites[i].enabled = false;
+        }
+        for (int i = 0; i < rightScoreSprites.Length; i++) {
             rightScoreSprites[i].enabled = false;
         }
         scoreTitleRight.enabled = false;

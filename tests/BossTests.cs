@@ -1,0 +1,334 @@
+// The boss room intro and the four boss fights (jobs 30-34), then the rules their phases rest on.
+using System.Linq;
+using PathologicalGames;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class BossTests : GameTest
+{
+    #region Jobs
+    [Fact]
+    public void TheBossRoomIntroLetterboxesWalksThePlayersUpAndHandsControlBack()
+    {
+        TestBosses.Fight(TestBosses.Peach);
+        PlayerController groom = GameCoordinator.Instance.player1;
+        CinematicBars bars = GUIContainer.Instance.BlackBars;
+        RectTransform top = TestBosses.Get<Image>(bars, "topBar").rectTransform;
+
+        Run(1f);
+        Assert.False(groom.controlsEnabled);
+        Assert.True(bars.inProgress);
+        Assert.Equal(40f, top.sizeDelta.y, 1);
+        Run(4.1f);
+        Assert.True(groom.controlsEnabled);
+        Assert.Equal(-5f, groom.transform.position.y, 2);
+        Run(0.6f);
+        Assert.False(bars.inProgress);
+        Assert.Equal(0f, top.sizeDelta.y, 1);
+    }
+
+    [Fact]
+    public void PeachFillsItsBarShootsAtTheGroomHurtsOnACooldownAndDiesIntoAnOpenExit()
+    {
+        Peach peach = TestBosses.Fight(TestBosses.Peach);
+        PlayerController groom = GameCoordinator.Instance.player1;
+        Image bar = BossBar();
+        Run(3f);
+        Assert.True(bar.enabled);
+        Assert.InRange(bar.fillAmount, 0.45f, 0.55f);
+
+        // Control is back at 5 s and she stands at (0, 3): the groom's burst hurts her, one cry only.
+        Run(2.1f);
+        Shoot(groom, new Vector2(0.6f, 0.8f), 0.9f);
+        Assert.True(peach.health <= peach.startHealth - 2);
+        Assert.Equal(1, Sounds("PeachHurt"));
+
+        // She moves, then fires her gun at him.
+        int shots = Fired.Count("PeachShot");
+        for (int i = 0; i < 600 && Fired.Count("PeachShot") == shots; i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Transform shot = Fired.Last;
+        Assert.True(Vector2.Angle(shot.right, groom.transform.position - shot.position) < 10f);
+        Assert.True(Vector2.Distance(peach.transform.position, new Vector2(0, 3)) > 1f);
+
+        // More than 3.5 s after the last cry she cries again; her bar shows what is left.
+        Hit(peach, 1f);
+        Assert.Equal(2, Sounds("PeachHurt"));
+        Assert.Equal(peach.health / peach.startHealth, bar.fillAmount, 3);
+
+        Hit(peach, peach.health);
+        Animator gunFall = TestBosses.Get<Animator>(peach, "gunFallAnimator");
+        Assert.True(gunFall.enabled && (gunFall.GetTrigger("FallLeft") || gunFall.GetTrigger("FallRight")));
+        Assert.Equal(0f, bar.fillAmount);
+        Run(3.2f);
+        Assert.True(Spawned("Extra", "BloodPool") > 1);
+        Assert.Equal(1, Spawned("Extra", "Crystal"));
+        Assert.Equal("BelowPlayer", peach.GetComponentInChildren<PeachGun>().GetComponent<SpriteRenderer>().sortingLayerName);
+        Assert.False(TestBosses.Exit.gameObject.activeSelf);
+        Run(5f);
+        Assert.True(TestBosses.Exit.gameObject.activeSelf);
+        Assert.False(TestBosses.ExitWall.enabled);
+    }
+
+    [Fact]
+    public void TheQueenAttacksInHerRodsWindowWalksAndFacesAfterTheGroomAndDiesIntoAnOpenExit()
+    {
+        PineappleQueen queen = TestBosses.Fight(TestBosses.Queen);
+        PlayerController groom = GameCoordinator.Instance.player1;
+        Animator face = Part<PQFace>(queen), rod = Part<PQRod>(queen), limbs = Part<PQLimbs>(queen);
+
+        Run(5.1f);
+        Shoot(groom, new Vector2(6, 9).normalized, 0.9f);
+        Assert.True(queen.health < queen.startHealth);
+        Assert.True(face.GetTrigger("Hurt") && limbs.GetTrigger("Hurt"));
+        face.SendMessage("HurtFinished");
+        limbs.SendMessage("RecoveredFromHurt");
+
+        // At 12.5 s she picks the groom and a second later raises her rod; the attack state fires.
+        Run(8f);
+        Assert.Same(groom.transform, queen.target);
+        Assert.True(rod.GetTrigger("Attack"));
+        rod.ResetTrigger("Attack");
+        PQRodAttackStateMachine attack = ScriptableObject.CreateInstance<PQRodAttackStateMachine>();
+        attack.OnStateEnter(rod, default, 0);
+        Run(1.5f);
+        Assert.True(Fired.Count("QueenShot") > 0);
+        attack.OnStateExit(rod, default, 0);
+        Run(1.1f);
+        int fired = Fired.Count("QueenShot");
+        Run(1f);
+        Assert.Equal(fired, Fired.Count("QueenShot"));
+
+        // Recovered, she walks to one of her spots, turns to face him there and raises the rod again.
+        ScriptableObject.CreateInstance<PQRodRecoveryStateMachine>().OnStateExit(rod, default, 0);
+        Run(1.5f);
+        Assert.True(limbs.GetBool("isMoving"));
+        Run(5f);
+        Assert.Contains(TestBosses.Get<Vector3[]>(queen, "movementPositions"), spot => Vector2.Distance(spot, queen.transform.position) < 0.3f);
+        Assert.True(face.GetTrigger(queen.transform.position.x > 0 ? "Left" : "Right"));
+        Assert.True(rod.GetTrigger("Attack"));
+
+        Hit(queen, queen.health);
+        Assert.True(rod.GetTrigger("DeadLeft") || rod.GetTrigger("DeadRight"));
+        Assert.True(face.GetTrigger("Dead"));
+        Run(8.2f);
+        Assert.Equal(1, Spawned("Extra", "Crystal"));
+        Assert.True(TestBosses.Exit.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheKingChasesTheGroomFiresInHisSceptersWindowSplitsAtHalfAndBothHalvesDieTogether()
+    {
+        AppleKing king = TestBosses.Fight(TestBosses.King);
+        PlayerController groom = GameCoordinator.Instance.player1;
+        Animator scepter = Part<AKScepter>(king);
+
+        // After his intro he walks his line until he stands over the groom, and points the scepter.
+        for (int i = 0; i < 1500 && !scepter.GetTrigger("Attack"); i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Assert.Equal(7.5f, king.transform.position.y, 1);
+        Assert.InRange(king.transform.position.x - groom.transform.position.x, 1.65f - 0.55f, 1.65f + 0.55f);
+        scepter.ResetTrigger("Attack");
+        AKScepterAttackStateMachine attack = ScriptableObject.CreateInstance<AKScepterAttackStateMachine>();
+        attack.OnStateEnter(scepter, default, 0);
+        Run(0.5f);
+        Assert.True(Fired.Count("KingBeam") >= 3);
+        attack.OnStateExit(scepter, default, 0);
+        Run(0.2f);
+        int beams = Fired.Count("KingBeam");
+        Run(0.5f);
+        Assert.Equal(beams, Fired.Count("KingBeam"));
+        ScriptableObject.CreateInstance<AKScepterRecoveryStateMachine>().OnStateExit(scepter, default, 0);
+        Assert.Null(king.target);
+
+        // Half his health: the players are held, the bars come, and a copy with his health appears.
+        Hit(king, king.health - king.startHealth / 2);
+        Assert.False(groom.controlsEnabled);
+        Assert.True(PlayerInputManager.Instance.cutsceneInProgress);
+        for (int i = 0; i < 600 && !king.duplicate; i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        AppleKing copy = king.duplicate;
+        Assert.True(PoolManager.Pools["Enemy"].IsSpawned(copy.transform));
+        Assert.Same(king, copy.duplicate);
+        Assert.Equal(king.health, copy.health);
+        Run(5.5f);
+        Assert.True(groom.controlsEnabled);
+        Assert.False(PlayerInputManager.Instance.cutsceneInProgress);
+        Assert.True(king.transform.position.x <= -2f && copy.transform.position.x >= 2f);
+        beams = Fired.Count("KingBeam");
+        Run(2f);
+        Assert.True(Fired.Count("KingBeam") >= beams + 2);
+
+        // A hit on either is a hit on both, and the copy's death is the king's.
+        Hit(copy, 5f);
+        Assert.Equal(copy.health, king.health);
+        Hit(copy, copy.health);
+        Assert.True(king.hasDied && copy.hasDied);
+        Run(8.2f);
+        Assert.True(TestBosses.Exit.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheCakeEscalatesAsItsHealthFallsAndItsDeathWhitesOutIntoTheLastWordsTheSaveAndTheCredits()
+    {
+        InfestedCake cake = TestBosses.Fight(TestBosses.Cake, 3);
+        Turret turret = cake.GetComponentInChildren<Turret>();
+        Producer producer = cake.GetComponentInChildren<Producer>();
+        Image bar = BossBar();
+        Run(7f);
+        Assert.InRange(bar.fillAmount, 0.43f, 0.49f);
+        Assert.False(turret.enabled);
+        Assert.NotNull(Object.FindObjectOfType<DialogBox>());
+        Run(8.5f);
+        Assert.True(turret.enabled && producer.enabled);
+        Assert.Equal(1f, bar.fillAmount);
+        Assert.True(Fired.Count("CakeShot") >= 12);
+
+        // Each quarter of health lost brings a harder pair of enemies every 4 s.
+        foreach (string stage in new[] { "first", "second", "third" })
+        {
+            Hit(cake, cake.startHealth / 4);
+            Run(4.1f);
+            Assert.True(Spawned("Enemy", stage + "Stage") >= 2);
+        }
+        Assert.Same(TestBosses.Get<Enemy>(cake, "producerReplacement"), producer.enemyPrefab);
+        Assert.All(PoolManager.Pools["Enemy"].Where(e => e.name.StartsWith("first")), e => Assert.False(e.GetComponent<Enemy>().shouldDropXp));
+
+        Hit(cake, cake.health);
+        Assert.True(PlayerInputManager.Instance.cutsceneInProgress);
+        Run(3.5f);
+        Assert.True(Spawned("Extra", "ExplosionOne") > 0);
+        Run(6f);
+        Assert.Equal(Color.white, Object.FindObjectOfType<LightingManager2D>().darknessColor);
+        Assert.Same(TestBosses.Get<Sprite>(cake, "whitePanelSprite"), Object.FindObjectOfType<GamePanel>().panelFrameImage.sprite);
+        Assert.False(bar.enabled);
+        Assert.False(TestBosses.Exit.gameObject.activeSelf);
+
+        // The last words come once the white fades; any button goes through them into the fade out.
+        SpriteRenderer blackBox = TestBosses.Get<SpriteRenderer>(cake, "blackBox");
+        for (int i = 0; i < 60 && !blackBox.gameObject.activeSelf; i++)
+        {
+            Run(0.5f);
+            if (Object.FindObjectOfType<DialogBox>())
+            {
+                ReInput.players.GetPlayer(0).Press("UISubmit");
+            }
+        }
+        Assert.True(blackBox.gameObject.activeSelf);
+        Run(7.5f);
+        Assert.True(ES3.Load<bool>("HasBeatenGame", false));
+        Assert.True(GameCoordinator.Instance.hasBeatenGame);
+        Run(3.1f);
+        Assert.Equal(GameAssets.CreditsScene, SceneManager.loadedSceneName);
+    }
+    #endregion
+
+    #region Rules
+    [Fact]
+    public void ABossDyingOnAFullXPBarKillsWhatIsLeftAndOpensThePerkMenuNotTheExit()
+    {
+        Peach peach = TestBosses.Fight(TestBosses.Peach);
+        Run(6.5f);
+        PerkContainer.Instance.AddExperience(200);
+        Enemy leftover = TestWorld.SpawnEnemy(new Vector3(8, 0, 0));
+        Transform shot = PoolManager.Pools["Projectile"].Spawn(TestBosses.Get<Projectile>(peach.GetComponent<PeachBehavior>(), "projectile").transform, new Vector3(8, 5, 0), Quaternion.identity);
+
+        Hit(peach, 1f);
+        Hit(peach, peach.health);
+        EngineLoop.Frame(Step);
+        Assert.True(leftover.hasDied);
+        Assert.False(PoolManager.Pools["Projectile"].IsSpawned(shot));
+        Assert.False(GameCoordinator.Instance.roomActive);
+        Run(8.2f);
+        Assert.NotNull(Object.FindObjectOfType<PerkMenu>());
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(TestBosses.Exit.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PeachBelowAThirdFlashesRedAndRunsFaster()
+    {
+        Peach peach = TestBosses.Fight(TestBosses.Peach);
+        Pathfinding.AIPath path = peach.GetComponent<Pathfinding.AIPath>();
+        Run(6.5f);
+        Hit(peach, peach.health * 0.7f);
+        Run(0.05f);
+        Assert.Equal(Color.red, peach.spriteRenderer.color);
+        Run(0.1f);
+        Assert.Equal(Color.white, peach.spriteRenderer.color);
+        for (int i = 0; i < 600 && path.maxSpeed <= peach.movementSpeed; i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Assert.Equal(peach.movementSpeed + 5f, path.maxSpeed);
+    }
+
+    [Fact]
+    public void TheQueenBelowAThirdShrugsOffHitsForThreeSecondsAndRunsAtDoubleSpeed()
+    {
+        PineappleQueen queen = TestBosses.Fight(TestBosses.Queen);
+        Run(13f);
+        Hit(queen, queen.startHealth * 0.7f);
+        EngineLoop.Frame(Step);
+        float health = queen.health;
+        Hit(queen, 1f);
+        Assert.Equal(health, queen.health);
+        Assert.Equal(queen.movementSpeed * 2f, queen.GetComponent<Pathfinding.AIPath>().maxSpeed);
+        Run(3.1f);
+        Hit(queen, 1f);
+        Assert.Equal(health - 1f, queen.health);
+    }
+
+    [Fact]
+    public void AtAQuarterBothKingsGoToTheirSidesAndRainDarkOrbs()
+    {
+        AppleKing king = TestBosses.Fight(TestBosses.King);
+        Run(1f);
+        Hit(king, king.health / 2);
+        Run(9f);
+        AppleKing copy = king.duplicate;
+        Hit(king, king.health - king.startHealth / 5);
+        Run(5f);
+        Assert.Equal(new Vector3(-9, 7.5f, 0), king.transform.position);
+        Assert.Equal(new Vector3(12, 7.5f, 0), copy.transform.position);
+        Assert.True(Fired.Count("KingDarkOrb") >= 2);
+    }
+    #endregion
+
+    #region Helpers
+    static Image BossBar() => TestBosses.Get<Image>(GUIContainer.Instance.HealthGUI, "bossHealthBar");
+
+    static Animator Part<T>(Enemy boss) where T : Component => boss.GetComponentInChildren<T>().GetComponent<Animator>();
+
+    /// <summary>The game's damage call, as a shot of player 1 with no knockback would make it.</summary>
+    static void Hit(Enemy boss, float damage) =>
+        boss.ReceiveDirectDamage(damage, boss.transform.position, Quaternion.identity, Vector2.up, 0f, 0f, true, 0);
+
+    /// <summary>Player 1 aims with the stick and holds Fire for that long.</summary>
+    static void Shoot(PlayerController player, Vector2 aim, float seconds)
+    {
+        Player input = ReInput.players.GetPlayer(0);
+        player.setLookDirectionByMousePosition = false;
+        input.SetAxis("Look Horizontal", aim.x);
+        input.SetAxis("Look Vertical", aim.y);
+        input.SetButton("Fire", true);
+        Run(seconds);
+        input.SetButton("Fire", false);
+        input.SetAxis("Look Horizontal", 0f);
+        input.SetAxis("Look Vertical", 0f);
+    }
+
+    static int Sounds(string clip) => Object.FindObjectsOfType<AudioSource>().Count(source => source.clip && source.clip.name == clip);
+
+    static int Spawned(string pool, string prefab) => PoolManager.Pools[pool].Count(item => item.name.StartsWith(prefab));
+    #endregion
+}
