@@ -14,6 +14,8 @@ public class OptionsMenu : GameMenu
     [SerializeField] Slider soundFXSlider;
     [SerializeField] Toggle fullscreenToggle;
     [SerializeField] Toggle vsyncToggle;
+    [SerializeField] Toggle p1AutoFireToggle;
+    [SerializeField] Toggle p2AutoFireToggle;
     [SerializeField] GameObject resetGameObject;
     [SerializeField] MenuButton controllerTypeButton;
     [SerializeField] Text controllerTypeText;
@@ -48,6 +50,8 @@ public class OptionsMenu : GameMenu
 
         fullscreenToggle.isOn = PlayerPrefs.GetInt("Fullscreen", 1) == 1;
         vsyncToggle.isOn = PlayerPrefs.GetInt("Vsync", 1) == 1;
+        p1AutoFireToggle.isOn = PlayerPrefs.GetInt("P1AutoFire", 0) == 1;
+        p2AutoFireToggle.isOn = PlayerPrefs.GetInt("P2AutoFire", 0) == 1;
 
         controllerTypeText.text = PlayerPrefs.GetString("ControllerType", "XBOX");
 

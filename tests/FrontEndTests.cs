@@ -2,7 +2,6 @@ using System.Linq;
 using PathologicalGames;
 using Rewired;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -82,12 +81,7 @@ public class FrontEndTests : GameTest
 
     static float Mixer(string parameter)
     {
-        return Mixer(GameAssets.Mixer, parameter);
-    }
-
-    static float Mixer(AudioMixer mixer, string parameter)
-    {
-        Assert.True(mixer.GetFloat(parameter, out float value));
+        Assert.True(AudioHandler.Instance.audioMixer.GetFloat(parameter, out float value));
         return value;
     }
     #endregion
@@ -308,7 +302,7 @@ public class FrontEndTests : GameTest
         float musicLevel = music.value, effectsLevel = effects.value;
         EngineLoop.Reset();
         TestWorld.Build();
-        Assert.Equal(Mathf.Log10(musicLevel) * 20, Mixer(AudioHandler.Instance.audioMixer, "MusicVolume"));
+        Assert.Equal(Mathf.Log10(musicLevel) * 20, Mixer("MusicVolume"));
         Choose(StartAtMainMenu().optionsButton);
         options = Object.FindObjectOfType<OptionsMenu>();
         Assert.Equal(musicLevel, Part(options, "MUSIC").GetComponent<Slider>().value);
@@ -316,7 +310,8 @@ public class FrontEndTests : GameTest
         Assert.False(Part(options, "FULLSCREEN").GetComponent<Toggle>().isOn);
         Assert.False(Part(options, "VSYNC").GetComponent<Toggle>().isOn);
         Assert.Equal("PLAYSTATION", Part(options, "Value").GetComponent<Text>().text);
-        Assert.Equal(1, PlayerPrefs.GetInt("P2AutoFire"));
+        Assert.True(Part(options, "P2 AUTO-FIRE").GetComponent<Toggle>().isOn);
+        Assert.False(Part(options, "P1 AUTO-FIRE").GetComponent<Toggle>().isOn);
         Assert.True(Part(options, "ERASE DATA").activeSelf);
     }
 
@@ -514,31 +509,43 @@ public class FrontEndTests : GameTest
         Assert.True(GameCoordinator.Instance.player2.controlsEnabled);
     }
 
-    [Fact]
-    public void DashAndTurretTutorialsAreEndedOnlyByTheirAction()
+    static T WaitFor<T>() where T : Object
     {
-        PlayerController groom = TestWorld.StartRun();
-        MenuPresenter.Instance.OpenMineTurretOverlay().SetRightPosition();
-        Run(1.1f);
+        for (int i = 0; i < 400 && !Object.FindObjectOfType<T>(); i++)
+        {
+            Run(Step);
+        }
+        return Object.FindObjectOfType<T>();
+    }
+
+    [Fact]
+    public void TurretThenDashTutorialsFreezePlayWhenARoomStartsAndEndOnlyByTheirAction()
+    {
+        PerkShopTests.RunWithOneEnemy(1, true);
+        Assert.NotNull(WaitFor<MineTurretOverlay>());
+        Assert.Equal(0, Time.timeScale);
+        Assert.Null(Object.FindObjectOfType<DashOverlay>());
+        Run(1f);
         Press(P1, "Fire");
         Assert.NotNull(Object.FindObjectOfType<MineTurretOverlay>());
         Press(P1, "Ability");
         Assert.Null(Object.FindObjectOfType<MineTurretOverlay>());
         Assert.Single(Object.FindObjectsOfType<PlayerItem>());
-        Assert.True(GameCoordinator.Instance.hasShownMineTurretOverlay);
         Assert.Equal(1, Time.timeScale);
 
-        MenuPresenter.Instance.OpenDashOverlay().SetRightPosition();
-        Run(1.1f);
+        EngineLoop.Reset();
+        PerkShopTests.RunWithOneEnemy(1, true);
+        Assert.NotNull(WaitFor<DashOverlay>());
+        Assert.Null(Object.FindObjectOfType<MineTurretOverlay>());
+        Run(1f);
         Press(P1, "Dash");
         Assert.NotNull(Object.FindObjectOfType<DashOverlay>());
         P1.SetAxis("Move Horizontal", 1);
         Press(P1, "Dash");
-        P1.SetAxis("Move Horizontal", 0);
         Assert.Null(Object.FindObjectOfType<DashOverlay>());
         Assert.True(ES3.Load<bool>("HasShownDashOverlay"));
         Assert.Equal(1, Time.timeScale);
-        Assert.Equal(LayerMask.NameToLayer("PlayerInvincible"), groom.gameObject.layer);
+        Assert.Equal(LayerMask.NameToLayer("PlayerInvincible"), GameCoordinator.Instance.player1.gameObject.layer);
     }
     #endregion
 

@@ -14,18 +14,21 @@ public class PerkShopTests : GameTest
 
     #region Helpers
     /// <summary>
-    /// A returning player's run (tutorials seen) whose first room sends one enemy worth that
-    /// experience and leaves to the right; returns the enemy once it is in the room.
+    /// A run (a returning player's: tutorials seen, unless new) whose first room sends one enemy
+    /// worth that experience and leaves to the right; returns the enemy once it is in the room.
     /// </summary>
-    static Enemy RunWithOneEnemy(int experience, string player2 = "")
+    internal static Enemy RunWithOneEnemy(int experience, bool newPlayer = false)
     {
         TestWorld.Build();
-        TestWorld.SkipTutorials();
+        if (!newPlayer)
+        {
+            TestWorld.SkipTutorials();
+        }
         Enemy bug = TestEnemies.Enemy<Enemy>("Bug", 1f);
         bug.experienceValue = experience;
         RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
         TestFloor.Enemies(start, bug, 1, 1, new Vector2Int(1, 1));
-        TestWorld.StartRun("Groom", player2, () => TestFloor.Floor(start, null, TestFloor.Room("Boss", Dir.Left, Dir.None), 0));
+        TestWorld.StartRun("Groom", "", () => TestFloor.Floor(start, null, TestFloor.Room("Boss", Dir.Left, Dir.None), 0));
         for (int i = 0; i < 300 && PoolManager.Pools["Enemy"].Count == 0; i++)
         {
             Run(Step);
