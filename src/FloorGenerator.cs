@@ -81,10 +81,11 @@ public class FloorGenerator : MonoBehaviour
         }
 
         // Every middle room must be a distinct entry of otherRooms, so with fewer entries than
-        // middleRoomCount a floor could never be completed.
+        // middleRoomCount a floor could never be completed, and the generator is switched off.
         if (middleRoomCount > otherRooms.Length)
         {
             Debug.LogError("Middle room count desired greater than number of available rooms.");
+            enabled = false;
             return;
         }
         

@@ -11,20 +11,20 @@ public class BossTests : GameTest
 {
     #region Jobs
     [Fact]
-    public void TheBossRoomIntroLetterboxesWalksThePlayersUpAndHandsControlBack()
+    public void TheBossRoomIntroLetterboxesWalksBothPlayersUpAndHandsControlBack()
     {
-        TestBosses.Fight(TestBosses.Peach);
-        PlayerController groom = GameCoordinator.Instance.player1;
+        TestBosses.Fight(TestBosses.Peach, 0, "Bride");
+        PlayerController[] players = { GameCoordinator.Instance.player1, GameCoordinator.Instance.player2 };
         CinematicBars bars = GUIContainer.Instance.BlackBars;
         RectTransform top = TestBosses.Get<Image>(bars, "topBar").rectTransform;
 
         Run(1f);
-        Assert.False(groom.controlsEnabled);
+        Assert.All(players, player => Assert.False(player.controlsEnabled));
         Assert.True(bars.inProgress);
         Assert.Equal(40f, top.sizeDelta.y, 1);
         Run(4.1f);
-        Assert.True(groom.controlsEnabled);
-        Assert.Equal(-5f, groom.transform.position.y, 2);
+        Assert.All(players, player => Assert.True(player.controlsEnabled));
+        Assert.All(players, player => Assert.Equal(-5f, player.transform.position.y, 2));
         Run(0.6f);
         Assert.False(bars.inProgress);
         Assert.Equal(0f, top.sizeDelta.y, 1);
@@ -43,6 +43,7 @@ public class BossTests : GameTest
         // Control is back at 5 s and she stands at (0, 3): the groom's burst hurts her, one cry only.
         Run(2.1f);
         Shoot(groom, new Vector2(0.6f, 0.8f), 0.9f);
+        Run(0.8f);
         Assert.True(peach.health <= peach.startHealth - 2);
         Assert.Equal(1, Sounds("PeachHurt"));
 
@@ -56,7 +57,7 @@ public class BossTests : GameTest
         Assert.True(Vector2.Angle(shot.right, groom.transform.position - shot.position) < 10f);
         Assert.True(Vector2.Distance(peach.transform.position, new Vector2(0, 3)) > 1f);
 
-        // More than 3.5 s after the last cry she cries again; her bar shows what is left.
+        // Past the cooldown she cries again; her bar shows what is left.
         Hit(peach, 1f);
         Assert.Equal(2, Sounds("PeachHurt"));
         Assert.Equal(peach.health / peach.startHealth, bar.fillAmount, 3);
@@ -84,13 +85,14 @@ public class BossTests : GameTest
 
         Run(5.1f);
         Shoot(groom, new Vector2(6, 9).normalized, 0.9f);
+        Run(1f);
         Assert.True(queen.health < queen.startHealth);
         Assert.True(face.GetTrigger("Hurt") && limbs.GetTrigger("Hurt"));
         face.SendMessage("HurtFinished");
         limbs.SendMessage("RecoveredFromHurt");
 
         // At 12.5 s she picks the groom and a second later raises her rod; the attack state fires.
-        Run(8f);
+        Run(7f);
         Assert.Same(groom.transform, queen.target);
         Assert.True(rod.GetTrigger("Attack"));
         rod.ResetTrigger("Attack");
@@ -140,6 +142,7 @@ public class BossTests : GameTest
         attack.OnStateEnter(scepter, default, 0);
         Run(0.5f);
         Assert.True(Fired.Count("KingBeam") >= 3);
+        Assert.Equal(0, Fired.Count("KingOrb"));
         attack.OnStateExit(scepter, default, 0);
         Run(0.2f);
         int beams = Fired.Count("KingBeam");
@@ -147,6 +150,15 @@ public class BossTests : GameTest
         Assert.Equal(beams, Fired.Count("KingBeam"));
         ScriptableObject.CreateInstance<AKScepterRecoveryStateMachine>().OnStateExit(scepter, default, 0);
         Assert.Null(king.target);
+
+        // Still over the groom he points again; below 90% a volley brings an orb along.
+        Hit(king, king.startHealth * 0.15f);
+        Run(0.1f);
+        Assert.True(scepter.GetTrigger("Attack"));
+        attack.OnStateEnter(scepter, default, 0);
+        Run(0.3f);
+        attack.OnStateExit(scepter, default, 0);
+        Assert.Equal(1, Fired.Count("KingOrb"));
 
         // Half his health: the players are held, the bars come, and a copy with his health appears.
         Hit(king, king.health - king.startHealth / 2);

@@ -15,8 +15,7 @@ using Dir = HallwayTrigger.HallwayTriggerDirection;
 
 public static class TestBosses
 {
-    public const int ShotLayer = 14;
-    public static RoomSpawnCoordinator Room;
+    const int ShotLayer = 14;
     public static Collider2D Exit;
     public static Collider2D ExitWall;
 
@@ -41,8 +40,8 @@ public static class TestBosses
 
     /// <summary>
     /// The floor's boss room (TestFloor's room, entered from the bottom) with the boss, the floor exit
-    /// past the top doorway and the top wall that opens to it, at the intro and death times the
-    /// class holds; instantiated as the floor's only room.
+    /// past the top doorway and the top wall that opens to it, the intro and death times left at the
+    /// class's own; instantiated as the floor's only room.
     /// </summary>
     static T BossRoom<T>(Func<Transform, T> boss) where T : EnemyBoss
     {
@@ -62,18 +61,18 @@ public static class TestBosses
         Set(template, "boss", boss(template.transform));
         template.gameObject.SetActive(false);
 
-        Room = UnityEngine.Object.Instantiate(template);
-        intro = Room.GetComponent<FloorBossBehavior>();
+        RoomSpawnCoordinator room = UnityEngine.Object.Instantiate(template);
+        intro = room.GetComponent<FloorBossBehavior>();
         Exit = Get<Collider2D>(intro, "floorTransitionCollider");
         ExitWall = Get<Collider2D[]>(intro, "turnOffColliders")[0];
         RoomNavigator floor = new GameObject("Floor").AddComponent<RoomNavigator>();
         floor.rooms = new RoomSpawnCoordinator[1, 1];
-        floor.rooms[0, 0] = Room;
-        return Get<T>(Room, "boss");
+        floor.rooms[0, 0] = room;
+        return Get<T>(room, "boss");
     }
 
     #region Bosses
-    /// <summary>Peach at the top of the room with one gun on a pivot, shooting PeachShot.</summary>
+    /// <summary>Peach at the top of the room with one gun on a pivot, shooting PeachShot; cries every 2 s at most.</summary>
     public static Peach Peach(Transform room)
     {
         GameObject go = Part(room, "Peach", new Vector3(0, 6));
@@ -87,6 +86,7 @@ public static class TestBosses
         gunFall.enabled = false;
         Set(peach, "gunFallAnimator", gunFall);
         Set(peach, "hurtAudioClip", new AudioClip { name = "PeachHurt", length = 60f });
+        Set(peach, "hurtCooldownRange", 0f);
         Set(behavior, "projectile", Shot<EnemyProjectile>("PeachShot"));
         Set(behavior, "frontGun", peachGun);
         Set(behavior, "hitLayer", (LayerMask)LayerMask.GetMask("Player"));
