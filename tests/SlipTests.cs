@@ -143,9 +143,6 @@ public class SlipTests : GameTest
     {
         GameWithMenus();
         MenuPresenter.Instance.OpenGamePanel();
-        // The character's lit sprite, which PlayerHealth's flash switches (not yet on the host's prefab).
-        if (!GameAssets.GroomPrefab.GetComponent<LightingSpriteRenderer2D>())
-            GameAssets.GroomPrefab.gameObject.AddComponent<LightingSpriteRenderer2D>();
         PlayerController player = Object.Instantiate(GameAssets.GroomPrefab);
         player.playerId = 0;
         PlayerHealth health = player.GetComponent<PlayerHealth>();
