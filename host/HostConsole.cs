@@ -205,7 +205,7 @@ public static class HostConsole
         string shown = Shown(go);
         if (!string.IsNullOrEmpty(shown))
         {
-            parts.Add(shown.Length > 0 && char.IsDigit(shown[0]) && double.TryParse(shown, out _) ? go.name + "=" + shown : "\"" + shown + "\"");
+            parts.Add(char.IsDigit(shown[0]) && double.TryParse(shown, out _) ? go.name + "=" + shown : "\"" + shown + "\"");
         }
 
         Image image = go.GetComponent<Image>();

@@ -61,7 +61,10 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
     private const string kCancelAction = "UICancel";
     private const string kHorizontalAction = "UIHorizontal";
 
-    private bool characterSelectInProgress;
+    /// <summary>
+    /// The menu that started character select, found once then; null when no select is running.
+    /// </summary>
+    private CharacterSelectMenu characterSelectMenu;
     private bool[] playerJoined = new bool[2];
     private bool[] horizontalHeld = new bool[2];
 
@@ -121,7 +124,7 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
 
     private void Tick()
     {
-        if (characterSelectInProgress)
+        if (characterSelectMenu)
         {
             CheckCharacterSelectInput();
             return;
@@ -141,9 +144,12 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
     #endregion
 
     #region Character Select
+    /// <summary>
+    /// Called by the open CharacterSelectMenu.
+    /// </summary>
     public void StartCharacterSelect()
     {
-        characterSelectInProgress = true;
+        characterSelectMenu = FindObjectOfType<CharacterSelectMenu>();
         for (int i = 0; i < playerJoined.Length; i++)
         {
             playerJoined[i] = false;
@@ -157,7 +163,7 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
     /// </summary>
     public void CharactersSelected(string player1Type, string player2Type)
     {
-        characterSelectInProgress = false;
+        characterSelectMenu = null;
         player1CharacterType = player1Type ?? string.Empty;
         player2CharacterType = player2Type ?? string.Empty;
 
@@ -171,10 +177,10 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
     /// </summary>
     private void CheckCharacterSelectInput()
     {
-        CharacterSelectMenu menu = FindObjectOfType<CharacterSelectMenu>();
-        if (!menu)
+        CharacterSelectMenu menu = characterSelectMenu;
+        if (!menu.gameObject.activeInHierarchy)
         {
-            characterSelectInProgress = false;
+            characterSelectMenu = null;
             return;
         }
 
@@ -217,7 +223,7 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
             }
 
             // Backing out or starting the game closes the menu.
-            if (!characterSelectInProgress || !menu.gameObject.activeInHierarchy)
+            if (!characterSelectMenu || !menu.gameObject.activeInHierarchy)
             {
                 return;
             }
@@ -603,9 +609,9 @@ public class PlayerInputManager : Singleton<PlayerInputManager>
     public void GameStopped()
     {
         gameStarted = false;
-        characterSelectInProgress = false;
+        characterSelectMenu = null;
         ClearRunFlags();
-        checkersInRange.Clear();
+        ResetInteractables();
         playersInRun = new Player[0];
 
         GameCoordinator.Instance.player1 = null;

@@ -1,7 +1,6 @@
 // The boss room intro and the four boss fights (jobs 30-34), then the rules their phases rest on.
 using System.Linq;
 using PathologicalGames;
-using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -16,16 +15,16 @@ public class BossTests : GameTest
         TestBosses.Fight(TestBosses.Peach, 0, "Bride");
         PlayerController[] players = { GameCoordinator.Instance.player1, GameCoordinator.Instance.player2 };
         CinematicBars bars = GUIContainer.Instance.BlackBars;
-        RectTransform top = TestBosses.Get<Image>(bars, "topBar").rectTransform;
+        RectTransform top = Get<Image>(bars, "topBar").rectTransform;
 
-        Run(1f);
+        Run(1.1f); // the bars come 0.5 s in and take 0.5 s
         Assert.All(players, player => Assert.False(player.controlsEnabled));
         Assert.True(bars.inProgress);
         Assert.Equal(40f, top.sizeDelta.y, 1);
-        Run(4.1f);
+        Run(4f);
         Assert.All(players, player => Assert.True(player.controlsEnabled));
         Assert.All(players, player => Assert.Equal(-5f, player.transform.position.y, 2));
-        Run(0.6f);
+        Run(0.6f); // the bars' time is the intro less their delay: gone at 5.5 s
         Assert.False(bars.inProgress);
         Assert.Equal(0f, top.sizeDelta.y, 1);
     }
@@ -63,7 +62,7 @@ public class BossTests : GameTest
         Assert.Equal(peach.health / peach.startHealth, bar.fillAmount, 3);
 
         Hit(peach, peach.health);
-        Animator gunFall = TestBosses.Get<Animator>(peach, "gunFallAnimator");
+        Animator gunFall = Get<Animator>(peach, "gunFallAnimator");
         Assert.True(gunFall.enabled && (gunFall.GetTrigger("FallLeft") || gunFall.GetTrigger("FallRight")));
         Assert.Equal(0f, bar.fillAmount);
         Run(3.2f);
@@ -74,6 +73,7 @@ public class BossTests : GameTest
         Run(5f);
         Assert.True(TestBosses.Exit.gameObject.activeSelf);
         Assert.False(TestBosses.ExitWall.enabled);
+        Assert.Equal(new Vector3(0, 9), TestFloor.ShownArrow().position);
     }
 
     [Fact]
@@ -111,7 +111,7 @@ public class BossTests : GameTest
         Run(1.5f);
         Assert.True(limbs.GetBool("isMoving"));
         Run(5f);
-        Assert.Contains(TestBosses.Get<Vector3[]>(queen, "movementPositions"), spot => Vector2.Distance(spot, queen.transform.position) < 0.3f);
+        Assert.Contains(Get<Vector3[]>(queen, "movementPositions"), spot => Vector2.Distance(spot, queen.transform.position) < 0.3f);
         Assert.True(face.GetTrigger(queen.transform.position.x > 0 ? "Left" : "Right"));
         Assert.True(rod.GetTrigger("Attack"));
 
@@ -212,7 +212,7 @@ public class BossTests : GameTest
             Run(4.1f);
             Assert.True(Spawned("Enemy", stage + "Stage") >= 2);
         }
-        Assert.Same(TestBosses.Get<Enemy>(cake, "producerReplacement"), producer.enemyPrefab);
+        Assert.Same(Get<Enemy>(cake, "producerReplacement"), producer.enemyPrefab);
         Assert.All(PoolManager.Pools["Enemy"].Where(e => e.name.StartsWith("first")), e => Assert.False(e.GetComponent<Enemy>().shouldDropXp));
 
         Hit(cake, cake.health);
@@ -221,18 +221,18 @@ public class BossTests : GameTest
         Assert.True(Spawned("Extra", "ExplosionOne") > 0);
         Run(6f);
         Assert.Equal(Color.white, Object.FindObjectOfType<LightingManager2D>().darknessColor);
-        Assert.Same(TestBosses.Get<Sprite>(cake, "whitePanelSprite"), Object.FindObjectOfType<GamePanel>().panelFrameImage.sprite);
+        Assert.Same(Get<Sprite>(cake, "whitePanelSprite"), Object.FindObjectOfType<GamePanel>().panelFrameImage.sprite);
         Assert.False(bar.enabled);
         Assert.False(TestBosses.Exit.gameObject.activeSelf);
 
         // The last words come once the white fades; any button goes through them into the fade out.
-        SpriteRenderer blackBox = TestBosses.Get<SpriteRenderer>(cake, "blackBox");
+        SpriteRenderer blackBox = Get<SpriteRenderer>(cake, "blackBox");
         for (int i = 0; i < 60 && !blackBox.gameObject.activeSelf; i++)
         {
             Run(0.5f);
             if (Object.FindObjectOfType<DialogBox>())
             {
-                ReInput.players.GetPlayer(0).Press("UISubmit");
+                P1.Press("UISubmit");
             }
         }
         Assert.True(blackBox.gameObject.activeSelf);
@@ -252,7 +252,7 @@ public class BossTests : GameTest
         Run(6.5f);
         PerkContainer.Instance.AddExperience(200);
         Enemy leftover = TestWorld.SpawnEnemy(new Vector3(8, 0, 0));
-        Transform shot = PoolManager.Pools["Projectile"].Spawn(TestBosses.Get<Projectile>(peach.GetComponent<PeachBehavior>(), "projectile").transform, new Vector3(8, 5, 0), Quaternion.identity);
+        Transform shot = PoolManager.Pools["Projectile"].Spawn(Get<Projectile>(peach.GetComponent<PeachBehavior>(), "projectile").transform, new Vector3(8, 5, 0), Quaternion.identity);
 
         Hit(peach, 1f);
         Hit(peach, peach.health);
@@ -317,26 +317,21 @@ public class BossTests : GameTest
     #endregion
 
     #region Helpers
-    static Image BossBar() => TestBosses.Get<Image>(GUIContainer.Instance.HealthGUI, "bossHealthBar");
+    static Image BossBar() => Get<Image>(GUIContainer.Instance.HealthGUI, "bossHealthBar");
 
     static Animator Part<T>(Enemy boss) where T : Component => boss.GetComponentInChildren<T>().GetComponent<Animator>();
-
-    /// <summary>The game's damage call, as a shot of player 1 with no knockback would make it.</summary>
-    static void Hit(Enemy boss, float damage) =>
-        boss.ReceiveDirectDamage(damage, boss.transform.position, Quaternion.identity, Vector2.up, 0f, 0f, true, 0);
 
     /// <summary>Player 1 aims with the stick and holds Fire for that long.</summary>
     static void Shoot(PlayerController player, Vector2 aim, float seconds)
     {
-        Player input = ReInput.players.GetPlayer(0);
         player.setLookDirectionByMousePosition = false;
-        input.SetAxis("Look Horizontal", aim.x);
-        input.SetAxis("Look Vertical", aim.y);
-        input.SetButton("Fire", true);
+        P1.SetAxis("Look Horizontal", aim.x);
+        P1.SetAxis("Look Vertical", aim.y);
+        P1.SetButton("Fire", true);
         Run(seconds);
-        input.SetButton("Fire", false);
-        input.SetAxis("Look Horizontal", 0f);
-        input.SetAxis("Look Vertical", 0f);
+        P1.SetButton("Fire", false);
+        P1.SetAxis("Look Horizontal", 0f);
+        P1.SetAxis("Look Vertical", 0f);
     }
 
     static int Sounds(string clip) => Object.FindObjectsOfType<AudioSource>().Count(source => source.clip && source.clip.name == clip);

@@ -1,7 +1,6 @@
 // Regular enemies (job 37): their health, hits and deaths, each behaviour, the doors that let them in and their shots.
 using System.Linq;
 using PathologicalGames;
-using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -22,12 +21,12 @@ public class EnemyTests : GameTest
         Enemy enemy = TestEnemies.Spawn(prefab, 5f, 0f);
 
         Input.mousePosition = Camera.main.WorldToScreenPoint(enemy.transform.position);
-        ReInput.players.GetPlayer(0).SetButton("Fire", true);
+        P1.SetButton("Fire", true);
         for (int i = 0; i < 180 && !enemy.hasDied; i++)
         {
             EngineLoop.Frame(Step);
         }
-        ReInput.players.GetPlayer(0).SetButton("Fire", false);
+        P1.SetButton("Fire", false);
         Run(0.2f);
 
         Assert.True(enemy.hasDied);
@@ -465,36 +464,6 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void AHallwayLetsEnemiesInInBatchesOfThreeAcrossItsWidthAndReportsThem()
-    {
-        TestWorld.StartRun();
-        Enemy prefab = TestEnemies.Enemy<Enemy>("Guest");
-        GameObject go = new GameObject("Room");
-        go.SetActive(false);
-        RoomSpawnCoordinator room = go.AddComponent<RoomSpawnCoordinator>();
-        room.enabled = false;
-        Set(room, "enemyPrefabs", new[] { prefab });
-        Set(room, "queuedCount", new[] { 9 });
-        Hallway right = AddHallway(go, new Vector3(14f, 0f, 0f), Hallway.HallwayLocation.Right);
-        Hallway top = AddHallway(go, new Vector3(0f, 9f, 0f), Hallway.HallwayLocation.Top);
-        go.SetActive(true);
-
-        right.SpawnEnemyInHallway(prefab, 7, 0.5f);
-        top.SpawnEnemyInHallway(prefab, 2, 0.5f);
-        top.SpawnEnemyInHallway(prefab, 0, 0f);
-        Run(0.45f);
-        Assert.Equal(0, TestEnemies.Count("Enemy", prefab));
-        Run(0.1f);
-        Vector3[] at = PoolManager.Pools["Enemy"].GetPrefabPool(prefab.transform).spawned.Select(t => t.position).ToArray();
-        Assert.Equal(new[] { new Vector3(14f, 0f, 0f), new Vector3(14f, 1f, 0f), new Vector3(14f, -1f, 0f), new Vector3(0f, 9f, 0f), new Vector3(1f, 9f, 0f) }, at);
-        Run(0.1f);
-        Assert.Equal(8, TestEnemies.Count("Enemy", prefab));
-        Run(0.1f);
-        Assert.Equal(9, TestEnemies.Count("Enemy", prefab));
-        Assert.Equal(new[] { 0 }, Get<int[]>(room, "queuedCount"));
-    }
-
-    [Fact]
     public void ADoorOpensLetsEachEnemyInAfterItsDelayAndClosesAfterTheLast()
     {
         TestWorld.StartRun();
@@ -578,32 +547,11 @@ public class EnemyTests : GameTest
     #endregion
 
     #region Builders
-    static void Set(object target, string field, object value) => GameAssets.Set(target, field, value);
-
     /// <summary>Sets a private enum field to its value of that index.</summary>
     static void Pick(object target, string field, int index)
     {
         var info = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         info.SetValue(target, System.Enum.ToObject(info.FieldType, index));
-    }
-
-    static T Get<T>(object target, string field)
-    {
-        for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                return (T)info.GetValue(target);
-            }
-        }
-        throw new System.MissingFieldException(field);
-    }
-
-    /// <summary>A hit with no knockback from a player (0, 1) or no one (-1).</summary>
-    static void Hit(Enemy enemy, float damage, int playerId)
-    {
-        enemy.ReceiveDirectDamage(damage, enemy.transform.position, Quaternion.identity, Vector2.zero, 0f, 0f, true, playerId);
     }
 
     /// <summary>The direction a shot flies, in whole degrees from 0 to 359.</summary>
@@ -649,16 +597,6 @@ public class EnemyTests : GameTest
         Set(turret, "angleBetweenProjectiles", 10f);
         Set(turret, "duration", 0.5f);
         return TestEnemies.Spawn(prefab, fireType == 0 ? 5f : -5f, 5f);
-    }
-
-    static Hallway AddHallway(GameObject room, Vector3 position, Hallway.HallwayLocation location)
-    {
-        GameObject go = new GameObject("Hallway");
-        go.transform.SetParent(room.transform, false);
-        go.transform.position = position;
-        Hallway hallway = go.AddComponent<Hallway>();
-        Set(hallway, "location", location);
-        return hallway;
     }
     #endregion
 }

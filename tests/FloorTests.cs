@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PathologicalGames;
-using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 using Dir = HallwayTrigger.HallwayTriggerDirection;
 
@@ -213,7 +211,7 @@ public class FloorTests : GameTest
         Assert.False(Doorway(room, Dir.Left).isOpen);
         Assert.False(TestFloor.Wall(room, Dir.Right).enabled);
         Assert.True(TestFloor.Wall(room, Dir.Left).enabled);
-        Assert.Equal(new Vector3(14, 0), Arrow().position);
+        Assert.Equal(new Vector3(14, 0), TestFloor.ShownArrow().position);
     }
 
     [Fact]
@@ -226,12 +224,12 @@ public class FloorTests : GameTest
         Enemy leftOver = TestWorld.SpawnEnemy(new Vector3(0, 5));
 
         groom.transform.position = new Vector3(14.4f, 1);
-        ReInput.players.GetPlayer(0).SetAxis("Move Horizontal", 1);
+        P1.SetAxis("Move Horizontal", 1);
         Run(0.5f);
         Assert.Same(start, GameCoordinator.Instance.activeRoom);
 
         bride.transform.position = new Vector3(14.4f, -1);
-        ReInput.players.GetPlayer(1).SetAxis("Move Horizontal", 1);
+        P2.SetAxis("Move Horizontal", 1);
         RunUntil(() => GameCoordinator.Instance.activeRoom != start);
 
         RoomNavigator navigator = GameCoordinator.Instance.roomNavigator;
@@ -276,58 +274,25 @@ public class FloorTests : GameTest
     }
 
     [Fact]
-    public void TheBossIntroShowsTheBarsAndWalksUpThenTheBossesDeathKillsTheRestAndOpensTheExit()
-    {
-        PlayerController groom = Play(() => Floor());
-        groom.transform.position = new Vector3(-14, 0);
-        GameCoordinator.Instance.roomNavigator.GoToNextRoom(Dir.Right);
-        RoomSpawnCoordinator room = GameCoordinator.Instance.activeRoom;
-        CinematicBars bars = GUIContainer.Instance.BlackBars;
-        Image top = TestBosses.Get<Image>(bars, "topBar");
-
-        Run(0.1f);
-        Assert.True(bars.inProgress);
-        Assert.False(groom.controlsEnabled);
-        Run(1.1f); // the bars come at 0.5 s and take 0.5 s
-        Assert.Equal(40f, top.rectTransform.sizeDelta.y);
-        AssertAt(groom, -14, 4);
-        Run(1.4f); // the intro ends at 2 s, the bars are gone at 2.5 s
-        Assert.True(groom.controlsEnabled);
-        Assert.False(bars.inProgress);
-        Assert.Equal(0f, top.rectTransform.sizeDelta.y);
-
-        Enemy leftOver = TestWorld.SpawnEnemy(new Vector3(5, 0));
-        TestBosses.Get<EnemyBoss>(room, "boss").AutoDeath();
-        Run(0.1f);
-        Assert.True(leftOver.hasDied);
-        Collider2D exit = TestBosses.Get<Collider2D>(room.GetComponent<FloorBossBehavior>(), "floorTransitionCollider");
-        Assert.False(exit.gameObject.activeSelf);
-        Run(1f);
-        Assert.True(exit.gameObject.activeSelf);
-        Assert.False(TestFloor.Wall(room, Dir.Top).enabled);
-        Assert.Equal(new Vector3(0, 9), Arrow().position);
-    }
-
-    [Fact]
     public void OnceEveryPlayerTouchesTheFloorExitTheNextFloorLoadsWithTheirHealthAndPower()
     {
         PlayerController groom = Play(() => Floor(), "Bride");
         PlayerController bride = GameCoordinator.Instance.player2;
         GameCoordinator.Instance.roomNavigator.GoToNextRoom(Dir.Right);
         Run(2.2f); // the intro
-        TestBosses.Get<EnemyBoss>(GameCoordinator.Instance.activeRoom, "boss").AutoDeath();
-        Run(1.2f); // the exit opens
+        Get<EnemyBoss>(GameCoordinator.Instance.activeRoom, "boss").AutoDeath();
+        Run(8.2f); // the exit opens
         groom.GetComponent<PlayerHealth>().currentHealth = 3;
         groom.GetComponent<PlayerSuper>().superCountdown = 7;
         bride.GetComponent<PlayerHealth>().currentHealth = 2.5f;
         bride.GetComponent<PlayerSuper>().superCountdown = 4;
 
         groom.transform.position = new Vector3(-1, 9.5f);
-        ReInput.players.GetPlayer(0).SetAxis("Move Vertical", 1);
+        P1.SetAxis("Move Vertical", 1);
         Run(0.5f);
         Assert.Equal("Floor1", SceneManager.loadedSceneName);
         bride.transform.position = new Vector3(1, 9.5f);
-        ReInput.players.GetPlayer(1).SetAxis("Move Vertical", 1);
+        P2.SetAxis("Move Vertical", 1);
         var scenes = new List<string>();
         RunUntil(() =>
         {
@@ -381,14 +346,18 @@ public class FloorTests : GameTest
     }
 
     [Fact]
-    public void AHallwaySendsThreeAtATimeAtItsMiddleAndOneEitherSideAcrossIt()
+    public void AHallwaySendsThreeAtATimeAtItsMiddleAndOneEitherSideAcrossItAndReportsThem()
     {
         Play(() => Floor());
         Enemy enemy = TestEnemies.Enemy<Enemy>("Enemy");
-        Hallway[] hallways = GameCoordinator.Instance.activeRoom.GetComponentsInChildren<Hallway>();
+        RoomSpawnCoordinator room = GameCoordinator.Instance.activeRoom;
+        Set(room, "enemyPrefabs", new[] { enemy });
+        Set(room, "queuedCount", new[] { 6 });
+        Hallway[] hallways = room.GetComponentsInChildren<Hallway>();
 
         hallways[2].SpawnEnemyInHallway(enemy, 4, 0.5f); // top, two units past the doorway at y 10
         hallways[0].SpawnEnemyInHallway(enemy, 2, 0.5f); // left, at x -17
+        hallways[1].SpawnEnemyInHallway(enemy, 0, 0f); // none
         Run(0.45f);
         Assert.Empty(PoolManager.Pools["Enemy"]);
         Run(0.1f);
@@ -397,6 +366,7 @@ public class FloorTests : GameTest
         Run(0.1f); // the fourth 0.1 s later, in the middle (where it shoves the first aside)
         Assert.Equal(6, Positions().Length);
         Assert.Equal(0f, Positions()[5].x);
+        Assert.Equal(new[] { 0 }, Get<int[]>(room, "queuedCount"));
     }
 
     [Fact]
@@ -444,13 +414,8 @@ public class FloorTests : GameTest
     #endregion
 
     #region Helpers
-    /// A run (a returning player's: the tutorials are seen) on floors `floor` builds.
-    static PlayerController Play(Action floor, string player2 = "")
-    {
-        TestWorld.Build();
-        TestWorld.SkipTutorials();
-        return TestWorld.StartRun("Groom", player2, floor);
-    }
+    /// A returning player's run on floors `floor` builds.
+    static PlayerController Play(Action floor, string player2 = "") => TestWorld.StartRun("Groom", player2, floor, returning: true);
 
     /// <summary>
     /// A floor of the start room (leaving right), then one of a plain room or the pre-boss room
@@ -494,11 +459,6 @@ public class FloorTests : GameTest
     static Vector2[] Positions()
     {
         return PoolManager.Pools["Enemy"].Select(t => (Vector2)t.position).ToArray();
-    }
-
-    static Transform Arrow()
-    {
-        return UnityEngine.Object.FindObjectsOfType<Transform>().Single(t => t.name == "Arrow(Clone)");
     }
 
     static void AssertAt(Component player, float x, float y)

@@ -9,9 +9,6 @@ using Xunit;
 
 public class FrontEndTests : GameTest
 {
-    static Player P1 => ReInput.players.GetPlayer(0);
-    static Player P2 => ReInput.players.GetPlayer(1);
-
     #region Helpers
     /// <summary>The host's assets and the main-menu scene, with the main menu up.</summary>
     static MainMenu StartAtMainMenu()
@@ -40,23 +37,22 @@ public class FrontEndTests : GameTest
     internal static GameObject Selected => EventSystem.current.currentSelectedGameObject;
 
     /// <summary>Moves the selection with the UI axes, as a player would, onto target and submits.</summary>
-    internal static void Choose(Selectable target, Player player = null)
+    internal static void Choose(Selectable target)
     {
-        player = player ?? P1;
         for (int i = 0; i < 12 && Selected != target.gameObject; i++)
         {
             Vector3 from = Selected.transform.position, to = target.transform.position;
             if (Mathf.Abs(to.y - from.y) > 1f)
             {
-                Push(player, "UIVertical", to.y > from.y ? 1 : -1);
+                Push(P1, "UIVertical", to.y > from.y ? 1 : -1);
             }
             else
             {
-                Push(player, "UIHorizontal", to.x > from.x ? 1 : -1);
+                Push(P1, "UIHorizontal", to.x > from.x ? 1 : -1);
             }
         }
         Assert.Same(target.gameObject, Selected);
-        Press(player, "UISubmit");
+        Press(P1, "UISubmit");
     }
 
     /// <summary>Whether a menu sound of that clip is playing.</summary>
@@ -592,8 +588,7 @@ public class FrontEndTests : GameTest
     {
         ES3.Save("OnePlayerLocalHighScore", 5000);
         ES3.Save("TwoPlayerLocalHighScore", 900);
-        PlayerController groom = TestWorld.StartRun("Groom", "Bride");
-        TestWorld.SkipTutorials();
+        PlayerController groom = TestWorld.StartRun("Groom", "Bride", returning: true);
         GUIContainer.Instance.ScoreGUI.IncreaseLeftScore(300);
         GUIContainer.Instance.ScoreGUI.IncreaseRightScore(1000);
         groom.GetComponent<PlayerHealth>().PlayerWasHit(100);

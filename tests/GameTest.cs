@@ -1,6 +1,8 @@
-// Shared test base: a fresh engine, a save folder of the test's own, and frames of a fixed length.
+// Shared test base: a fresh engine, a save folder of the test's own, frames of a fixed length, the
+// players' controllers, the inspector's view of fields and the game's damage call.
 using System;
 using System.IO;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +22,19 @@ public abstract class GameTest : IDisposable
 
     /// Runs frames of a fixed length for that many seconds of real time.
     protected static void Run(float seconds) => EngineLoop.Run(seconds, Step);
+
+    protected static Player P1 => ReInput.players.GetPlayer(0);
+    protected static Player P2 => ReInput.players.GetPlayer(1);
+
+    /// Sets a field as the inspector does.
+    protected static void Set(object target, string field, object value) => GameAssets.Set(target, field, value);
+
+    /// Reads a field as the inspector shows it, private and inherited ones too.
+    protected static T Get<T>(object target, string field) => TestWorld.Get<T>(target, field);
+
+    /// The game's damage call, as a shot of that player with no knockback would make it.
+    protected static void Hit(Enemy enemy, float damage, int playerId = 0) =>
+        enemy.ReceiveDirectDamage(damage, enemy.transform.position, Quaternion.identity, Vector2.zero, 0f, 0f, true, playerId);
 
     public virtual void Dispose()
     {

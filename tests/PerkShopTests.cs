@@ -1,6 +1,5 @@
 using System.Linq;
 using PathologicalGames;
-using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,8 +9,6 @@ using Dir = HallwayTrigger.HallwayTriggerDirection;
 
 public class PerkShopTests : GameTest
 {
-    static Player P1 => ReInput.players.GetPlayer(0);
-
     #region Helpers
     /// <summary>
     /// A run (a returning player's: tutorials seen, unless new) whose first room sends one enemy
@@ -20,25 +17,16 @@ public class PerkShopTests : GameTest
     internal static Enemy RunWithOneEnemy(int experience, bool newPlayer = false)
     {
         TestWorld.Build();
-        if (!newPlayer)
-        {
-            TestWorld.SkipTutorials();
-        }
         Enemy bug = TestEnemies.Enemy<Enemy>("Bug", 1f);
         bug.experienceValue = experience;
         RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
         TestFloor.Enemies(start, bug, 1, 1, new Vector2Int(1, 1));
-        TestWorld.StartRun("Groom", "", () => TestFloor.Floor(start, null, TestFloor.Room("Boss", Dir.Left, Dir.None), 0));
+        TestWorld.StartRun("Groom", "", () => TestFloor.Floor(start, null, TestFloor.Room("Boss", Dir.Left, Dir.None), 0), !newPlayer);
         for (int i = 0; i < 300 && PoolManager.Pools["Enemy"].Count == 0; i++)
         {
             Run(Step);
         }
         return PoolManager.Pools["Enemy"][0].GetComponent<Enemy>();
-    }
-
-    static void Kill(Enemy enemy)
-    {
-        enemy.ReceiveDirectDamage(100, enemy.transform.position, Quaternion.identity, Vector2.zero, 0, 0, false, 0);
     }
 
     static bool RightWayOpen => !TestFloor.Wall(GameCoordinator.Instance.activeRoom, Dir.Right).enabled;
@@ -61,7 +49,7 @@ public class PerkShopTests : GameTest
     {
         Enemy bug = RunWithOneEnemy(250);
         PerkContainer.Instance.AddPerk(GameAssets.PerkCards[4]);
-        Kill(bug);
+        Hit(bug, 100);
         Run(1.9f);
         Assert.Null(Object.FindObjectOfType<PerkMenu>());
         Run(0.2f);
@@ -103,7 +91,7 @@ public class PerkShopTests : GameTest
         Enemy bug = RunWithOneEnemy(40);
         GameCoordinator.Instance.floorsBeatenThisRun = 2;
         PerkContainer.Instance.AddPerk(GameAssets.PerkCards.First(card => card.perkType == Perk.PerkType.ThanksABunch));
-        Kill(bug);
+        Hit(bug, 100);
         Run(0.1f);
 
         // 40 x 1.25 (a 25% card) = 50, x 1.5 per floor beaten x 2 = 150 of 200.
@@ -157,9 +145,7 @@ public class PerkShopTests : GameTest
         ES3.Save("Crystals", crystals);
         ES3.Save("FurthestFloorReached", furthestFloor);
         ES3.Save("ShouldShowShop", shopSeen);
-        TestWorld.Build();
-        TestWorld.SkipTutorials();
-        TestWorld.StartRun(floor: () =>
+        TestWorld.StartRun(returning: true, floor: () =>
         {
             GameObject keeper = new GameObject("Keeper");
             keeper.SetActive(false);

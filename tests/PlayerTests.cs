@@ -9,16 +9,9 @@ using Xunit;
 
 public class PlayerTests : GameTest
 {
-    static Player P1 => ReInput.players.GetPlayer(0);
-
     static List<PlayerProjectile> Shots(string prefab)
     {
         return Object.FindObjectsOfType<PlayerProjectile>().Where(s => s.name == prefab + "(Clone)").ToList();
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
     }
 
     static T Named<T>(string name) where T : Component
@@ -43,29 +36,17 @@ public class PlayerTests : GameTest
         return player.GetComponentInChildren<SortOrderByYPosition>().GetComponent<SpriteRenderer>().sprite.name;
     }
 
-    static PlayerController Begin(string player1 = "Groom", string player2 = "")
-    {
-        PlayerController player = TestWorld.StartRun(player1, player2);
-        TestWorld.SkipTutorials();
-        return player;
-    }
+    static PlayerController Begin(string player1 = "Groom", string player2 = "") => TestWorld.StartRun(player1, player2, returning: true);
 
     static void FillBar(PlayerController player)
     {
-        Enemy dummy = TestWorld.SpawnEnemy(new Vector3(0, 20, 0), 1000f);
-        dummy.ReceiveDirectDamage(500f, dummy.transform.position, Quaternion.identity, Vector2.zero, 0f, 0f, false, player.playerId);
+        Hit(TestWorld.SpawnEnemy(new Vector3(0, 20, 0), 1000f), 500f, player.playerId);
     }
 
     /// <summary>An enemy shot resting where it is spawned.</summary>
     static void EnemyShotAt(Vector3 position, float damage)
     {
-        GameObject go = EngineLoop.CreatePrefab("EnemyShot");
-        go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        go.AddComponent<CircleCollider2D>().isTrigger = true;
-        EnemyProjectile shot = go.AddComponent<EnemyProjectile>();
-        shot.damage = damage;
-        GameAssets.Set(shot, "speed", 0f);
-        PoolManager.Pools["Projectile"].Spawn(go.transform, position, Quaternion.identity);
+        PoolManager.Pools["Projectile"].Spawn(TestEnemies.Shot<EnemyProjectile>("EnemyShot", 0f, damage).transform, position, Quaternion.identity);
     }
 
     #region Move and aim
@@ -451,7 +432,7 @@ public class PlayerTests : GameTest
     public void ACrystalScoresAddsToTheCrystalsShowsItsPointsAndLeaves()
     {
         PlayerController groom = Begin();
-        Transform crystal = PoolManager.Pools["Extra"].Spawn(TestWorld.Crystal(50, 5).transform, groom.transform.position + new Vector3(1.5f, 0, 0), Quaternion.identity);
+        Transform crystal = PoolManager.Pools["Extra"].Spawn(TestWorld.Crystal().transform, groom.transform.position + new Vector3(1.5f, 0, 0), Quaternion.identity);
         P1.SetAxis("Move Horizontal", 1f);
         Run(0.3f);
         Assert.Equal(50, GUIContainer.Instance.ScoreGUI.leftPointValue);
@@ -467,35 +448,11 @@ public class PlayerTests : GameTest
     {
         Begin("Groom", "Bride");
         PlayerController bride = GameCoordinator.Instance.player2;
-        PoolManager.Pools["Extra"].Spawn(TestWorld.Crystal(50, 5).transform, bride.transform.position + new Vector3(1.5f, 0, 0), Quaternion.identity);
-        ReInput.players.GetPlayer(1).SetAxis("Move Horizontal", 1f);
+        PoolManager.Pools["Extra"].Spawn(TestWorld.Crystal().transform, bride.transform.position + new Vector3(1.5f, 0, 0), Quaternion.identity);
+        P2.SetAxis("Move Horizontal", 1f);
         Run(0.3f);
         Assert.Equal(50, GUIContainer.Instance.ScoreGUI.rightPointValue);
         Assert.Equal(0, GUIContainer.Instance.ScoreGUI.leftPointValue);
-    }
-
-    [Fact]
-    public void CrystalsAreBankedWhenTheRoomEnds()
-    {
-        PlayerController groom = Begin();
-        new GameObject("Pathfinding").AddComponent<AstarPath>();
-        GameObject room = new GameObject("Room");
-        room.SetActive(false);
-        RoomSpawnCoordinator coordinator = room.AddComponent<RoomSpawnCoordinator>();
-        GameAssets.Set(coordinator, "enemyPrefabs", new Enemy[0]);
-        GameAssets.Set(coordinator, "numberOfEnemiesToSpawn", new int[0]);
-        GameAssets.Set(coordinator, "shouldPlayMusicAtStart", false);
-        GameAssets.FillBlanks(coordinator);
-        Enemy enemy = TestWorld.SpawnEnemy(new Vector3(5, 5, 0), 1f);
-        room.SetActive(true);
-
-        PoolManager.Pools["Extra"].Spawn(TestWorld.Crystal(50, 5).transform, groom.transform.position + new Vector3(1.5f, 0, 0), Quaternion.identity);
-        P1.SetAxis("Move Horizontal", 1f);
-        Run(0.3f);
-        Assert.Equal(0, ES3.Load<int>("Crystals", 0));
-        enemy.ReceiveDirectDamage(1f, enemy.transform.position, Quaternion.identity, Vector2.zero, 0f, 0f, false, 0);
-        Run(0.1f);
-        Assert.Equal(5, ES3.Load<int>("Crystals", 0));
     }
 
     [Fact]
@@ -574,7 +531,7 @@ public class PlayerTests : GameTest
         Assert.Null(groom.GetComponentInChildren<SortOrderByYPosition>());
         Assert.False(groom.GetComponent<BoxCollider2D>().enabled);
         Assert.True(groom.GetComponent<Animator>().GetTrigger("Death"));
-        Assert.Equal("Groom (down)", Field<Image>(GUIContainer.Instance.PortraitGUI, "leftPortrait").sprite.name);
+        Assert.Equal("Groom (down)", Get<Image>(GUIContainer.Instance.PortraitGUI, "leftPortrait").sprite.name);
         Assert.Equal(0f, GameCoordinator.Instance.savedPlayer1Health);
         Assert.NotNull(Object.FindObjectOfType<DeathMenu>());
 
@@ -603,7 +560,7 @@ public class PlayerTests : GameTest
         Assert.Equal(new Vector3(-4, 2, 0), bride.transform.position);
         Assert.Equal(2f, bride.GetComponent<PlayerHealth>().currentHealth);
         Assert.True(bride.controlsEnabled);
-        Assert.Equal("Bride", Field<Image>(GUIContainer.Instance.PortraitGUI, "rightPortrait").sprite.name);
+        Assert.Equal("Bride", Get<Image>(GUIContainer.Instance.PortraitGUI, "rightPortrait").sprite.name);
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 // Plain slips in src that gave wrong results: each case failed (or threw) before its mend.
 using System.Linq;
-using System.Reflection;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -110,30 +109,14 @@ public class SlipTests : GameTest
     {
         // Start (2,2) has only a right door; the pre-boss can be entered from either side and
         // leaves by its top; the boss can be entered from above or below.
-        GameObject floor = Inactive("Floor");
-        FloorGenerator generator = floor.AddComponent<FloorGenerator>();
-        RoomNavigator navigator = floor.AddComponent<RoomNavigator>();
-        Set(generator, "startRoom", Room("Start", Dir.None, Dir.Right));
-        Set(generator, "preBossRoom", Room("PreBoss", Dir.Left | Dir.Right, Dir.Top));
-        Set(generator, "bossRoom", Room("Boss", Dir.Top | Dir.Bottom, Dir.None));
-        Set(generator, "otherRooms", new RoomSpawnCoordinator[0]);
-        Set(generator, "middleRoomCount", 0);
-        floor.SetActive(true);
+        RoomNavigator navigator = TestFloor.Floor(TestFloor.Room("Start", Dir.None, Dir.Right), TestFloor.Room("PreBoss", Dir.Left | Dir.Right, Dir.Top),
+            TestFloor.Room("Boss", Dir.Top | Dir.Bottom, Dir.None), 0);
 
         Run(0.1f);
         Assert.Equal(Dir.Right, navigator.rooms[2, 2].exitHallways);
         Assert.Equal("PreBoss(Clone)", navigator.rooms[3, 2]?.name);
         Assert.Equal(Dir.Top, navigator.rooms[3, 2].exitHallways);
         Assert.Equal("Boss(Clone)", navigator.rooms[3, 3]?.name);
-    }
-
-    /// A template room as the floor scene holds it once FloorGenerator has hidden it.
-    static RoomSpawnCoordinator Room(string name, Dir entries, Dir exits)
-    {
-        RoomSpawnCoordinator room = Inactive(name).AddComponent<RoomSpawnCoordinator>();
-        room.entryWays = entries;
-        room.exitHallways = exits;
-        return room;
     }
     #endregion
 
@@ -176,18 +159,5 @@ public class SlipTests : GameTest
         return gameObject;
     }
 
-    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
-    static FieldInfo Field(object target, string name)
-    {
-        for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            if (type.GetField(name, Fields) is FieldInfo field)
-                return field;
-        throw new System.MissingFieldException(target.GetType().Name, name);
-    }
-
-    static void Set(object target, string name, object value) => GameAssets.Set(target, name, value);
-
-    static T Get<T>(object target, string name) => (T)Field(target, name).GetValue(target);
     #endregion
 }

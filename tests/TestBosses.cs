@@ -1,48 +1,35 @@
 /*
- * The bosses as their prefabs hold them (body, parts with animators, guns, shots, effects) and a
- * boss room for them, TestFloor's room with a FloorBossBehavior, the floor exit and the wall before
- * it, made the only room of the floor a run starts on. The players come in from the bottom
- * hallway. Enemy shots sit on a layer of their own that meets players but not enemies, corpses,
- * player shots or each other, as the project's collision matrix has it.
+ * The bosses as their prefabs hold them (body, parts with animators, guns, shots, effects), each
+ * fought in TestFloor's boss room made the only room of the floor a run starts on. The players come
+ * in from the bottom hallway.
  */
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Pathfinding;
 using PathologicalGames;
 using UnityEngine;
+using static TestFloor;
 using Dir = HallwayTrigger.HallwayTriggerDirection;
 
 public static class TestBosses
 {
-    const int ShotLayer = 14;
     public static Collider2D Exit;
     public static Collider2D ExitWall;
 
     /// <summary>
-    /// Starts a run (a returning player's: the tutorials are seen) on floor `floor` whose first room is
-    /// the boss room holding what `boss` builds under it; returns the boss once the room is up.
+    /// Starts a returning player's run on floor `floor` whose first room is the boss room holding
+    /// what `boss` builds under it; returns the boss once the room is up.
     /// </summary>
     public static T Fight<T>(Func<Transform, T> boss, int floor = 0, string player2 = "") where T : EnemyBoss
     {
         TestWorld.Build();
-        GameCoordinator game = GameCoordinator.Instance;
-        game.hasShownDashOverlay = game.hasShownMineTurretOverlay = game.hasShownPowerOverlay = game.hasShownReviveOverlay = true;
-        game.currentFloor = floor;
-        foreach (int other in new[] { 0, 10, 11, 13, ShotLayer })
-        {
-            Physics2D.IgnoreLayerCollision(ShotLayer, other);
-        }
+        GameCoordinator.Instance.currentFloor = floor;
         T made = null;
-        TestWorld.StartRun("Groom", player2, () => made = BossRoom(boss));
+        TestWorld.StartRun("Groom", player2, () => made = BossRoom(boss), returning: true);
         return made;
     }
 
-    /// <summary>
-    /// The floor's boss room (TestFloor's room, entered from the bottom) with the boss, the floor exit
-    /// past the top doorway and the top wall that opens to it, the intro and death times left at the
-    /// class's own; instantiated as the floor's only room.
-    /// </summary>
+    /// <summary>The boss room, instantiated as the floor's only room, with the players below the boss.</summary>
     static T BossRoom<T>(Func<Transform, T> boss) where T : EnemyBoss
     {
         new GameObject("Pathfinding").AddComponent<AstarPath>();
@@ -52,23 +39,16 @@ public static class TestBosses
             player.transform.position = new Vector3(player.characterName == "Groom" ? -6 : 6, -9, 0);
         }
 
-        RoomSpawnCoordinator template = TestFloor.Room("Boss Room", Dir.Bottom, Dir.None);
-        GameObject exit = Part(template.transform, "Floor Exit", new Vector3(0, 11));
-        exit.SetActive(false);
-        FloorBossBehavior intro = template.gameObject.AddComponent<FloorBossBehavior>();
-        Set(intro, "floorTransitionCollider", exit.AddComponent<BoxCollider2D>());
-        Set(intro, "turnOffColliders", new[] { TestFloor.Wall(template, Dir.Top) });
-        Set(template, "boss", boss(template.transform));
+        RoomSpawnCoordinator template = TestFloor.BossRoom(Dir.Bottom, boss);
         template.gameObject.SetActive(false);
-
         RoomSpawnCoordinator room = UnityEngine.Object.Instantiate(template);
-        intro = room.GetComponent<FloorBossBehavior>();
-        Exit = Get<Collider2D>(intro, "floorTransitionCollider");
-        ExitWall = Get<Collider2D[]>(intro, "turnOffColliders")[0];
+        FloorBossBehavior intro = room.GetComponent<FloorBossBehavior>();
+        Exit = TestWorld.Get<Collider2D>(intro, "floorTransitionCollider");
+        ExitWall = TestWorld.Get<Collider2D[]>(intro, "turnOffColliders")[0];
         RoomNavigator floor = new GameObject("Floor").AddComponent<RoomNavigator>();
         floor.rooms = new RoomSpawnCoordinator[1, 1];
         floor.rooms[0, 0] = room;
-        return Get<T>(room, "boss");
+        return TestWorld.Get<T>(room, "boss");
     }
 
     #region Bosses
@@ -105,8 +85,8 @@ public static class TestBosses
         Set(queen, "normalProjectilePrefab", Shot<EnemyProjectile>("QueenShot"));
         Set(queen, "darkProjectilePrefab", Shot<EnemyProjectile>("QueenDarkShot"));
         Set(queen, "characterLight", Part(go.transform, "Light"));
-        Set(queen, "explosion", Fx("Explosion"));
-        Set(queen, "finalExplosion", Fx("FinalExplosion"));
+        Set(queen, "explosion", TestEnemies.Fx("Explosion"));
+        Set(queen, "finalExplosion", TestEnemies.Fx("FinalExplosion"));
         return Placed(queen);
     }
 
@@ -131,8 +111,8 @@ public static class TestBosses
         Set(king, "playerWalls", Part(go.transform, "PlayerWalls"));
         Set(king, "barrels", Part(go.transform, "Barrels"));
         Set(king, "characterLight", Part(go.transform, "Light"));
-        Set(king, "explosion", Fx("Explosion"));
-        Set(king, "finalExplosion", Fx("FinalExplosion"));
+        Set(king, "explosion", TestEnemies.Fx("Explosion"));
+        Set(king, "finalExplosion", TestEnemies.Fx("FinalExplosion"));
         GameAssets.FillBlanks(king);
         king.originalMaterial = king.tempMaterial = null;
         return king;
@@ -166,8 +146,8 @@ public static class TestBosses
         {
             Set(cake, stage + "StageEnemies", new[] { Minion(EngineLoop.CreatePrefab(stage + "Stage")).GetComponent<Enemy>() });
         }
-        Set(cake, "explosionOne", Fx("ExplosionOne"));
-        Set(cake, "explosionTwo", Fx("ExplosionTwo"));
+        Set(cake, "explosionOne", TestEnemies.Fx("ExplosionOne"));
+        Set(cake, "explosionTwo", TestEnemies.Fx("ExplosionTwo"));
         GameObject circle = Part(go.transform, "WhiteCircle");
         circle.AddComponent<SpriteRenderer>();
         circle.SetActive(false);
@@ -204,11 +184,11 @@ public static class TestBosses
         boss.knockbackPowerResistance = 100f;
         Set(boss, "canBeStunned", false);
         boss.crystalDropChance = 100f;
-        GameObject crystal = Fx("Crystal").gameObject;
+        GameObject crystal = TestEnemies.Fx("Crystal").gameObject;
         Set(boss, "crystalPickups", new[] { crystal.AddComponent<Pickup>() });
         Set(boss, "crystalPickupChances", new[] { 100f });
-        Set(boss, "deathRemainsFX", new[] { Fx("Remains").gameObject });
-        Set(boss, "bloodPool", Fx("BloodPool").gameObject);
+        Set(boss, "deathRemainsFX", new[] { TestEnemies.Fx("Remains").gameObject });
+        Set(boss, "bloodPool", TestEnemies.Fx("BloodPool").gameObject);
         Set(boss, "shadow", Part(go.transform, "Shadow").AddComponent<SpriteRenderer>());
         return boss;
     }
@@ -241,27 +221,17 @@ public static class TestBosses
     {
         go.layer = LayerMask.NameToLayer("Enemy");
         go.AddComponent<SpriteRenderer>();
-        Enemy enemy = go.AddComponent<Enemy>();
-        Set(enemy, "crystalPickups", new Pickup[0]);
-        Set(enemy, "deathRemainsFX", new GameObject[0]);
-        GameAssets.FillBlanks(enemy);
+        Enemy enemy = TestEnemies.NoDrops(go.AddComponent<Enemy>());
         enemy.originalMaterial = enemy.tempMaterial = null;
         return go;
     }
 
-    /// <summary>An enemy shot: a small trigger, 10 units a second for 0.6 s, counting its spawns.</summary>
+    /// <summary>An enemy shot (TestEnemies') at 10 units a second for 0.6 s, counting its spawns.</summary>
     static TShot Shot<TShot>(string name) where TShot : EnemyProjectile
     {
-        GameObject go = EngineLoop.CreatePrefab(name);
-        go.layer = ShotLayer;
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        CircleCollider2D collider = go.AddComponent<CircleCollider2D>();
-        collider.radius = 0.2f;
-        collider.isTrigger = true;
-        TShot shot = go.AddComponent<TShot>();
+        TShot shot = TestEnemies.Shot<TShot>(name, 10f);
         Set(shot, "lifetime", 0.6f);
-        go.AddComponent<Fired>().kind = name;
+        shot.gameObject.AddComponent<Fired>().kind = name;
         return shot;
     }
 
@@ -273,36 +243,7 @@ public static class TestBosses
         return renderer;
     }
 
-    static Transform Fx(string name)
-    {
-        GameObject go = EngineLoop.CreatePrefab(name);
-        go.AddComponent<SpriteRenderer>();
-        return go.transform;
-    }
-
-    static GameObject Part(Transform parent, string name, Vector3 position = default)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = position;
-        return go;
-    }
-
-    public static void Set(object target, string field, object value) => GameAssets.Set(target, field, value);
-
-    /// <summary>Reads a field as the inspector shows it, private and inherited ones too.</summary>
-    public static TValue Get<TValue>(object target, string field)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                return (TValue)info.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
+    static void Set(object target, string field, object value) => GameAssets.Set(target, field, value);
     #endregion
 }
 

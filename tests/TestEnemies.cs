@@ -2,8 +2,9 @@
  * Enemy prefabs as the game's prefabs hold them, made in code: a body on the "Enemy" layer with a
  * solid collider, sprite, animator and the A* navigator trio, the Enemy (or a subclass) with empty
  * drop and remains lists and blank clips and materials; enemy shots; plain effects; crystals. Enemy
- * shots sit on a layer of their own that the collision matrix keeps apart from enemies, corpses and
- * other enemy shots, so a ring fired from inside an enemy leaves it. Shared with the boss tests.
+ * shots sit on a layer of their own that the collision matrix keeps apart from the default layer
+ * (room walls, player shots), enemies, corpses and other enemy shots, so a ring fired from inside an
+ * enemy leaves it. Shared with the boss tests.
  */
 using Pathfinding;
 using Pathfinding.RVO;
@@ -13,7 +14,7 @@ using UnityEngine;
 public static class TestEnemies
 {
     /// <summary>The (unnamed) layer of enemy shots.</summary>
-    public const int ShotLayer = 14;
+    const int ShotLayer = 14;
 
     /// <summary>An enemy prefab of type T with the given base health; it drops nothing until Drops is called.</summary>
     public static T Enemy<T>(string name, float health = 3f) where T : Enemy
@@ -30,8 +31,14 @@ public static class TestEnemies
         go.AddComponent<RVOController>();
         T enemy = go.AddComponent<T>();
         enemy.health = health;
-        enemy.crystalDropChance = 0f;
         enemy.movementSpeed = 3f;
+        return NoDrops(enemy);
+    }
+
+    /// <summary>An enemy with no drops or remains and blank clips and materials.</summary>
+    public static T NoDrops<T>(T enemy) where T : Enemy
+    {
+        enemy.crystalDropChance = 0f;
         GameAssets.Set(enemy, "crystalPickups", new Pickup[0]);
         GameAssets.Set(enemy, "crystalPickupChances", new float[0]);
         GameAssets.Set(enemy, "deathRemainsFX", new GameObject[0]);
@@ -75,7 +82,7 @@ public static class TestEnemies
         GameAssets.Set(shot, "speed", speed);
         GameAssets.Set(shot, "wallHitLayer", (LayerMask)LayerMask.GetMask("ProjectileWall"));
         GameAssets.Set(shot, "wallHitFX", Fx("ShotHit").gameObject);
-        foreach (string other in new[] { "Enemy", "Spawner", "Dead" })
+        foreach (string other in new[] { "Default", "Enemy", "Spawner", "Dead" })
         {
             Physics2D.IgnoreLayerCollision(ShotLayer, LayerMask.NameToLayer(other));
         }

@@ -3,6 +3,9 @@
  * hallway on each side), a boss room (its boss, the floor exit and the wall before it), and the
  * object carrying FloorGenerator and RoomNavigator, with the pathfinding object every room scans.
  */
+using System;
+using System.Linq;
+using PathologicalGames;
 using UnityEngine;
 using Dir = HallwayTrigger.HallwayTriggerDirection;
 
@@ -12,10 +15,13 @@ public static class TestFloor
     static Transform arrow;
 
     /// <summary>The arrow prefab rooms and the floor exit place at an open way out.</summary>
-    public static Transform Arrow => arrow ? arrow : (arrow = EngineLoop.CreatePrefab("Arrow").transform);
+    static Transform Arrow => arrow ? arrow : (arrow = EngineLoop.CreatePrefab("Arrow").transform);
+
+    /// <summary>The one arrow placed in the scene (at an open doorway or the floor exit).</summary>
+    public static Transform ShownArrow() => UnityEngine.Object.FindObjectsOfType<Transform>().Single(t => t.name == "Arrow(Clone)");
 
     /// <summary>The centre of a side's doorway in a room; the players arrive just inside it.</summary>
-    public static Vector3 Door(Dir side)
+    static Vector3 Door(Dir side)
     {
         return side switch
         {
@@ -39,16 +45,16 @@ public static class TestFloor
             Vector3 outward = door.normalized;
             Vector2 size = side == Dir.Left || side == Dir.Right ? new Vector2(1, 4) : new Vector2(4, 1);
 
-            GameObject wall = Child(go, side + " Wall", door);
+            GameObject wall = Part(go.transform, side + " Wall", door);
             wall.AddComponent<BoxCollider2D>().size = size;
             wall.AddComponent<RemoveableCollider>().direction = side;
 
-            GameObject doorway = Child(go, side + " Doorway", door + outward);
+            GameObject doorway = Part(go.transform, side + " Doorway", door + outward);
             doorway.AddComponent<BoxCollider2D>().size = size;
             doorway.AddComponent<HallwayTrigger>().direction = side;
 
-            Hallway hallway = Child(go, side + " Hallway", door + outward * 2).AddComponent<Hallway>();
-            GameAssets.Set(hallway, "location", System.Enum.Parse<Hallway.HallwayLocation>(side.ToString()));
+            Hallway hallway = Part(go.transform, side + " Hallway", door + outward * 2).AddComponent<Hallway>();
+            GameAssets.Set(hallway, "location", Enum.Parse<Hallway.HallwayLocation>(side.ToString()));
         }
 
         RoomSpawnCoordinator room = go.AddComponent<RoomSpawnCoordinator>();
@@ -77,43 +83,39 @@ public static class TestFloor
     }
 
     /// <summary>
-    /// The boss room: a plain boss placed in it (it joins the "Enemy" pool when the room starts),
-    /// the floor exit past the top doorway (hidden until the boss is dead) and the top wall it opens.
-    /// The intro lasts 2 s, bars after 0.5 s; the exit opens 1 s after the boss dies.
+    /// The boss room: the boss `boss` builds under it (a plain one by default), the floor exit past
+    /// the top doorway (hidden until the boss is dead) and the top wall it opens. The bars come
+    /// 0.5 s into the intro; the intro and death times are the class's own (5 s, 8 s).
     /// </summary>
-    public static RoomSpawnCoordinator BossRoom(Dir entries)
+    public static RoomSpawnCoordinator BossRoom(Dir entries, Func<Transform, EnemyBoss> boss = null)
     {
         RoomSpawnCoordinator room = Room("Boss Room", entries, Dir.None);
-        GameObject go = room.gameObject;
+        GameAssets.Set(room, "boss", (boss ?? PlainBoss)(room.transform));
 
-        GameObject body = Child(go, "Boss", new Vector3(0, 5));
-        body.layer = LayerMask.NameToLayer("Enemy");
-        body.AddComponent<SpriteRenderer>();
-        body.AddComponent<Rigidbody2D>();
-        body.AddComponent<BoxCollider2D>();
-        EnemyBoss boss = body.AddComponent<EnemyBoss>();
-        boss.crystalDropChance = 0f;
-        GameAssets.Set(boss, "crystalPickups", new Pickup[0]);
-        GameAssets.Set(boss, "deathRemainsFX", new GameObject[0]);
-        GameAssets.FillBlanks(boss);
-        PathologicalGames.PreRuntimePoolItem item = body.AddComponent<PathologicalGames.PreRuntimePoolItem>();
-        item.poolName = "Enemy";
-        item.prefabName = "Boss";
-        GameAssets.Set(room, "boss", boss);
-
-        GameObject exit = Child(go, "Floor Exit", Door(Dir.Top) + new Vector3(0, 1));
+        GameObject exit = Part(room.transform, "Floor Exit", Door(Dir.Top) + new Vector3(0, 1));
         exit.SetActive(false);
         BoxCollider2D exitCollider = exit.AddComponent<BoxCollider2D>();
         exitCollider.size = new Vector2(4, 1);
         GameAssets.Set(exit.AddComponent<LeaveFloorTrigger>(), "arrowPrefab", Arrow);
 
-        FloorBossBehavior behaviour = go.AddComponent<FloorBossBehavior>();
+        FloorBossBehavior behaviour = room.gameObject.AddComponent<FloorBossBehavior>();
         GameAssets.Set(behaviour, "floorTransitionCollider", exitCollider);
         GameAssets.Set(behaviour, "turnOffColliders", new[] { Wall(room, Dir.Top) });
         GameAssets.Set(behaviour, "delayBeforeShowingBars", 0.5f);
-        behaviour.introDuration = 2f;
-        behaviour.deathDuration = 1f;
         return room;
+    }
+
+    /// <summary>A plain boss placed in the room (it joins the "Enemy" pool when the room starts).</summary>
+    static EnemyBoss PlainBoss(Transform room)
+    {
+        GameObject body = Part(room, "Boss", new Vector3(0, 5));
+        body.layer = LayerMask.NameToLayer("Enemy");
+        body.AddComponent<SpriteRenderer>();
+        body.AddComponent<Rigidbody2D>();
+        body.AddComponent<BoxCollider2D>();
+        EnemyBoss boss = TestEnemies.NoDrops(body.AddComponent<EnemyBoss>());
+        body.AddComponent<PreRuntimePoolItem>().poolName = "Enemy";
+        return boss;
     }
 
     /// <summary>
@@ -142,13 +144,14 @@ public static class TestFloor
     /// <summary>The collider of a room's removable wall on that side.</summary>
     public static Collider2D Wall(RoomSpawnCoordinator room, Dir side)
     {
-        return System.Array.Find(room.GetComponentsInChildren<RemoveableCollider>(), w => w.direction == side).GetComponent<Collider2D>();
+        return Array.Find(room.GetComponentsInChildren<RemoveableCollider>(), w => w.direction == side).GetComponent<Collider2D>();
     }
 
-    static GameObject Child(GameObject parent, string name, Vector3 position)
+    /// <summary>A child object at that local position.</summary>
+    public static GameObject Part(Transform parent, string name, Vector3 position = default)
     {
         GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        go.transform.SetParent(parent, false);
         go.transform.localPosition = position;
         return go;
     }

@@ -6,10 +6,10 @@ public class TimerHelper
     float start;
 
     /// <summary>A timer started now.</summary>
-    public static TimerHelper Create() => new TimerHelper { start = Time.realtimeSinceStartup };
+    public static TimerHelper Create() => new TimerHelper { start = Time.unscaledTime };
 
     /// <summary>Milliseconds since Create or the last Reset.</summary>
-    public double GetMillisecs() => (Time.realtimeSinceStartup - start) * 1000.0;
+    public double GetMillisecs() => (Time.unscaledTime - start) * 1000.0;
 
-    public void Reset() => start = Time.realtimeSinceStartup;
+    public void Reset() => start = Time.unscaledTime;
 }

@@ -6,16 +6,18 @@ namespace Pathfinding
 {
     /// <summary>
     /// Moves in the XY plane toward the end of its last path at maxSpeed each frame (game time),
-    /// stopping within endReachedDistance. SearchPath takes the current destination as the path end;
-    /// with canSearch it does so every repathRate seconds by itself.
+    /// stopping within EndReachedDistance. SearchPath takes the current destination as the path end;
+    /// with canSearch it does so every RepathRate seconds by itself.
     /// </summary>
     public class AIPath : MonoBehaviour
     {
         public float maxSpeed = 1f;
         public bool canMove = true;
         public bool canSearch = true;
-        public float endReachedDistance = 0.2f;
-        public float repathRate = 0.5f;
+
+        // The inspector values of the game's agents.
+        const float EndReachedDistance = 0.2f;
+        const float RepathRate = 0.5f;
 
         [NonSerialized] Vector3 target = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
         [NonSerialized] Vector3 pathEnd;
@@ -28,8 +30,8 @@ namespace Pathfinding
 
         public bool hasPath => pathReady;
 
-        /// <summary>A path was found and the agent is within endReachedDistance of the destination.</summary>
-        public bool reachedDestination => pathReady && Flat(target - transform.position).magnitude <= endReachedDistance;
+        /// <summary>A path was found and the agent is within EndReachedDistance of the destination.</summary>
+        public bool reachedDestination => pathReady && Flat(target - transform.position).magnitude <= EndReachedDistance;
 
         /// <summary>The velocity the agent wants: toward the path end at maxSpeed, zero once there.</summary>
         public Vector3 desiredVelocity
@@ -39,7 +41,7 @@ namespace Pathfinding
                 if (!pathReady)
                     return Vector3.zero;
                 Vector3 toEnd = Flat(pathEnd - transform.position);
-                return toEnd.magnitude <= endReachedDistance ? Vector3.zero : toEnd.normalized * maxSpeed;
+                return toEnd.magnitude <= EndReachedDistance ? Vector3.zero : toEnd.normalized * maxSpeed;
             }
         }
 
@@ -57,7 +59,7 @@ namespace Pathfinding
 
         void Update()
         {
-            if (canSearch && Time.time - lastRepath >= repathRate)
+            if (canSearch && Time.time - lastRepath >= RepathRate)
                 SearchPath();
             float dt = Time.deltaTime;
             if (dt <= 0f)

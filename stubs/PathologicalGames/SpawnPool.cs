@@ -10,7 +10,7 @@ namespace PathologicalGames
     /// Registers itself in PoolManager.Pools on Awake under poolName (default: the GameObject name
     /// without a trailing "Pool"). Enumerating it yields the instances currently spawned.
     /// </summary>
-    public class SpawnPool : MonoBehaviour, IList<Transform>
+    public class SpawnPool : MonoBehaviour, IEnumerable<Transform>
     {
         public string poolName = "";
         public bool dontDestroyOnLoad;
@@ -170,20 +170,11 @@ namespace PathologicalGames
 
         void NextLife(Transform instance) => lives[instance] = lives.TryGetValue(instance, out int n) ? n + 1 : 1;
 
-        #region IList<Transform> over the spawned instances (read-only)
-        public Transform this[int index] { get => Live()[index]; set => throw new NotSupportedException(); }
+        #region The spawned instances
+        public Transform this[int index] => Live()[index];
         public int Count => Live().Count;
-        public bool IsReadOnly => true;
-        public bool Contains(Transform item) => IsSpawned(item);
-        public int IndexOf(Transform item) => Live().IndexOf(item);
-        public void CopyTo(Transform[] array, int arrayIndex) => Live().CopyTo(array, arrayIndex);
         public IEnumerator<Transform> GetEnumerator() => Live().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        void ICollection<Transform>.Add(Transform item) => throw new NotSupportedException();
-        void ICollection<Transform>.Clear() => throw new NotSupportedException();
-        bool ICollection<Transform>.Remove(Transform item) => throw new NotSupportedException();
-        void IList<Transform>.Insert(int index, Transform item) => throw new NotSupportedException();
-        void IList<Transform>.RemoveAt(int index) => throw new NotSupportedException();
 
         // A snapshot of the spawned instances that still exist, so callers may despawn while iterating.
         List<Transform> Live() => spawnedAll.FindAll(t => t);

@@ -86,26 +86,14 @@ namespace Rewired
             public Keyboard Keyboard => ReInput.controllers.Keyboard;
             /// <summary>The system mouse, reachable from every player whether or not assigned.</summary>
             public Mouse Mouse => ReInput.controllers.Mouse;
-            public IList<Joystick> Joysticks => assigned.FindAll(c => c is Joystick).ConvertAll(c => (Joystick)c);
 
             public Controller GetLastActiveController() => lastActive ?? (assigned.Count > 0 ? assigned[0] : null);
 
             /// <summary>Stand-in extra: assigns a controller to this player.</summary>
-            public void AddController(Controller controller, bool removeFromOtherPlayers = false)
+            public void AddController(Controller controller)
             {
-                if (removeFromOtherPlayers)
-                    foreach (Player p in ReInput.players.AllPlayers)
-                        p.controllers.RemoveController(controller);
                 if (!assigned.Contains(controller))
                     assigned.Add(controller);
-            }
-
-            /// <summary>Stand-in extra.</summary>
-            public bool RemoveController(Controller controller)
-            {
-                if (lastActive == controller)
-                    lastActive = null;
-                return assigned.Remove(controller);
             }
 
             /// <summary>Stand-in extra: unassigns every controller.</summary>

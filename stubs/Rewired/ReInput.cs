@@ -20,18 +20,7 @@ namespace Rewired
             };
         }
 
-        public static PlayerHelper players
-        {
-            get
-            {
-                if (playerHelper == null)
-                {
-                    playerHelper = new PlayerHelper();
-                    playerHelper.Setup();
-                }
-                return playerHelper;
-            }
-        }
+        public static PlayerHelper players => playerHelper ??= new PlayerHelper();
 
         public static ControllerHelper controllers => controllerHelper ??= new ControllerHelper();
 
@@ -41,16 +30,15 @@ namespace Rewired
             readonly Player system = new Player(SystemPlayerId, "System");
 
             // Player 0 starts with the keyboard and the mouse, player 1 with one joystick.
-            internal void Setup()
+            internal PlayerHelper()
             {
                 players[0].controllers.AddController(controllers.Keyboard);
                 players[0].controllers.AddController(controllers.Mouse);
                 players[1].controllers.AddController(new Joystick(0));
             }
 
-            public int playerCount => players.Count;
             public IList<Player> Players => players.AsReadOnly();
-            public IList<Player> AllPlayers => new List<Player>(players) { system }.AsReadOnly();
+            internal IList<Player> AllPlayers => new List<Player>(players) { system }.AsReadOnly();
 
             /// <summary>Returns null for an unknown id.</summary>
             public Player GetPlayer(int playerId)

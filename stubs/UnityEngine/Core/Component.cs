@@ -51,17 +51,16 @@ namespace UnityEngine
                     return;
                 active = m_GameObject.activeInHierarchy && !m_GameObject.IsAsset;
             }
-            bool live = active && EnabledFlag;
-            if (live && !m_Live)
-            {
-                m_Live = true;
-                Messages.Call(this, Msg.OnEnable);
-            }
-            else if (!live && m_Live)
-            {
-                m_Live = false;
-                Messages.Call(this, Msg.OnDisable);
-            }
+            SetLive(active && EnabledFlag);
+        }
+
+        // OnEnable or OnDisable when the component comes alive or stops being so.
+        internal void SetLive(bool live)
+        {
+            if (live == m_Live)
+                return;
+            m_Live = live;
+            Messages.Call(this, live ? Msg.OnEnable : Msg.OnDisable);
         }
 
         public bool CompareTag(string tag) => m_GameObject.tag == tag;

@@ -153,15 +153,8 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
-            for (int guard = 0; guard < 100; guard++)
-            {
-                FlushDestroyQueue();
-                if (SceneManager.PendingLoad == null)
-                    break;
-                string scene = SceneManager.PendingLoad;
-                SceneManager.PendingLoad = null;
-                SceneManager.Load(scene);
-            }
+            FlushDestroyQueue();
+            SceneManager.LoadPending(FlushDestroyQueue);
             GameObjects.RemoveAll(g => g.IsDestroyed);
             Components.RemoveAll(c => c.IsDestroyed);
             ScriptableObjects.RemoveAll(s => s.IsDestroyed);
@@ -244,11 +237,7 @@ namespace UnityEngine
         static void Disable(Component c)
         {
             c.OnHierarchyInactive();
-            if (c.m_Live)
-            {
-                c.m_Live = false;
-                Messages.Call(c, Msg.OnDisable);
-            }
+            c.SetLive(false);
         }
 
         // A GameObject in asset space: it and its children get no lifecycle, are not found by Find*,

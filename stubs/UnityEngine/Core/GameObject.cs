@@ -154,12 +154,9 @@ namespace UnityEngine
         {
             if (!activeInHierarchy)
                 return default;
-            T own = GetComponent<T>();
-            if (own != null)
-                return own;
-            foreach (Transform child in m_Transform.m_Children)
+            foreach (GameObject g in ActiveSubtree())
             {
-                T found = child.gameObject.GetComponentInChildren<T>();
+                T found = g.GetComponent<T>();
                 if (found != null)
                     return found;
             }
@@ -169,19 +166,28 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>()
         {
             var found = new List<T>();
-            CollectInChildren(found);
+            if (activeInHierarchy)
+                foreach (GameObject g in ActiveSubtree())
+                    foreach (Component c in g.Components)
+                        if (c is T t)
+                            found.Add(t);
             return found.ToArray();
         }
 
-        void CollectInChildren<T>(List<T> found)
+        // This object, then depth first in sibling order its descendants through active children.
+        internal List<GameObject> ActiveSubtree()
         {
-            if (!activeInHierarchy)
-                return;
-            foreach (Component c in Components)
-                if (c is T t)
-                    found.Add(t);
+            var all = new List<GameObject>();
+            AddActiveSubtree(all);
+            return all;
+        }
+
+        void AddActiveSubtree(List<GameObject> all)
+        {
+            all.Add(this);
             foreach (Transform child in m_Transform.m_Children)
-                child.gameObject.CollectInChildren(found);
+                if (child.gameObject.m_ActiveSelf)
+                    child.gameObject.AddActiveSubtree(all);
         }
 
         public T GetComponentInParent<T>()

@@ -70,8 +70,7 @@ namespace UnityEngine
         // enabled or not; a one-parameter receiver gets the value, a parameterless one is called without.
         internal static void Send(GameObject go, string methodName, object value, SendMessageOptions options, bool broadcast)
         {
-            var targets = new List<GameObject>();
-            Collect(go, targets, broadcast);
+            List<GameObject> targets = broadcast ? go.ActiveSubtree() : new List<GameObject> { go };
             bool received = false;
             foreach (GameObject target in targets)
             {
@@ -90,17 +89,8 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        static void Collect(GameObject go, List<GameObject> targets, bool children)
-        {
-            targets.Add(go);
-            if (!children)
-                return;
-            foreach (Transform child in go.transform.m_Children)
-                if (child.gameObject.activeSelf)
-                    Collect(child.gameObject, targets, true);
-        }
-
-        static (MethodInfo, bool) FindReceiver(Type type, string name, object value)
+        // The most-derived method of that name taking the value (or none); also finds UnityEvents' persistent calls.
+        internal static (MethodInfo, bool) FindReceiver(Type type, string name, object value)
         {
             var key = (type, name, value?.GetType());
             lock (s_Receivers)

@@ -29,8 +29,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
         // One line a key: type letter, key and value separated by tabs (escaped).
         public static void Save()
         {

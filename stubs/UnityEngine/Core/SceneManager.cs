@@ -6,42 +6,41 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        static readonly List<string> s_Names = new List<string>();
         static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
         static bool s_Loading;
-        internal static string PendingLoad;
+        static string s_PendingLoad;
 
-        public static int sceneCountInBuildSettings => s_Names.Count;
+        public static int sceneCountInBuildSettings => s_Builders.Count;
 
         public static string loadedSceneName { get; private set; } = "";
 
-        // Adds a scene to the build settings (in order); registering a name again replaces its builder.
-        public static void Register(string sceneName, Action build)
-        {
-            if (!s_Builders.ContainsKey(sceneName))
-                s_Names.Add(sceneName);
-            s_Builders[sceneName] = build;
-        }
+        // Adds a scene to the build settings; registering a name again replaces its builder.
+        public static void Register(string sceneName, Action build) => s_Builders[sceneName] = build;
 
-        // Inside a frame the load happens at the end of that frame; outside one it happens at once.
+        // Inside a frame (or a scene builder) the load happens at the end of that frame (or build);
+        // outside one it happens at once.
         public static void LoadScene(string sceneName)
         {
-            if (EngineLoop.InFrame || s_Loading)
+            s_PendingLoad = sceneName;
+            if (!EngineLoop.InFrame && !s_Loading)
+                LoadPending();
+        }
+
+        // Loads the pending scene, then any scene its builder asked for, in turn; between loads
+        // afterLoad runs (the frame loop flushes its Destroy queue there).
+        internal static void LoadPending(Action afterLoad = null)
+        {
+            while (s_PendingLoad != null)
             {
-                PendingLoad = sceneName;
-                return;
-            }
-            Load(sceneName);
-            while (PendingLoad != null)
-            {
-                string next = PendingLoad;
-                PendingLoad = null;
+                string next = s_PendingLoad;
+                s_PendingLoad = null;
                 Load(next);
+                afterLoad?.Invoke();
             }
         }
 
         // Destroys every scene root that is neither DontDestroyOnLoad nor a prefab asset, then builds.
-        internal static void Load(string sceneName)
+        static void Load(string sceneName)
         {
             s_Loading = true;
             try
@@ -63,10 +62,9 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetState()
         {
-            s_Names.Clear();
             s_Builders.Clear();
             s_Loading = false;
-            PendingLoad = null;
+            s_PendingLoad = null;
             loadedSceneName = "";
         }
     }

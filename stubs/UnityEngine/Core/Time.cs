@@ -6,7 +6,7 @@ namespace UnityEngine
         // Tolerance for "has this much time passed", so that e.g. 60 frames of 1/60 s make one second.
         internal const double Epsilon = 1e-6;
 
-        internal static double TimeD, UnscaledTimeD, RealtimeD, FixedAccumulator;
+        internal static double TimeD, UnscaledTimeD, FixedAccumulator;
         internal static bool InFixedStep;
         static float s_DeltaTime, s_UnscaledDeltaTime, s_TimeScale = 1f;
 
@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float time => (float)TimeD;
         public static float unscaledTime => (float)UnscaledTimeD;
-        public static float realtimeSinceStartup => (float)RealtimeD;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
 
@@ -30,14 +29,13 @@ namespace UnityEngine
             s_UnscaledDeltaTime = unscaledDelta;
             s_DeltaTime = unscaledDelta * s_TimeScale;
             UnscaledTimeD += unscaledDelta;
-            RealtimeD += unscaledDelta;
             TimeD += s_DeltaTime;
             FixedAccumulator += s_DeltaTime;
         }
 
         internal static void ResetState()
         {
-            TimeD = UnscaledTimeD = RealtimeD = FixedAccumulator = 0;
+            TimeD = UnscaledTimeD = FixedAccumulator = 0;
             InFixedStep = false;
             s_DeltaTime = s_UnscaledDeltaTime = 0f;
             s_TimeScale = 1f;

@@ -38,8 +38,8 @@ namespace UnityEngine
             get
             {
                 if (m_WaitUntil < 0)
-                    m_WaitUntil = Time.RealtimeD + waitTime;
-                bool wait = Time.RealtimeD + Time.Epsilon < m_WaitUntil;
+                    m_WaitUntil = Time.UnscaledTimeD + waitTime;
+                bool wait = Time.UnscaledTimeD + Time.Epsilon < m_WaitUntil;
                 if (!wait)
                     m_WaitUntil = -1;
                 return wait;

@@ -21,31 +21,19 @@ namespace UnityEngine.Events
         protected void InvokePersistent(object[] arguments)
         {
             if (m_PersistentCalls == null) return;
+            object argument = arguments.Length == 0 ? null : arguments[0];
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
             {
                 if (call.target == null) continue;
-                MethodInfo method = Find(call.target.GetType(), call.methodName, arguments.Length)
-                    ?? Find(call.target.GetType(), call.methodName, 0);
-                if (method == null)
+                (MethodInfo method, bool withArg) = Messages.FindReceiver(call.target.GetType(), call.methodName, argument);
+                if (method == null || (withArg && arguments.Length == 0))
                 {
                     Debug.LogError("UnityEvent: no method " + call.methodName + " on " + call.target.GetType().Name);
                     continue;
                 }
-                try { method.Invoke(call.target, method.GetParameters().Length == 0 ? null : arguments); }
+                try { method.Invoke(call.target, withArg ? arguments : null); }
                 catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
-        }
-
-        private static MethodInfo Find(System.Type type, string name, int parameterCount)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (m.Name == name && m.GetParameters().Length == parameterCount) return m;
-                }
-            }
-            return null;
         }
     }
 

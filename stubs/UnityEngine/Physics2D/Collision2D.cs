@@ -3,18 +3,14 @@ namespace UnityEngine
 {
     public class Collision2D
     {
-        internal Collision2D(Collider2D collider, Collider2D otherCollider)
+        internal Collision2D(Collider2D collider)
         {
             this.collider = collider;
-            this.otherCollider = otherCollider;
             rigidbody = collider.attachedRigidbody;
-            otherRigidbody = otherCollider.attachedRigidbody;
         }
 
         internal Collider2D collider { get; }
-        internal Collider2D otherCollider { get; }
         internal Rigidbody2D rigidbody { get; }
-        internal Rigidbody2D otherRigidbody { get; }
 
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
     }

@@ -3,11 +3,10 @@ namespace UnityEngine
 {
     public struct ContactFilter2D
     {
-        public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
 
         internal bool Accepts(Collider2D c) =>
-            (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
+            !c.isTrigger && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
     }
 }

@@ -16,9 +16,6 @@ namespace UnityEngine
         static readonly int[] collisionMasks = new int[32];
         static int nextId;
 
-        /// <summary>Whether the queries hit trigger colliders (on by default, as in the engine).</summary>
-        internal static bool queriesHitTriggers = true;
-
         sealed class Contact
         {
             public Collider2D a, b;
@@ -45,7 +42,6 @@ namespace UnityEngine
             colliders.Clear();
             bodies.Clear();
             contacts.Clear();
-            queriesHitTriggers = true;
             for (int i = 0; i < 32; i++) collisionMasks[i] = -1;
             // The project's collision matrix: an invincible player passes through enemies, and corpses touch
             // neither players nor enemies.
@@ -61,8 +57,6 @@ namespace UnityEngine
             if (ignore) { collisionMasks[layer1] &= ~(1 << layer2); collisionMasks[layer2] &= ~(1 << layer1); }
             else { collisionMasks[layer1] |= 1 << layer2; collisionMasks[layer2] |= 1 << layer1; }
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (collisionMasks[layer1] & (1 << layer2)) == 0;
 
         #region Registration
 
@@ -108,7 +102,6 @@ namespace UnityEngine
                     if (Interacts(in entries[i], in entries[j]) && !entries[i].collider.isTrigger && !entries[j].collider.isTrigger)
                         PushApart(entries, i, j);
 
-            entries = Snapshot(out moving);
             var previous = new Dictionary<long, Contact>(contacts);
             var events = new List<(Contact, string)>();
             contacts.Clear();
@@ -168,7 +161,10 @@ namespace UnityEngine
                 || a.type == RigidbodyType2D.Dynamic || b.type == RigidbodyType2D.Dynamic;
         }
 
-        /// <summary>Moves the dynamic side(s) out along the shortest way and drops the velocity into the other collider.</summary>
+        /// <summary>
+        /// Moves the dynamic side(s) out along the shortest way and drops the velocity into the other collider;
+        /// the shapes of the colliders that moved along are brought up to date for the contact pass.
+        /// </summary>
         static void PushApart(Entry[] entries, int i, int j)
         {
             float separation = Shape2D.Separation(entries[i].shape, entries[j].shape, out Vector2 normal);
@@ -186,7 +182,14 @@ namespace UnityEngine
             float into = Vector2.Dot(v, n);
             if (into < 0f) rb.velocity = v - n * into;
             for (int k = 0; k < entries.Length; k++)
-                if (ReferenceEquals(entries[k].body, rb)) entries[k].shape = entries[k].collider.WorldShape();
+                if (IsUnder(entries[k].collider.transform, rb.transform)) entries[k].shape = entries[k].collider.WorldShape();
+        }
+
+        static bool IsUnder(Transform t, Transform root)
+        {
+            for (; t != null; t = t.parent)
+                if (t == root) return true;
+            return false;
         }
 
         /// <summary>
@@ -202,7 +205,7 @@ namespace UnityEngine
         static void Send(Collider2D self, Collider2D other, bool trigger, string phase)
         {
             string method = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
-            object arg = trigger ? other : new Collision2D(other, self);
+            object arg = trigger ? other : new Collision2D(other);
             GameObject go = self.gameObject;
             Rigidbody2D rb = self.attachedRigidbody;
             if (go != null) go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
@@ -242,7 +245,7 @@ namespace UnityEngine
         }
 
         static bool Queryable(Collider2D c, int layerMask) =>
-            c != null && (layerMask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger);
+            c != null && (layerMask & (1 << c.gameObject.layer)) != 0;
 
         /// <summary>The nearest hit of a ray (radius 0) or a swept circle; a miss has a null collider.</summary>
         static RaycastHit2D Cast(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask)

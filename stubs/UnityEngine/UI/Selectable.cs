@@ -48,7 +48,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>The nearest interactable selectable in that world direction, scored as the engine's automatic navigation does.</summary>
-        public Selectable FindSelectable(Vector3 dir)
+        private Selectable FindSelectable(Vector3 dir)
         {
             Vector3 origin = transform.position;
             float bestScore = float.NegativeInfinity;
