@@ -94,6 +94,14 @@ public class LaserBeam : MonoBehaviour
                 lineRenderer.SetPosition(0, rayInstantiatePos.position);
                 lineRenderer.SetPosition(1, hit.point);
 
+                // A player in the beam takes laserDamage; the invincibility after a hit spaces
+                // the hits out.
+                PlayerHealth playerHealth = hit.collider.GetComponentInParent<PlayerHealth>();
+                if (playerHealth)
+                {
+                    playerHealth.PlayerWasHit(laserDamage);
+                }
+
                 // On a hit the glow is stretched to four times the hit distance.
                 hit = LaserCollidingGlow(hit);
 

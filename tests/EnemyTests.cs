@@ -430,7 +430,7 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void LaserBeamDrawsToWhatItTouchesForItsDuration()
+    public void LaserBeamDrawsToWhatItTouchesAndHurtsItForItsDuration()
     {
         PlayerController groom = TestWorld.StartRun();
         GameObject go = new GameObject("Laser");
@@ -445,17 +445,24 @@ public class EnemyTests : GameTest
         laser.laserGlow.SetParent(go.transform, false);
         laser.hitLayer = LayerMask.GetMask("Player", "ProjectileWall");
         laser.rayDuration = 1f;
+        laser.laserDamage = 2;
         laser.laserHitEmitter = TestEnemies.Fx("LaserHit").gameObject;
         laser.laserMeltEmitter = TestEnemies.Fx("LaserMelt").gameObject;
         go.SetActive(true);
 
         laser.FireLaser();
         Assert.True(go.GetComponent<Animator>().GetBool("startLaser"));
+        float health = groom.GetComponent<PlayerHealth>().GetHealth();
         laser.SendMessage("ActivateLaser");
-        Run(0.5f);
+        EngineLoop.Frame(Step);
         Assert.True(line.enabled);
         Assert.Equal(groom.transform.position.x + 0.5f, line.GetPosition(1).x, 2);
         Assert.True(laser.laserGlow.gameObject.activeSelf);
+
+        // Hurt, the player is invincible for a while and the beam passes on to the wall.
+        Run(0.5f);
+        Assert.Equal(health - 2f, groom.GetComponent<PlayerHealth>().GetHealth());
+        Assert.True(line.GetPosition(1).x < groom.transform.position.x);
 
         Run(0.6f);
         Assert.False(laser.laserOn);
