@@ -87,33 +87,30 @@ public class BossTests : GameTest
         Shoot(groom, new Vector2(6, 9).normalized, 0.9f);
         Run(1f);
         Assert.True(queen.health < queen.startHealth);
-        Assert.True(face.GetTrigger("Hurt") && limbs.GetTrigger("Hurt"));
-        face.SendMessage("HurtFinished");
-        limbs.SendMessage("RecoveredFromHurt");
+        Assert.False(Get<bool>(face.GetComponent<PQFace>(), "hurt") || Get<bool>(limbs.GetComponent<PQLimbs>(), "hurt"));
 
-        // At 12.5 s she picks the groom and a second later raises her rod; the attack state fires.
-        Run(7f);
+        // At 12.5 s she picks the groom and a second later raises her rod: she fires while its
+        // attack state plays, and stops in its recovery state.
+        for (int i = 0; i < 900 && !InState(rod, "Attack"); i++)
+        {
+            EngineLoop.Frame(Step);
+        }
         Assert.Same(groom.transform, queen.target);
-        Assert.True(rod.GetTrigger("Attack"));
-        rod.ResetTrigger("Attack");
-        PQRodAttackStateMachine attack = ScriptableObject.CreateInstance<PQRodAttackStateMachine>();
-        attack.OnStateEnter(rod, default, 0);
-        Run(1.5f);
+        Run(1.4f);
         Assert.True(Fired.Count("QueenShot") > 0);
-        attack.OnStateExit(rod, default, 0);
-        Run(1.1f);
+        Run(0.2f);
+        Assert.True(InState(rod, "Recovery"));
         int fired = Fired.Count("QueenShot");
-        Run(1f);
+        Run(0.7f);
         Assert.Equal(fired, Fired.Count("QueenShot"));
 
         // Recovered, she walks to one of her spots, turns to face him there and raises the rod again.
-        ScriptableObject.CreateInstance<PQRodRecoveryStateMachine>().OnStateExit(rod, default, 0);
         Run(1.5f);
         Assert.True(limbs.GetBool("isMoving"));
         Run(5f);
         Assert.Contains(Get<Vector3[]>(queen, "movementPositions"), spot => Vector2.Distance(spot, queen.transform.position) < 0.3f);
         Assert.True(face.GetTrigger(queen.transform.position.x > 0 ? "Left" : "Right"));
-        Assert.True(rod.GetTrigger("Attack"));
+        Assert.False(InState(rod, "Idle"));
 
         Hit(queen, queen.health);
         Assert.True(rod.GetTrigger("DeadLeft") || rod.GetTrigger("DeadRight"));
@@ -131,34 +128,30 @@ public class BossTests : GameTest
         Animator scepter = Part<AKScepter>(king);
 
         // After his intro he walks his line until he stands over the groom, and points the scepter.
-        for (int i = 0; i < 1500 && !scepter.GetTrigger("Attack"); i++)
+        for (int i = 0; i < 1500 && !InState(scepter, "Attack"); i++)
         {
             EngineLoop.Frame(Step);
         }
         Assert.Equal(7.5f, king.transform.position.y, 1);
         Assert.InRange(king.transform.position.x - groom.transform.position.x, 1.65f - 0.55f, 1.65f + 0.55f);
-        scepter.ResetTrigger("Attack");
-        AKScepterAttackStateMachine attack = ScriptableObject.CreateInstance<AKScepterAttackStateMachine>();
-        attack.OnStateEnter(scepter, default, 0);
         Run(0.5f);
         Assert.True(Fired.Count("KingBeam") >= 3);
         Assert.Equal(0, Fired.Count("KingOrb"));
-        attack.OnStateExit(scepter, default, 0);
         Run(0.2f);
+        Assert.True(InState(scepter, "Recovery"));
         int beams = Fired.Count("KingBeam");
         Run(0.5f);
         Assert.Equal(beams, Fired.Count("KingBeam"));
-        ScriptableObject.CreateInstance<AKScepterRecoveryStateMachine>().OnStateExit(scepter, default, 0);
-        Assert.Null(king.target);
 
-        // Still over the groom he points again; below 90% a volley brings an orb along.
+        // Recovered and still over the groom he points again; below 90% a volley brings an orb along.
         Hit(king, king.startHealth * 0.15f);
-        Run(0.1f);
-        Assert.True(scepter.GetTrigger("Attack"));
-        attack.OnStateEnter(scepter, default, 0);
-        Run(0.3f);
-        attack.OnStateExit(scepter, default, 0);
+        for (int i = 0; i < 600 && !InState(scepter, "Attack"); i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Run(0.6f);
         Assert.Equal(1, Fired.Count("KingOrb"));
+        Assert.False(Get<bool>(king.GetComponentInChildren<AKFace>(), "hurt"));
 
         // Half his health: the players are held, the bars come, and a copy with his health appears.
         Hit(king, king.health - king.startHealth / 2);

@@ -254,19 +254,21 @@ public class EnemyTests : GameTest
         Enemy enemy = TestEnemies.Spawn(prefab, 0f, -8f);
 
         Run(0.9f);
-        Assert.False(enemy.animator.GetTrigger("Explode"));
+        Assert.False(InState(enemy.animator, "Explode"));
         Assert.True((enemy.transform.position - new Vector3(0f, -8f, 0f)).magnitude > 1f);
-        Run(0.75f);
-        Assert.True(enemy.animator.GetTrigger("Explode"));
+        for (int i = 0; i < 45 && !InState(enemy.animator, "Explode"); i++)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Assert.True(InState(enemy.animator, "Explode"));
         Assert.Equal(100f, enemy.knockbackPowerResistance);
         Vector3 center = enemy.transform.position;
         Run(0.3f);
         Vector3 shake = enemy.transform.position - center;
         Assert.True(shake.magnitude < 0.3f && Mathf.Abs(shake.x - shake.y) < 0.001f);
 
-        enemy.SendMessage("Explode");
-        enemy.SendMessage("CleanupAfterExplode");
-        Run(0.3f);
+        // The clip's events burst it at 0.7 s and put it away at its end.
+        Run(0.7f);
         Transform[] ring = PoolManager.Pools["Projectile"].GetPrefabPool(shot.transform).spawned.ToArray();
         Assert.Equal(new[] { 0, 45, 90, 135, 180, 225, 270, 315 }, ring.Select(Heading).OrderBy(a => a));
         Assert.All(ring, seed => Assert.True((seed.position - center).magnitude > 1.5f));
@@ -284,9 +286,9 @@ public class EnemyTests : GameTest
         Enemy enemy = TestEnemies.Spawn(prefab, 3f, 3f);
 
         Run(0.4f);
-        Assert.False(enemy.animator.GetTrigger("Explode"));
+        Assert.False(InState(enemy.animator, "Explode"));
         Run(0.3f);
-        Assert.True(enemy.animator.GetTrigger("Explode"));
+        Assert.True(InState(enemy.animator, "Explode"));
     }
 
     [Fact]
@@ -438,7 +440,9 @@ public class EnemyTests : GameTest
         go.transform.position = new Vector3(5f, 0f, 0f);
         go.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
         LineRenderer line = go.AddComponent<LineRenderer>();
-        go.AddComponent<Animator>();
+        Animator animator = go.AddComponent<Animator>();
+        animator.AddState("Idle", 0f, "!startLaser");
+        animator.AddState("Charge", 0.2f, "startLaser").AddEvent(0.2f, "ActivateLaser");
         LaserBeam laser = go.AddComponent<LaserBeam>();
         laser.rayInstantiatePos = go.transform;
         laser.laserGlow = new GameObject("Glow").transform;
@@ -450,12 +454,13 @@ public class EnemyTests : GameTest
         laser.laserMeltEmitter = TestEnemies.Fx("LaserMelt").gameObject;
         go.SetActive(true);
 
+        float health = groom.GetComponent<PlayerHealth>().GetHealth(), start = Time.time;
         laser.FireLaser();
-        Assert.True(go.GetComponent<Animator>().GetBool("startLaser"));
-        float health = groom.GetComponent<PlayerHealth>().GetHealth();
-        laser.SendMessage("ActivateLaser");
-        EngineLoop.Frame(Step);
-        Assert.True(line.enabled);
+        for (int i = 0; i < 15 && !line.enabled; i++) // the charge clip's end (0.2 s) switches the beam on
+        {
+            EngineLoop.Frame(Step);
+        }
+        Assert.True(line.enabled && Time.time - start > 0.19f);
         Assert.Equal(groom.transform.position.x + 0.5f, line.GetPosition(1).x, 2);
         Assert.True(laser.laserGlow.gameObject.activeSelf);
 
@@ -587,6 +592,9 @@ public class EnemyTests : GameTest
         MoveAwayThenExplode grape = TestEnemies.Add<MoveAwayThenExplode>(prefab);
         Set(grape, "projectile", shot);
         Set(grape, "timeToMoveFor", 0.5f);
+        Animator animator = prefab.GetComponent<Animator>();
+        animator.AddState("Idle", 0f);
+        animator.AddState("Explode", 0.8f, "Explode").AddEvent(0.4f, "IncreaseFlashSpeed").AddEvent(0.7f, "Explode").AddEvent(0.8f, "CleanupAfterExplode");
         return grape;
     }
 

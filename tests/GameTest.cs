@@ -26,6 +26,10 @@ public abstract class GameTest : IDisposable
     protected static Player P1 => ReInput.players.GetPlayer(0);
     protected static Player P2 => ReInput.players.GetPlayer(1);
 
+    /// Whether the animator plays that state of its controller.
+    protected static bool InState(Animator animator, string state) =>
+        animator.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer." + state);
+
     /// Sets a field as the inspector does.
     protected static void Set(object target, string field, object value) => GameAssets.Set(target, field, value);
 

@@ -35,11 +35,11 @@ public class PerkShopTests : GameTest
 
     static string Prompt => Part(Object.FindObjectOfType<PerkMenu>(), "Prompt").GetComponent<Text>().text;
 
-    /// <summary>Picks the card (through the UI) and ends its flip as the clip's event would.</summary>
+    /// <summary>Picks the card (through the UI) and lets its flip clip play out.</summary>
     static void Flip(CardButton card)
     {
         Choose(card.GetComponent<Button>());
-        card.FlipAnimationFinished();
+        Run(0.6f);
     }
     #endregion
 
@@ -61,7 +61,7 @@ public class PerkShopTests : GameTest
         Flip(first);
         Assert.Equal(first.perk.perkName, Prompt);
         Press(P1, "UISubmit");
-        first.UnflipAnimationFinished();
+        Run(0.6f);
         Assert.Equal("NOW, WHICH CARD'S POWER DO YOU WANT TO AWAKEN?", Prompt);
         Assert.Single(PerkContainer.Instance.collectedPerkList);
 
@@ -290,8 +290,7 @@ public class PerkShopTests : GameTest
         Flip(card);
         Assert.Equal(card.perk.perkName, Prompt);
         Press(P1, "UISubmit");
-        card.UnflipAnimationFinished();
-        Run(0.6f);
+        Run(1.2f);
         Assert.Null(Object.FindObjectOfType<PerkMenu>());
         Assert.Empty(PerkContainer.Instance.collectedPerkList);
         Assert.False(PlayerInputManager.Instance.hintInProgress);

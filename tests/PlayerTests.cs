@@ -530,12 +530,11 @@ public class PlayerTests : GameTest
         Assert.False(groom.controlsEnabled);
         Assert.Null(groom.GetComponentInChildren<SortOrderByYPosition>());
         Assert.False(groom.GetComponent<BoxCollider2D>().enabled);
-        Assert.True(groom.GetComponent<Animator>().GetTrigger("Death"));
         Assert.Equal("Groom (down)", Get<Image>(GUIContainer.Instance.PortraitGUI, "leftPortrait").sprite.name);
         Assert.Equal(0f, GameCoordinator.Instance.savedPlayer1Health);
         Assert.NotNull(Object.FindObjectOfType<DeathMenu>());
 
-        groom.SendMessage("RemoveSelf");
+        Run(0.5f); // the death clip puts the body away
         Assert.False(groom.gameObject.activeSelf);
     }
     #endregion
@@ -547,9 +546,8 @@ public class PlayerTests : GameTest
         PlayerController groom = Begin("Groom", "Bride");
         PlayerController bride = GameCoordinator.Instance.player2;
         EnemyShotAt(bride.transform.position, 7f);
-        Run(0.1f);
-        bride.SendMessage("RemoveSelf");
-        Run(0.1f);
+        Run(0.6f);
+        Assert.False(bride.gameObject.activeSelf);
         Assert.Null(Object.FindObjectOfType<DeathMenu>());
 
         groom.transform.position = new Vector3(-4, 2, 0);
@@ -569,8 +567,7 @@ public class PlayerTests : GameTest
         PlayerController groom = Begin("Groom", "Bride");
         PlayerController bride = GameCoordinator.Instance.player2;
         EnemyShotAt(bride.transform.position, 7f);
-        Run(0.1f);
-        bride.SendMessage("RemoveSelf");
+        Run(0.6f);
 
         GameObject exit = new GameObject("Exit");
         exit.SetActive(false);

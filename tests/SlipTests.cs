@@ -88,8 +88,7 @@ public class SlipTests : GameTest
         PerkMenu menu = Object.FindObjectOfType<PerkMenu>();
         CardButton card = menu.GetComponentsInChildren<CardButton>().First(c => c.perk == plain);
         card.GetComponent<Button>().onClick.Invoke();
-        card.FlipAnimationFinished(); // the end of the flip clip the click starts
-        Run(0.6f);
+        Run(1.1f); // the flip clip the click starts, then the other cards go
         Assert.Contains(plain, PerkContainer.Instance.collectedPerkList);
         Assert.Equal(plain.perkName, Get<Text>(menu, "perkNameText").text);
 
@@ -132,7 +131,8 @@ public class SlipTests : GameTest
         Run(0.1f);
 
         health.PlayerWasHit(8); // 6 health, so the blow leaves -2
-        player.SendMessage("RemoveSelf"); // the end of the death clip
+        Run(0.6f); // the death clip puts the body away
+        Assert.False(player.gameObject.activeSelf);
         player.gameObject.SetActive(true); // the partner's revive
         player.Respawn(Vector3.zero);
         Run(0.1f);

@@ -79,7 +79,9 @@ public static class TestBosses
     {
         GameObject go = Part(room, "PineappleQueen", new Vector3(0, 4));
         PineappleQueen queen = Body<PineappleQueen>(go, 60f);
-        Set(queen, "spriteRenderers", Parts(go, typeof(PQFace), typeof(PQRod), typeof(PQLimbs), typeof(PQBody)));
+        SpriteRenderer[] parts = Parts(go, typeof(PQFace), typeof(PQRod), typeof(PQLimbs), typeof(PQBody));
+        Set(queen, "spriteRenderers", parts);
+        Clips(parts, 1.5f, 1f, ScriptableObject.CreateInstance<PQRodAttackStateMachine>(), ScriptableObject.CreateInstance<PQRodRecoveryStateMachine>());
         Set(queen, "movementPositions", new[] { new Vector3(8, -4), new Vector3(-12, -4) });
         Set(queen, "rodPosition", Part(go.transform, "RodTip", new Vector3(2.5f, 0)).transform);
         Set(queen, "normalProjectilePrefab", Shot<EnemyProjectile>("QueenShot"));
@@ -103,7 +105,9 @@ public static class TestBosses
     static AppleKing King(GameObject go, KingProjectile beam, EnemyProjectile orb, EnemyProjectile darkOrb)
     {
         AppleKing king = Body<AppleKing>(go, 100f);
-        Set(king, "spriteRenderers", Parts(go, typeof(AKFace), typeof(AKScepter), typeof(AKLimbs), typeof(AKBody)));
+        SpriteRenderer[] parts = Parts(go, typeof(AKFace), typeof(AKScepter), typeof(AKLimbs), typeof(AKBody));
+        Set(king, "spriteRenderers", parts);
+        Clips(parts, 0.6f, 0.7f, ScriptableObject.CreateInstance<AKScepterAttackStateMachine>(), ScriptableObject.CreateInstance<AKScepterRecoveryStateMachine>());
         Set(king, "rodPosition", Part(go.transform, "ScepterTip", new Vector3(0, -2.5f)).transform);
         Set(king, "expandingBeamProjectile", beam);
         Set(king, "orbProjectile", orb);
@@ -214,6 +218,24 @@ public static class TestBosses
             part.AddComponent(scripts[i]);
         }
         return renderers;
+    }
+
+    /// <summary>
+    /// The controllers of the face, rod and limbs (Parts' first three): the face's and limbs' hurt
+    /// clips end in their events; the rod's Attack trigger plays the attack state, then the recovery
+    /// state, then idle.
+    /// </summary>
+    static void Clips(SpriteRenderer[] parts, float attack, float recovery, StateMachineBehaviour onAttack, StateMachineBehaviour onRecovery)
+    {
+        Animator face = parts[0].GetComponent<Animator>(), rod = parts[1].GetComponent<Animator>(), limbs = parts[2].GetComponent<Animator>();
+        foreach (Animator animator in new[] { face, rod, limbs })
+        {
+            animator.AddState("Idle", 0f);
+        }
+        face.AddState("Hurt", 0.3f, "Hurt", "Idle").AddEvent(0.3f, "HurtFinished");
+        limbs.AddState("Hurt", 0.3f, "Hurt", "Idle").AddEvent(0.3f, "RecoveredFromHurt");
+        rod.AddState("Attack", attack, "Attack", "Recovery").AddBehaviour(onAttack);
+        rod.AddState("Recovery", recovery, null, "Idle").AddBehaviour(onRecovery);
     }
 
     /// <summary>A plain enemy (sprite, no drops) on the Enemy layer.</summary>

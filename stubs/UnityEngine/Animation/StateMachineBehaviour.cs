@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.StateMachineBehaviour: state callbacks; nothing calls them by itself (tests call them where a state would start or end).
+// Stand-in for UnityEngine.StateMachineBehaviour: callbacks on an animator state, called by the Animator as it enters and leaves the state.
 namespace UnityEngine
 {
     public abstract class StateMachineBehaviour : ScriptableObject

@@ -48,7 +48,7 @@ namespace UnityEngine
 
         // One frame: Destroy calls made between frames (as if at the end of the previous one), Start,
         // fixed steps on scaled time (FixedUpdate + physics), Update, Invoke timers, coroutines,
-        // LateUpdate, then the Destroy queue and a pending scene load.
+        // animators, LateUpdate, then the Destroy queue and a pending scene load.
         public static void Frame(float deltaTime)
         {
             if (InFrame)
@@ -79,6 +79,7 @@ namespace UnityEngine
                 RunPhase(Msg.Update);
                 RunInvokes();
                 Coroutine.ResumeAll();
+                Animator.UpdateAll();
                 RunPhase(Msg.LateUpdate);
                 EndOfFrame();
             }
