@@ -204,19 +204,20 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void ExtraBarrelFiresTwoBulletsAndHomingMissileAMissile()
+    public void ExtraBarrelFiresTwoBulletsFromTheFrontAndHomingMissileAMissileThatTurnsOntoAnEnemy()
     {
         PlayerController groom = Begin();
         TestWorld.AddBonus(MatchTwo.MatchTwoType.ExtraBarrel, 0f);
         TestWorld.AddBonus(MatchTwo.MatchTwoType.HomingMissile, 1f);
-        Enemy enemy = TestWorld.SpawnEnemy(groom.transform.position + new Vector3(4, 0, 0), 100f);
-        AimMouseAt(enemy.transform.position);
+        Enemy enemy = TestWorld.SpawnEnemy(groom.transform.position + new Vector3(4, 2, 0), 100f);
+        AimMouseAt(groom.transform.position + new Vector3(4, 0, 0));
         P1.Press("Fire");
         Run(Step);
         Assert.Equal(2, Shots("Pistol").Count);
+        Assert.All(Shots("Pistol"), s => Assert.True(s.transform.position.x > groom.transform.position.x));
         Assert.Single(Object.FindObjectsOfType<EnemySeekingMissile>());
         Run(0.5f);
-        Assert.Equal(88f, enemy.health);
+        Assert.Equal(90f, enemy.health);
     }
 
     [Fact]
@@ -304,6 +305,7 @@ public class PlayerTests : GameTest
         PlayerSuper super = groom.GetComponent<PlayerSuper>();
         FillBar(groom);
         Assert.True(super.superIsReady);
+        Assert.Equal(new Color(0.5f, 0.8f, 1f), groom.GetComponent<SpriteRenderer>().sharedMaterial.color);
         P1.Press("Super");
         Run(0.5f);
         Assert.True(super.superInProgress);
@@ -396,13 +398,15 @@ public class PlayerTests : GameTest
         Assert.NotNull(Named<Transform>("MineExplosion(Clone)"));
     }
 
-    [Fact]
-    public void WithTwoMinesAndRemoteDetonationAbilityAtTheLimitSetsThemOff()
+    [Theory]
+    [InlineData("Groom", 80f)]
+    [InlineData("Bride", 76f)] // two blasts after four shots of her turrets
+    public void WithTwoMinesAndRemoteDetonationAbilityAtTheLimitSetsThemOff(string character, float healthLeft)
     {
-        PlayerController groom = Begin();
+        PlayerController player = Begin(character);
         TestWorld.AddBonus(MatchTwo.MatchTwoType.TwoMines, 0f);
         TestWorld.AddPerk(Perk.PerkType.RemoteDetonation, 1f);
-        Enemy enemy = TestWorld.SpawnEnemy(groom.transform.position + new Vector3(1.5f, -1f, 0), 100f);
+        Enemy enemy = TestWorld.SpawnEnemy(player.transform.position + new Vector3(1.5f, -1f, 0), 100f);
         P1.Press("Ability");
         Run(0.05f);
         P1.Press("Ability");
@@ -411,7 +415,7 @@ public class PlayerTests : GameTest
         P1.Press("Ability");
         Run(0.05f);
         Assert.Empty(Object.FindObjectsOfType<PlayerItem>());
-        Assert.Equal(80f, enemy.health);
+        Assert.Equal(healthLeft, enemy.health);
     }
 
     [Fact]
