@@ -423,17 +423,10 @@ public class FrontEndTests : GameTest
     #endregion
 
     #region First play and tutorials
-    static void OpeningFade()
-    {
-        GameObject go = new GameObject("OpeningFade");
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<FadeOutOpening>();
-    }
-
     [Fact]
     public void FirstPlayShowsStartThenControlsThenPauseOnlyOnce()
     {
-        PlayerController groom = TestWorld.StartRun(floor: OpeningFade);
+        PlayerController groom = TestWorld.StartRun(firstPlay: true);
         Run(1.9f);
         Assert.Null(Object.FindObjectOfType<StartOverlay>());
         Run(0.2f);
@@ -452,7 +445,7 @@ public class FrontEndTests : GameTest
         Assert.True(groom.controlsEnabled);
 
         EngineLoop.Reset();
-        TestWorld.StartRun(floor: OpeningFade);
+        TestWorld.StartRun(firstPlay: true);
         Run(2.5f);
         Assert.Null(Object.FindObjectOfType<StartOverlay>());
         Assert.Null(Object.FindObjectOfType<FadeOutOpening>());
