@@ -109,13 +109,13 @@ public class FrontEndTests : GameTest
     }
 
     [Fact]
-    public void BootWipesAnEarlyVersionsSaveButLoadsACurrentOne()
+    public void BootWipesAnEarlyVersionsSaveBeforeTheMainMenuButLoadsACurrentOne()
     {
         ES3.Save("VersionNumber", "0.9");
         ES3.Save("HasBeatenGame", true);
         Application.version = "1.0";
-        TestWorld.Build();
-        Assert.False(GameCoordinator.Instance.hasBeatenGame);
+        StartAtMainMenu();
+        Assert.False(ES3.Load<bool>("HasBeatenGame"));
 
         EngineLoop.Reset();
         ES3.Save("HasBeatenGame", true);

@@ -11,6 +11,16 @@ namespace yaSingleton
 
         internal void InitializeOnce() => Initialize();
 
+        /// <summary>Makes this asset its type's Instance, if none is made yet.</summary>
+        internal abstract void MakeInstance();
+
+        /// <summary>Makes every singleton asset registered with Resources, as the library does before the first scene loads.</summary>
+        internal static void MakeAll()
+        {
+            foreach (BaseSingleton asset in Resources.LoadAll<BaseSingleton>(""))
+                asset.MakeInstance();
+        }
+
         protected Coroutine StartCoroutine(IEnumerator routine) => SingletonUpdater.Runner.StartCoroutine(routine);
 
         protected void StopCoroutine(Coroutine routine) => SingletonUpdater.Runner.StopCoroutine(routine);

@@ -1,4 +1,4 @@
-// Stand-in for the yaSingleton library: a ScriptableObject singleton made on first use and initialized once.
+// Stand-in for the yaSingleton library: a ScriptableObject singleton made before the first scene load or on first use, initialized once.
 using UnityEngine;
 
 namespace yaSingleton
@@ -26,5 +26,7 @@ namespace yaSingleton
                 return instance;
             }
         }
+
+        internal override void MakeInstance() => _ = Instance;
     }
 }

@@ -45,6 +45,9 @@ namespace UnityEngine.SceneManagement
             s_Loading = true;
             try
             {
+                // The engine runs the singleton library's start-up hook before the first scene loads.
+                if (loadedSceneName.Length == 0)
+                    yaSingleton.BaseSingleton.MakeAll();
                 foreach (GameObject go in EngineLoop.GameObjects.ToArray())
                     if (!go.IsDestroyed && go.transform.parent == null && !go.DontDestroy && !go.IsAssetRoot)
                         EngineLoop.DestroyNow(go);
