@@ -130,6 +130,20 @@ public class FrontEndTests : GameTest
         Assert.Equal(2, coordinator.furthestFloorReached);
         Assert.Equal("1.1", ES3.Load<string>("VersionNumber"));
     }
+
+    [Fact]
+    public void EachLaunchDealsThePerkCardsInAnotherOrder()
+    {
+        string Deal()
+        {
+            EngineLoop.Reset();
+            TestWorld.StartRun(returning: true);
+            MenuPresenter.Instance.OpenPerkMenu();
+            Run(0.1f);
+            return string.Join(",", Object.FindObjectOfType<PerkMenu>().GetComponentsInChildren<CardButton>().Select(card => card.perk.name));
+        }
+        Assert.NotEqual(Deal(), Deal());
+    }
     #endregion
 
     #region Main menu

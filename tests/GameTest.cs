@@ -1,5 +1,6 @@
-// Shared test base: a fresh engine, a save folder of the test's own, frames of a fixed length, the
-// players' controllers, the inspector's view of fields and the game's damage call.
+// Shared test base: a fresh engine, a save folder of the test's own, a fixed random sequence, frames
+// of a fixed length, the players' controllers, the inspector's view of fields and the game's damage
+// call.
 using System;
 using System.IO;
 using Rewired;
@@ -17,6 +18,7 @@ public abstract class GameTest : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         EngineLoop.Reset();
+        UnityEngine.Random.InitState(12345);
         EngineLoop.RethrowExceptions = true;
     }
 

@@ -1,15 +1,16 @@
-// Stand-in for UnityEngine.Random: a seeded generator (the same sequence after every EngineLoop.Reset).
+// Stand-in for UnityEngine.Random: a generator seeded from the clock at start and after every EngineLoop.Reset, as each launch is.
 namespace UnityEngine
 {
     public static class Random
     {
-        const int DefaultSeed = 12345;
-        static System.Random rng = new System.Random(DefaultSeed);
+        static System.Random rng = new System.Random(ClockSeed);
 
-        static Random() { EngineLoop.Resetting += () => Seed(DefaultSeed); }
+        static Random() { EngineLoop.Resetting += () => InitState(ClockSeed); }
 
-        /// <summary>Stand-in extra: restarts the sequence from the given seed.</summary>
-        internal static void Seed(int seed) { rng = new System.Random(seed); }
+        static int ClockSeed => (int)System.DateTime.UtcNow.Ticks;
+
+        /// <summary>Restarts the sequence from the given seed.</summary>
+        public static void InitState(int seed) { rng = new System.Random(seed); }
 
         /// <summary>A float in [0, 1], both ends included.</summary>
         static float Value() => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
