@@ -109,13 +109,13 @@ public class FrontEndTests : GameTest
     }
 
     [Fact]
-    public void BootWipesAnEarlyVersionsSaveButLoadsACurrentOne()
+    public void BootWipesAnEarlyVersionsSaveBeforeTheMainMenuButLoadsACurrentOne()
     {
         ES3.Save("VersionNumber", "0.9");
         ES3.Save("HasBeatenGame", true);
         Application.version = "1.0";
-        TestWorld.Build();
-        Assert.False(GameCoordinator.Instance.hasBeatenGame);
+        StartAtMainMenu();
+        Assert.False(ES3.Load<bool>("HasBeatenGame"));
 
         EngineLoop.Reset();
         ES3.Save("HasBeatenGame", true);
@@ -129,6 +129,20 @@ public class FrontEndTests : GameTest
         Assert.True(coordinator.hasShownPowerOverlay);
         Assert.Equal(2, coordinator.furthestFloorReached);
         Assert.Equal("1.1", ES3.Load<string>("VersionNumber"));
+    }
+
+    [Fact]
+    public void EachLaunchDealsThePerkCardsInAnotherOrder()
+    {
+        string Deal()
+        {
+            EngineLoop.Reset();
+            TestWorld.StartRun(returning: true);
+            MenuPresenter.Instance.OpenPerkMenu();
+            Run(0.1f);
+            return string.Join(",", Object.FindObjectOfType<PerkMenu>().GetComponentsInChildren<CardButton>().Select(card => card.perk.name));
+        }
+        Assert.NotEqual(Deal(), Deal());
     }
     #endregion
 
@@ -423,17 +437,10 @@ public class FrontEndTests : GameTest
     #endregion
 
     #region First play and tutorials
-    static void OpeningFade()
-    {
-        GameObject go = new GameObject("OpeningFade");
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<FadeOutOpening>();
-    }
-
     [Fact]
     public void FirstPlayShowsStartThenControlsThenPauseOnlyOnce()
     {
-        PlayerController groom = TestWorld.StartRun(floor: OpeningFade);
+        PlayerController groom = TestWorld.StartRun(firstPlay: true);
         Run(1.9f);
         Assert.Null(Object.FindObjectOfType<StartOverlay>());
         Run(0.2f);
@@ -452,7 +459,7 @@ public class FrontEndTests : GameTest
         Assert.True(groom.controlsEnabled);
 
         EngineLoop.Reset();
-        TestWorld.StartRun(floor: OpeningFade);
+        TestWorld.StartRun(firstPlay: true);
         Run(2.5f);
         Assert.Null(Object.FindObjectOfType<StartOverlay>());
         Assert.Null(Object.FindObjectOfType<FadeOutOpening>());
