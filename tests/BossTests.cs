@@ -48,10 +48,7 @@ public class BossTests : GameTest
 
         // She moves, then fires her gun at him.
         int shots = Fired.Count("PeachShot");
-        for (int i = 0; i < 600 && Fired.Count("PeachShot") == shots; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => Fired.Count("PeachShot") > shots, 10f);
         Transform shot = Fired.Last;
         Assert.True(Vector2.Angle(shot.right, groom.transform.position - shot.position) < 10f);
         Assert.True(Vector2.Distance(peach.transform.position, new Vector2(0, 3)) > 1f);
@@ -91,10 +88,7 @@ public class BossTests : GameTest
 
         // At 12.5 s she picks the groom and a second later raises her rod: she fires while its
         // attack state plays, and stops in its recovery state.
-        for (int i = 0; i < 900 && !InState(rod, "Attack"); i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => InState(rod, "Attack"), 15f);
         Assert.Same(groom.transform, queen.target);
         Run(1.4f);
         Assert.True(Fired.Count("QueenShot") > 0);
@@ -128,10 +122,7 @@ public class BossTests : GameTest
         Animator scepter = Part<AKScepter>(king);
 
         // After his intro he walks his line until he stands over the groom, and points the scepter.
-        for (int i = 0; i < 1500 && !InState(scepter, "Attack"); i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => InState(scepter, "Attack"), 25f);
         Assert.Equal(7.5f, king.transform.position.y, 1);
         Assert.InRange(king.transform.position.x - groom.transform.position.x, 1.65f - 0.55f, 1.65f + 0.55f);
         Run(0.5f);
@@ -145,10 +136,7 @@ public class BossTests : GameTest
 
         // Recovered and still over the groom he points again; below 90% a volley brings an orb along.
         Hit(king, king.startHealth * 0.15f);
-        for (int i = 0; i < 600 && !InState(scepter, "Attack"); i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => InState(scepter, "Attack"), 10f);
         Run(0.6f);
         Assert.Equal(1, Fired.Count("KingOrb"));
         Assert.False(Get<bool>(king.GetComponentInChildren<AKFace>(), "hurt"));
@@ -157,10 +145,7 @@ public class BossTests : GameTest
         Hit(king, king.health - king.startHealth / 2);
         Assert.False(groom.controlsEnabled);
         Assert.True(PlayerInputManager.Instance.cutsceneInProgress);
-        for (int i = 0; i < 600 && !king.duplicate; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => king.duplicate, 10f);
         AppleKing copy = king.duplicate;
         Assert.True(PoolManager.Pools["Enemy"].IsSpawned(copy.transform));
         Assert.Same(king, copy.duplicate);
@@ -270,10 +255,7 @@ public class BossTests : GameTest
         Assert.Equal(Color.red, peach.spriteRenderer.color);
         Run(0.1f);
         Assert.Equal(Color.white, peach.spriteRenderer.color);
-        for (int i = 0; i < 600 && path.maxSpeed <= peach.movementSpeed; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => path.maxSpeed > peach.movementSpeed, 10f);
         Assert.Equal(peach.movementSpeed + 5f, path.maxSpeed);
     }
 

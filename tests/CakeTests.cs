@@ -52,11 +52,7 @@ public class CakeTests : GameTest
     static Fruit Bite(Fruit prefab)
     {
         Fruit fruit = TestEnemies.Spawn(prefab, 6f, -1f);
-        for (int i = 0; i < 120 && !fruit.hasDied; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
-        Assert.True(fruit.hasDied);
+        RunUntil(() => fruit.hasDied, 2f);
         return fruit;
     }
 }

@@ -22,10 +22,7 @@ public class EnemyTests : GameTest
 
         Input.mousePosition = Camera.main.WorldToScreenPoint(enemy.transform.position);
         P1.SetButton("Fire", true);
-        for (int i = 0; i < 180 && !enemy.hasDied; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => enemy.hasDied);
         P1.SetButton("Fire", false);
         Run(0.2f);
 
@@ -195,10 +192,7 @@ public class EnemyTests : GameTest
         Assert.Equal(0.5f, avoid.priority);
 
         PlayerHealth health = groom.GetComponent<PlayerHealth>();
-        for (int i = 0; i < 600 && health.currentHealth == 6f; i++)
-        {
-            EngineLoop.Frame(Step);
-        }
+        RunUntil(() => health.currentHealth != 6f, 10f);
         Assert.Equal(5f, health.currentHealth);
     }
 
@@ -256,11 +250,7 @@ public class EnemyTests : GameTest
         Run(0.9f);
         Assert.False(InState(enemy.animator, "Explode"));
         Assert.True((enemy.transform.position - new Vector3(0f, -8f, 0f)).magnitude > 1f);
-        for (int i = 0; i < 45 && !InState(enemy.animator, "Explode"); i++)
-        {
-            EngineLoop.Frame(Step);
-        }
-        Assert.True(InState(enemy.animator, "Explode"));
+        RunUntil(() => InState(enemy.animator, "Explode"), 0.75f);
         Assert.Equal(100f, enemy.knockbackPowerResistance);
         Vector3 center = enemy.transform.position;
         Run(0.3f);
@@ -456,11 +446,8 @@ public class EnemyTests : GameTest
 
         float health = groom.GetComponent<PlayerHealth>().GetHealth(), start = Time.time;
         laser.FireLaser();
-        for (int i = 0; i < 15 && !line.enabled; i++) // the charge clip's end (0.2 s) switches the beam on
-        {
-            EngineLoop.Frame(Step);
-        }
-        Assert.True(line.enabled && Time.time - start > 0.19f);
+        RunUntil(() => line.enabled, 0.25f); // the charge clip's end (0.2 s) switches the beam on
+        Assert.True(Time.time - start > 0.19f);
         Assert.Equal(groom.transform.position.x + 0.5f, line.GetPosition(1).x, 2);
         Assert.True(laser.laserGlow.gameObject.activeSelf);
 

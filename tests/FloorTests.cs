@@ -466,14 +466,5 @@ public class FloorTests : GameTest
         Assert.Equal(x, player.transform.position.x, 3);
         Assert.Equal(y, player.transform.position.y, 3);
     }
-
-    static void RunUntil(Func<bool> done, float seconds = 3f)
-    {
-        for (float time = 0; time < seconds && !done(); time += Step)
-        {
-            EngineLoop.Frame(Step);
-        }
-        Assert.True(done());
-    }
     #endregion
 }

@@ -28,6 +28,16 @@ public abstract class GameTest : IDisposable
     protected static Player P1 => ReInput.players.GetPlayer(0);
     protected static Player P2 => ReInput.players.GetPlayer(1);
 
+    /// Runs frames until done holds, for that many seconds at most, and asserts that it does.
+    protected static void RunUntil(Func<bool> done, float seconds = 3f)
+    {
+        for (float time = 0; time < seconds && !done(); time += Step)
+        {
+            EngineLoop.Frame(Step);
+        }
+        Assert.True(done());
+    }
+
     /// Whether the animator plays that state of its controller.
     protected static bool InState(Animator animator, string state) =>
         animator.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer." + state);
