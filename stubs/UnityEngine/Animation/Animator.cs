@@ -79,12 +79,6 @@ namespace UnityEngine
             return GetBool(name);
         }
 
-        /// <summary>Stand-in extra: makes stateName the current state; a name without a layer gets "Base Layer.".</summary>
-        public void Play(string stateName)
-        {
-            m_StateHash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName);
-        }
-
         /// <summary>Stand-in extra: declares a parameter of the controller, as the asset would (no-op when it exists).</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type)
         {
@@ -134,8 +128,9 @@ namespace UnityEngine
                 string condition = m_States[i].condition;
                 if (condition == null)
                     continue;
-                bool trigger = ParameterType(condition) == AnimatorControllerParameterType.Trigger;
-                bool met = condition.StartsWith("!") ? !GetBool(condition.Substring(1)) : GetBool(condition);
+                string name = condition.TrimStart('!');
+                bool trigger = m_Parameters.Exists(p => p.name == name && p.type == AnimatorControllerParameterType.Trigger);
+                bool met = name == condition ? GetBool(name) : !GetBool(name);
                 if (!met || (!trigger && i == m_Current))
                     continue;
                 if (trigger)
@@ -166,13 +161,6 @@ namespace UnityEngine
                     return;
                 Enter(m_States.FindIndex(s => s.name == state.next));
             }
-        }
-
-        private AnimatorControllerParameterType ParameterType(string condition)
-        {
-            string name = condition.TrimStart('!');
-            AnimatorControllerParameter parameter = m_Parameters.Find(p => p.name == name);
-            return parameter != null ? parameter.type : AnimatorControllerParameterType.Bool;
         }
 
         // OnStateExit on the state left, then OnStateEnter on the one entered.
