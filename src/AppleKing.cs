@@ -1158,11 +1158,12 @@ public class AppleKing : EnemyBoss
 
 	/// <summary>
 	/// Killing either half also kills its twin, because each holds the other in duplicate.
-	/// duplicate is only assigned when StartDuplicating runs.
+	/// duplicate is only assigned when StartDuplicating runs, so a king killed before then dies
+	/// alone.
 	/// </summary>
 	protected override bool CheckForDeath(int playerId, Vector2 knockbackDirection, float knockbackPower, bool shouldUseDeathFX)
 	{
-		if (health <= Mathf.Epsilon)
+		if (health <= Mathf.Epsilon && duplicate)
 		{
 			duplicate.health = health;
 			duplicate.Death(playerId, knockbackDirection, knockbackPower, shouldUseDeathFX);

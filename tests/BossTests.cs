@@ -168,6 +168,17 @@ public class BossTests : GameTest
     }
 
     [Fact]
+    public void TheKingKilledBeforeHeSplitsDiesAloneIntoAnOpenExit()
+    {
+        AppleKing king = TestBosses.Fight(TestBosses.King);
+        Run(1f);
+        Hit(king, king.health);
+        Assert.True(king.hasDied);
+        Run(8.2f);
+        Assert.True(TestBosses.Exit.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TheCakeEscalatesAsItsHealthFallsAndItsDeathWhitesOutIntoTheLastWordsTheSaveAndTheCredits()
     {
         InfestedCake cake = TestBosses.Fight(TestBosses.Cake, 3);
