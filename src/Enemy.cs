@@ -290,8 +290,9 @@ public class Enemy : MovingObject
     #endregion
     protected virtual void Hit(Vector3 hitPosition, Quaternion rotation, Vector2 knockbackDirection, float knockbackPower, float knockbackDuration)
     {
-        // A new hit cancels the earlier stun timer so the stun lasts from this hit.
-        if (removeStunCoroutine != null)
+        // A new stunning hit cancels the earlier stun timer so the stun lasts from this hit; a hit
+        // that does not stun leaves the timer running.
+        if (removeStunCoroutine != null && canBeStunned && knockbackDuration > Mathf.Epsilon)
         {
             StopCoroutine(removeStunCoroutine);
         }

@@ -94,6 +94,19 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
+    public void AStunnedEnemyHitAgainWithoutStunStillComesOutOfItsStun()
+    {
+        TestWorld.StartRun();
+        Enemy enemy = TestEnemies.Spawn(TestEnemies.Enemy<Enemy>("Guest", 5f), 5f, 3f);
+
+        enemy.ReceiveDirectDamage(1f, enemy.transform.position, Quaternion.identity, new Vector2(1f, 0f), 10f, 0.5f, true, 0);
+        Hit(enemy, 1f);
+        Run(0.6f);
+        Assert.False(enemy.isStunned);
+        Assert.Equal(0f, enemy.GetComponent<Rigidbody2D>().drag);
+    }
+
+    [Fact]
     public void OnlyTheKillingPlayerScoresOnceAndAnAnimatorlessEnemyGoesBackToItsPool()
     {
         TestWorld.StartRun("Groom", "Bride");
