@@ -235,6 +235,8 @@ public class Enemy : MovingObject
         isStunned = false;
         shouldDropXp = true;
         hasSetDeathColor = false;
+        shouldDoDeathKnockback = false;
+        flashPlayable = true;
         slowPercentage = 0f;
         if (spriteRenderer)
         {

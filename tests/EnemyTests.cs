@@ -107,6 +107,24 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
+    public void AnAnimatorlessEnemyBackFromItsPoolStandsStillAndFlashesWhenHit()
+    {
+        TestWorld.StartRun();
+        Enemy prefab = TestEnemies.Enemy<Enemy>("Guest", 1f);
+        Object.Destroy(prefab.GetComponent<Animator>());
+        Run(Step);
+        Enemy enemy = TestEnemies.Spawn(prefab, 5f, 3f);
+        enemy.ReceiveDirectDamage(1f, enemy.transform.position, Quaternion.identity, new Vector2(1f, 0f), 3f, 0f, true, 0);
+        Assert.False(PoolManager.Pools["Enemy"].IsSpawned(enemy.transform));
+
+        Assert.Same(enemy, TestEnemies.Spawn(prefab, 5f, 3f));
+        Run(0.1f);
+        Assert.Equal(new Vector3(5f, 3f, 0f), enemy.transform.position);
+        Hit(enemy, 0.5f);
+        Assert.Same(enemy.tempMaterial, enemy.spriteRenderer.sharedMaterial);
+    }
+
+    [Fact]
     public void OnlyTheKillingPlayerScoresOnceAndAnAnimatorlessEnemyGoesBackToItsPool()
     {
         TestWorld.StartRun("Groom", "Bride");
