@@ -198,11 +198,11 @@ public class MoveAwayThenExplode : EnemyBehavior
 
             yield return new WaitForSeconds(timeToMoveFor);
 
-            StartCoroutine(PerformNextAction());
-
-            // Counted down after the wait, so with 3 the enemy makes three moves and the fourth
-            // step explodes.
+            // Counted down after the wait and before the next step starts, so with 3 the enemy
+            // makes three moves and the fourth step explodes.
             numberOfTimesToMoveBeforeExploding--;
+
+            StartCoroutine(PerformNextAction());
 
             DecrementCoroutineCount();
         }

@@ -298,6 +298,21 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
+    public void MoveAwayThenExplodeMakesItsThreeMovesThenBursts()
+    {
+        TestWorld.StartRun();
+        Enemy prefab = TestEnemies.Enemy<Enemy>("Grape");
+        prefab.movementSpeed = 2f;
+        Exploder(prefab, TestEnemies.Shot<EnemyProjectile>("Seed"));
+        Enemy enemy = TestEnemies.Spawn(prefab, 0f, -8f);
+
+        Run(1.4f);
+        Assert.False(InState(enemy.animator, "Explode"));
+        Run(0.2f);
+        Assert.True(InState(enemy.animator, "Explode"));
+    }
+
+    [Fact]
     public void MoveAwayThenExplodeBurstsEarlyWhenItCannotMove()
     {
         TestWorld.StartRun();
