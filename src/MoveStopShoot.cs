@@ -420,7 +420,7 @@ public class MoveStopShoot : EnemyBehavior
                         bulletRotation *= Quaternion.Euler(new Vector3(0f, 0f, Random.Range(-scatterAngle, scatterAngle)));
                     }
 
-                    if (muzzleFlash)
+                    if (muzzleFlash && weapons.Length > 0)
                     {
                         // The muzzle flash uses weapons[j], so it only applies to enemies that
                         // have weapons.

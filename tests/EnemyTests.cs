@@ -253,6 +253,22 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
+    public void MoveStopShootWithAMuzzleFlashButNoWeaponsFiresAndFiresAgain()
+    {
+        TestWorld.StartRun();
+        EnemyProjectile shot = TestEnemies.Shot<EnemyProjectile>("Pea");
+        shot.gameObject.AddComponent<Fired>().kind = "Pea";
+        Enemy prefab = TestEnemies.Enemy<Enemy>("Shooter");
+        MoveStopShoot shooter = Shooter(prefab, shot);
+        Set(shooter, "muzzleFlash", TestEnemies.Fx("Flash"));
+        Set(shooter, "timeToWaitAfterFiring", 0.2f);
+        TestEnemies.Spawn(prefab, 5f, 3f);
+
+        Run(3.2f);
+        Assert.Equal(2, Fired.Count("Pea"));
+    }
+
+    [Fact]
     public void MoveStopShootBehindAWallMovesAgainWithoutFiring()
     {
         PlayerController groom = TestWorld.StartRun();
