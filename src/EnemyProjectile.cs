@@ -25,7 +25,7 @@ public class EnemyProjectile : Projectile
                     PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, transform.position,
                         shouldRotateWallHit
                             ? Quaternion.Euler(0f, 0f,
-                                Vector2.Angle(transform.right, travelDirection))
+                                Vector2.SignedAngle(transform.right, travelDirection))
                             : Quaternion.identity);
                 }
                 else

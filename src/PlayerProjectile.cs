@@ -161,7 +161,7 @@ public class PlayerProjectile : Projectile
 						// comes from travelDirection instead.
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point,
-								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point, shouldRotateEnemyHit ? transform.rotation : Quaternion.identity);
 					}
@@ -181,7 +181,7 @@ public class PlayerProjectile : Projectile
 					{
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point,
-								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point, shouldRotateEnemyHit ? transform.rotation : Quaternion.identity);
 					}
@@ -234,7 +234,7 @@ public class PlayerProjectile : Projectile
 					{
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point,
-								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point, shouldRotateEnemyHit ? transform.rotation : Quaternion.identity);
 					}
@@ -252,7 +252,7 @@ public class PlayerProjectile : Projectile
 					{
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point,
-								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+								shouldRotateEnemyHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(enemyHitFX.transform, point, shouldRotateEnemyHit ? transform.rotation : Quaternion.identity);
 					}
@@ -355,7 +355,7 @@ public class PlayerProjectile : Projectile
 			{
 				if (transform.rotation == Quaternion.identity)
 					PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, this.transform.position,
-						shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+						shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 				else
 					PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, this.transform.position, shouldRotateWallHit ? transform.rotation : Quaternion.identity);
 			}

@@ -204,7 +204,7 @@ public class Projectile : MonoBehaviour
                     {
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, hit.point,
-								shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, ray.direction)) : Quaternion.identity);
+								shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, ray.direction)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, hit.point, shouldRotateWallHit ? transform.rotation : Quaternion.identity);
 					} 
@@ -214,7 +214,7 @@ public class Projectile : MonoBehaviour
 					{
 						if (transform.rotation == Quaternion.identity)
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, hit.point,
-								shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, ray.direction)) : Quaternion.identity);
+								shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, ray.direction)) : Quaternion.identity);
 						else
 							PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, hit.point, shouldRotateWallHit ? transform.rotation : Quaternion.identity);
 					}
@@ -250,7 +250,7 @@ public class Projectile : MonoBehaviour
 			{
 				if (transform.rotation == Quaternion.identity)
 					PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, this.transform.position,
-						shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.Angle(transform.right, travelDirection)) : Quaternion.identity);
+						shouldRotateWallHit ? Quaternion.Euler(0f, 0f, Vector2.SignedAngle(transform.right, travelDirection)) : Quaternion.identity);
 				else
 					PathologicalGames.PoolManager.Pools["Extra"].Spawn(wallHitFX.transform, this.transform.position, shouldRotateWallHit ? transform.rotation : Quaternion.identity);
 			}
