@@ -123,12 +123,12 @@ public class LaserBeam : MonoBehaviour
                 }
 
                 lineRenderer.SetPosition(0, rayInstantiatePos.position);
-                LaserNotCollidingGlow();
                 // A miss draws a beam of twice laserSize, not raySize, rounded to two decimals.
                 Vector2 endPos = new Vector2(
                     (float)System.Math.Round(lineRenderer.GetPosition(0).x + laserDir.normalized.x * laserSize * 2, 2),
                     (float)System.Math.Round(lineRenderer.GetPosition(0).y + laserDir.normalized.y * laserSize * 2, 2));
                 lineRenderer.SetPosition(1, endPos);
+                LaserNotCollidingGlow();
             }
         }
         else // ShouldNotMove
