@@ -129,10 +129,11 @@ public class PeachBehavior : EnemyBehavior
                 else
                 {
                     // The red flash starts only on the frame the stage first becomes 2, so it is
-                    // not restarted every frame while health stays low.
+                    // not restarted every frame while health stays low. It runs on the Peach, so
+                    // the StopAllCoroutines of a sighting below does not end it.
                     if (enrageStage != 2)
                     {
-                        StartCoroutine(GetComponent<Peach>().StartFlashingRed());
+                        enemy.StartCoroutine(GetComponent<Peach>().StartFlashingRed());
                     }
 
                     enrageStage = 2;
