@@ -35,6 +35,11 @@ public class Table : MonoBehaviour
     private IEnumerator SpawnEnemy(Transform enemy, float timeUntilSpawn)
     {
         yield return new WaitForSeconds(timeUntilSpawn);
+        // A table destroyed during the delay lets nothing out either.
+        if (isDestroyed)
+        {
+            yield break;
+        }
         Vector3 spawnPosition = transform.position;
         // Enemies always appear 1.5 units below the table; SpawnDirection is not used here.
         Vector2 directionModifier = new Vector2(0, 0);
