@@ -335,9 +335,9 @@ public class ShootAtTarget : MonoBehaviour
 
         for (int i = 0; i < shotsToFireThisRound; i++)
         {
-            // The target is checked again before every shot because it can die mid-burst; skipped
-            // shots still wait out the spacing.
-            if (projectile && target && !PlayerInputManager.Instance.cutsceneInProgress)
+            // The target is checked again before every shot because it can die mid-burst (a
+            // despawned one is inactive, not null); skipped shots still wait out the spacing.
+            if (projectile && target && target.gameObject.activeInHierarchy && !PlayerInputManager.Instance.cutsceneInProgress)
             {
                 // Aim is taken from the turret's own position, not the spawn point, so all spawn
                 // points fire parallel.
