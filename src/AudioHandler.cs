@@ -22,8 +22,9 @@ public class AudioHandler : MonoBehaviour
     AudioSource musicAudioSource;
 
     /// <summary>
-    /// The track to loop after the intro, and the intro most recently started; PlayMusic compares
-    /// against startClip so it doesn't restart an intro already in place.
+    /// The track to loop after the intro, and the intro most recently started (null once music
+    /// without one takes over); PlayMusic compares against startClip so it doesn't restart an
+    /// intro already in place.
     /// </summary>
     AudioClip loopClip;
     AudioClip startClip;
@@ -119,9 +120,11 @@ public class AudioHandler : MonoBehaviour
             musicAudioSource.outputAudioMixerGroup = audioMixer.FindMatchingGroups("Music")[0];
         }
 
-        //Stop a fade back coroutine, if there is one.
+        //Stop a fade back coroutine, if there is one, and put back the volume it was lowering.
         if (fadeCoroutine != null) {
             StopCoroutine(fadeCoroutine);
+            fadeCoroutine = null;
+            musicAudioSource.volume = volume;
         }
 
         //If there is a start music
@@ -144,14 +147,18 @@ public class AudioHandler : MonoBehaviour
             }
         }
         else {
-            // Switches to loopMusic unless it is already the clip or the intro is still in place,
-            // so repeated calls with the same loop keep playing without a restart.
+            // Switches to loopMusic unless it is already the clip and playing or the intro is still
+            // in place, so repeated calls with the same loop keep playing without a restart, and a
+            // loop that was faded out and stopped starts again.
             if (musicAudioSource.clip != startClip || musicAudioSource.clip == null) {
-                if (musicAudioSource.clip != loopMusic) {
+                if (musicAudioSource.clip != loopMusic || !musicAudioSource.isPlaying) {
                     if (musicAudioSource.isPlaying) {
                         musicAudioSource.Stop();
                     }
                     loopClip = loopMusic;
+                    // Music without an intro leaves none in place, so a later request with an
+                    // intro plays it again.
+                    startClip = startMusic;
                     musicAudioSource.volume = volume;
                     musicAudioSource.clip = loopMusic;
                     musicAudioSource.loop = true;
@@ -172,6 +179,11 @@ public class AudioHandler : MonoBehaviour
         // loop.
         StopAllCoroutines();
 
+        // Before any music has played there is no music source and nothing to fade.
+        if (!musicAudioSource) {
+            return;
+        }
+
         fadeCoroutine = StartCoroutine(FadeOutMusic(musicFadeDuration));
     }
 
@@ -189,6 +201,7 @@ public class AudioHandler : MonoBehaviour
         // Restores the starting volume once the source has stopped, so the fade leaves no lasting
         // change to the source.
         musicAudioSource.volume = startVolume;
+        fadeCoroutine = null;
     }
 
     IEnumerator WaitForStartMusicEnd() {

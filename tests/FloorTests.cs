@@ -274,6 +274,26 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void MusicTheFloorOnePreBossRoomFadedPlaysAgainWhenTheNextRoomAsksForTheSameTrack()
+    {
+        Play(() => Floor(preBoss: LitRoom()));
+        RoomNavigator navigator = GameCoordinator.Instance.roomNavigator;
+        navigator.GoToNextRoom(Dir.Right);
+        RoomSpawnCoordinator preBoss = GameCoordinator.Instance.activeRoom;
+        AudioSource music = AudioHandler.Instance.GetComponent<AudioSource>();
+        Run(1.2f);
+        Assert.False(music.isPlaying);
+
+        RoomSpawnCoordinator boss = navigator.rooms[navigator.currentRoom.x, navigator.currentRoom.y + 1];
+        Set(boss, "startMusic", Get<AudioClip>(preBoss, "startMusic"));
+        Set(boss, "loopingMusic", Get<AudioClip>(preBoss, "loopingMusic"));
+        navigator.GoToNextRoom(Dir.Top);
+        Run(0.2f);
+        Assert.True(music.isPlaying);
+        Assert.Same(Get<AudioClip>(preBoss, "loopingMusic"), music.clip);
+    }
+
+    [Fact]
     public void OnceEveryPlayerTouchesTheFloorExitTheNextFloorLoadsWithTheirHealthAndPower()
     {
         PlayerController groom = Play(() => Floor(), "Bride");
