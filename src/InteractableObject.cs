@@ -69,11 +69,12 @@ public class InteractableObject : MonoBehaviour
                 else
                 {
                     Sprite controllerKeySprite = keyboardKeySprite;
+                    bool spriteChanged = interactSpriteRenderer.sprite != controllerKeySprite;
                     interactSpriteRenderer.sprite = controllerKeySprite;
-                    if (controllerKeySprite)
+                    if (controllerKeySprite && spriteChanged)
                     {
                         // Turning the prompt off and on in one frame runs its OnDisable and
-                        // OnEnable handlers again.
+                        // OnEnable handlers again, once for each change of sprite.
                         interactPrompt.SetActive(false);
                         interactPrompt.SetActive(true);
                     }

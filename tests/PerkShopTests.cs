@@ -238,6 +238,18 @@ public class PerkShopTests : GameTest
     }
     
     [Fact]
+    public void TheKeepersPromptPlaysOnForAPlayerAimingWithTheStickWhoStaysInRange()
+    {
+        Animator prompt = Part(RunWithShop(10), "Prompt").AddComponent<Animator>();
+        prompt.AddState("Rise", 0.2f, null, "Bob");
+        prompt.AddState("Bob", 1f, null, "Bob");
+        GameCoordinator.Instance.player1.setLookDirectionByMousePosition = false;
+        WalkToKeeper();
+        Run(0.5f);
+        Assert.True(InState(prompt, "Bob"));
+    }
+
+    [Fact]
     public void UpgradeCostsMoreEachTimeAndAwakensACardUntilCrystalsRunShortOrAllAreOwned()
     {
         RunWithShop(120);
