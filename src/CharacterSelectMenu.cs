@@ -174,6 +174,11 @@ public class CharacterSelectMenu : GameMenu {
 
             player1Name = kGroomString;
 
+            // Player 2 may have joined and locked the groom first.
+            if (player2Selected && player1Name == player2Name) {
+                player1Portrait.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+            }
+
             AudioHandler.Instance.PlayClipAtLocation(playerJoinClip, player1Portrait.transform.position, playerJoinVolume, 1f);
         } else if (player.id == 1) {
             player2Joined = true;

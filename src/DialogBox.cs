@@ -69,14 +69,15 @@ public class DialogBox : GameMenu
 
     public void FinishText()
     {
+        // This also stops the dots when typing had already completed, so their handle is cleared
+        // to start them again below.
         StopAllCoroutines();
+        continueCoroutine = null;
 
         // The raw string length is at least the number of rendered characters, so every character
         // becomes visible.
         dialogueText.maxVisibleCharacters = dialogueText.text.Length;
         finishedShowingText = true;
-        // The null check stops a second dots coroutine from starting when FinishText is called
-        // after typing has already completed.
         if (shouldShowContinue && continueCoroutine == null) {
             continueCoroutine = StartCoroutine(ShowContinue());
         }
