@@ -101,6 +101,11 @@ public class PlayerHealth : MonoBehaviour
         gameObject.layer = LayerMask.NameToLayer("PlayerInvincible");
 
         invincibleFlashCoroutine = StartCoroutine(InvincibilityCooldown(cooldown));
+        // A blink loop from the window just ended may still be waiting; two would blink out of step.
+        if (flashCoroutine != null)
+        {
+            StopCoroutine(flashCoroutine);
+        }
         flashCoroutine = StartCoroutine(Flash());
     }
 

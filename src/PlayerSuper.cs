@@ -229,8 +229,8 @@ public abstract class PlayerSuper : MonoBehaviour
 
     public void UpdateForCurrentFloor(int playerId)
     {
-        // On later floors the saved countdown is restored, and a bar that was already full comes
-        // back ready.
+        // On later floors the saved countdown is restored and shown, and a bar that was already
+        // full comes back ready.
         if (Singleton<GameCoordinator>.Instance.currentFloor > 0)
         {
             if (playerId == 0)
@@ -252,6 +252,10 @@ public abstract class PlayerSuper : MonoBehaviour
                 blueFlashCoroutine = StartCoroutine(LightBlueFlash());
 
                 UpdateSuperGUI(1f);
+            }
+            else
+            {
+                UpdateSuperGUI(Mathf.Min((1f - superCountdown / defaultSuperDamageRequirement) * 0.97f, 0.97f));
             }
         }
     }
@@ -307,9 +311,11 @@ public abstract class PlayerSuper : MonoBehaviour
     
     private IEnumerator HideFX(float timeToWaitUntilHide)
     {
+        // The FX object just spawned is kept before the wait, as a newer spawn replaces the
+        // reference.
+        GameObject fx = fxGameObject;
         yield return new WaitForSeconds(timeToWaitUntilHide);
-        // Only the most recent FX object is destroyed; a newer spawn replaces the reference first.
-        Destroy(fxGameObject);
+        Destroy(fx);
     }
 
     private IEnumerator ResetSuperAfterTime(float time)

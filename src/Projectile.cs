@@ -124,6 +124,11 @@ public class Projectile : MonoBehaviour
 	{
 		speed = initialSpeed;
 		StopAllCoroutines();
+		// A shot despawned while raised by SetLayerAbovePlayer goes back to the player layer, as
+		// its stopped coroutine would have set it.
+		SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
+		if (spriteRenderer && spriteRenderer.sortingLayerName == "AbovePlayer")
+			spriteRenderer.sortingLayerName = "Player";
 	}
 
 
