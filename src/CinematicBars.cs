@@ -2,8 +2,8 @@
  * Animates four screen-edge letterbox bars. PresentBarsForDuration records each bar's current size
  * and a size change, Update grows the bars linearly over changeTime, and after duration seconds
  * ResetToZero shrinks them back to zero over the same time. The top and bottom bars change height
- * (sizeDelta.y), while the left and right bars change width (sizeDelta.x). PresentBarsForDuration
- * sets inProgress, and DonePresenting clears it once the shrink has had time to finish.
+ * (sizeDelta.y), while the left and right bars change width (sizeDelta.x). DonePresenting clears
+ * inProgress once the shrink has had time to finish.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ public class CinematicBars : MonoBehaviour
     private Image rightBar;
 
     /// <summary>
-    /// Set by PresentBarsForDuration, cleared by DonePresenting once the bars have shrunk back.
+    /// Cleared by DonePresenting once the bars have shrunk back.
     /// </summary>
     [HideInInspector]
     public bool inProgress = false;
@@ -60,7 +60,6 @@ public class CinematicBars : MonoBehaviour
         changeSizeTime = changeTime;
         currentChangeSizeTime = 0f;
         shouldChangeSize = true;
-        inProgress = true;
 
         StartCoroutine(ResetToZero(duration));
     }

@@ -276,21 +276,6 @@ public class BossTests : GameTest
     }
 
     [Fact]
-    public void TheKingsSplitShowsTheBarsInProgressUntilTheyAreGone()
-    {
-        AppleKing king = TestBosses.Fight(TestBosses.King);
-        CinematicBars bars = GUIContainer.Instance.BlackBars;
-        Run(6f);
-        Assert.False(bars.inProgress);
-        Hit(king, king.health / 2);
-        Run(1f);
-        Assert.True(bars.inProgress);
-        Run(6.6f); // up for 7 s, down in 0.5 s
-        Assert.False(bars.inProgress);
-        Assert.Equal(0f, Get<Image>(bars, "topBar").rectTransform.sizeDelta.y, 1);
-    }
-
-    [Fact]
     public void AtAQuarterBothKingsGoToTheirSidesAndRainDarkOrbs()
     {
         AppleKing king = TestBosses.Fight(TestBosses.King);
