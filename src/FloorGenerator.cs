@@ -230,7 +230,7 @@ public class FloorGenerator : MonoBehaviour
                     // the occupancy check.
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
                     currentIndex.x--;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
                     // If the target cell is already on the path, the walk has looped back on
                     // itself, so the whole floor is rebuilt rather than overwriting that room.
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
@@ -245,7 +245,7 @@ public class FloorGenerator : MonoBehaviour
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                     currentIndex.x++;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
@@ -258,7 +258,7 @@ public class FloorGenerator : MonoBehaviour
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y--;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
@@ -270,7 +270,7 @@ public class FloorGenerator : MonoBehaviour
                 else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                 {
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y++;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
@@ -440,7 +440,7 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
                             currentIndex.x -= 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
@@ -463,7 +463,7 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                             currentIndex.x += 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
@@ -485,7 +485,7 @@ public class FloorGenerator : MonoBehaviour
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                             
                             currentIndex.y -= 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
@@ -506,7 +506,7 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
                             currentIndex.y += 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");

@@ -51,6 +51,28 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void ARoomMayLeaveStraightOnAndOnlyTheWayBackIsBarred()
+    {
+        // Each room enters from the left or below and leaves to the right or up.
+        RoomSpawnCoordinator[] others = Enumerable.Range(0, 4).Select(i => TestFloor.Room("Room" + i, In, Out)).ToArray();
+        RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
+        RoomSpawnCoordinator preBoss = TestFloor.Room("PreBoss", In, Out);
+        RoomSpawnCoordinator boss = TestFloor.Room("Boss", In, Dir.None);
+
+        var straight = new List<string>();
+        for (int floor = 0; floor < 3; floor++)
+        {
+            RoomNavigator navigator = TestFloor.Floor(start, preBoss, boss, 4, others);
+            Run(Step);
+            List<RoomSpawnCoordinator> path = Path(navigator);
+            straight.AddRange(Enumerable.Range(1, 5).Where(i => path[i].exitHallways == path[i - 1].exitHallways).Select(i => path[i].name));
+        }
+
+        Assert.Contains("PreBoss(Clone)", straight);
+        Assert.Contains(straight, name => name.StartsWith("Room"));
+    }
+
+    [Fact]
     public void ALayoutThatRunsIntoADeadEndStartsOver()
     {
         // A room leaving downwards leads nowhere: no room enters from above. Only the path
