@@ -73,6 +73,22 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void ThePreBossAndTheBossAreEnteredOnTheSideTheRoomBeforeLeadsTo()
+    {
+        // Of each one's two entries only the later one in the order tried faces the room before.
+        RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
+        RoomSpawnCoordinator preBoss = TestFloor.Room("PreBoss", Dir.Right | Dir.Left, Dir.Top);
+        RoomSpawnCoordinator boss = TestFloor.Room("Boss", Dir.Top | Dir.Bottom, Dir.None);
+
+        RoomNavigator navigator = TestFloor.Floor(start, preBoss, boss, 0);
+        Run(Step);
+
+        List<RoomSpawnCoordinator> path = Path(navigator);
+        Assert.Equal(new[] { Dir.Right, Dir.Top, Dir.None }, path.Select(r => r.exitHallways));
+        AssertJoined(path, new[] { start, preBoss, boss }.ToDictionary(r => r.name + "(Clone)"));
+    }
+
+    [Fact]
     public void ALayoutThatRunsIntoADeadEndStartsOver()
     {
         // A room leaving downwards leads nowhere: no room enters from above. Only the path
