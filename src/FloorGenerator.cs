@@ -2,10 +2,11 @@
  * Builds one floor as a single path of rooms on a square grid. The start room sits in the centre
  * cell; then middleRoomCount distinct rooms from otherRooms are added one step at a time, followed
  * by the optional pre-boss room and the boss room. GenerateNextRoom places one room per call and
- * calls itself again. Whenever a placement is impossible, it calls ConstructFloor to throw the
- * whole layout away and begin again. Each cell on the path records in exitDirection the one
- * direction to the next room, and SetUpRoomNavigator walks that chain from the centre,
- * instantiates the rooms and hands the filled grid to the RoomNavigator on the same object.
+ * calls itself again. Whenever a placement is impossible, it marks the floor for a rebuild and
+ * returns, and Start calls ConstructFloor to throw the whole layout away and begin again. Each
+ * cell on the path records in exitDirection the one direction to the next room, and
+ * SetUpRoomNavigator walks that chain from the centre, instantiates the rooms and hands the filled
+ * grid to the RoomNavigator on the same object.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -38,6 +39,7 @@ public class FloorGenerator : MonoBehaviour
     /// </summary>
     private Vector2Int currentIndex;
     private int roomsGenerated;
+    private bool rebuildFloor;
 
     /// <summary>
     /// currentDifficulty is the target for the next middle room, and a room is accepted only if it
@@ -107,6 +109,12 @@ public class FloorGenerator : MonoBehaviour
     private void Start()
     {
         ConstructFloor();
+        // A failed layout only marks the floor for a rebuild and unwinds, so each new attempt
+        // starts here instead of nesting inside the failed one.
+        while (rebuildFloor)
+        {
+            ConstructFloor();
+        }
     }
 #endregion
 
@@ -142,12 +150,13 @@ public class FloorGenerator : MonoBehaviour
         currentDifficulty = 0;
         maxDifficulty = GetMaxDifficulty();
         roomsGenerated = 0;
+        rebuildFloor = false;
         hasReachedMaxDifficulty = false;
         hasReachedMinDifficulty = false;
 
 
-        // Generation runs to completion inside this call, including any retries, which re-enter
-        // ConstructFloor from deeper in the recursion.
+        // Generation runs to completion inside this call, or until a placement fails and marks
+        // the floor for a rebuild, which Start then begins.
         GenerateNextRoom();
     }
 
@@ -218,7 +227,7 @@ public class FloorGenerator : MonoBehaviour
                 {
                     // If no valid path found that way, need to start over
                     Debug.LogWarning("Last middle room generated could not exit to preBossRoom. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 
@@ -236,7 +245,7 @@ public class FloorGenerator : MonoBehaviour
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -249,7 +258,7 @@ public class FloorGenerator : MonoBehaviour
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -262,7 +271,7 @@ public class FloorGenerator : MonoBehaviour
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -275,7 +284,7 @@ public class FloorGenerator : MonoBehaviour
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -310,7 +319,7 @@ public class FloorGenerator : MonoBehaviour
             {
                 // If no valid path found that way, need to start over
                 Debug.LogWarning("Last room generated could not exit to endRoom. Reconstructing.");
-                ConstructFloor();
+                rebuildFloor = true;
                 return;
             }
             
@@ -322,7 +331,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -334,7 +343,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -346,7 +355,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -358,7 +367,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -444,7 +453,7 @@ public class FloorGenerator : MonoBehaviour
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             // A room is marked as used only after its cell proves free; if the
@@ -467,7 +476,7 @@ public class FloorGenerator : MonoBehaviour
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -489,7 +498,7 @@ public class FloorGenerator : MonoBehaviour
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -510,7 +519,7 @@ public class FloorGenerator : MonoBehaviour
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -555,7 +564,7 @@ public class FloorGenerator : MonoBehaviour
             }
 
             Debug.LogWarning("Could not find suitable next room for this path. Reconstructing.");
-            ConstructFloor();
+            rebuildFloor = true;
             return;
         }
         

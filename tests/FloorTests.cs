@@ -121,6 +121,23 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void ThousandsOfFailedLayoutsInARowStartOverOneAfterAnother()
+    {
+        // Nine rooms lead on and seven lead down to nowhere, so one layout in C(16, 9) = 11440 fits.
+        RoomSpawnCoordinator[] others = Enumerable.Range(0, 16).Select(i => TestFloor.Room("Room" + i, In, i < 9 ? Out : Dir.Bottom)).ToArray();
+        RoomNavigator navigator = null;
+
+        string log = Logged(() =>
+        {
+            navigator = TestFloor.Floor(TestFloor.Room("Start", Dir.None, Dir.Right), null, TestFloor.Room("Boss", In, Dir.None), 9, others);
+            Run(Step);
+        });
+
+        Assert.InRange(log.Split("Reconstructing").Length, 5000, int.MaxValue);
+        Assert.Equal(11, Path(navigator).Count);
+    }
+
+    [Fact]
     public void TooFewRoomsForTheMiddleOfTheFloorIsRefused()
     {
         RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
