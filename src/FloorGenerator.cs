@@ -69,16 +69,19 @@ public class FloorGenerator : MonoBehaviour
 
     private void Awake()
     {
-        // Each failed check logs an error and returns before any template room is hidden.
+        // Each failed check logs an error, switches the generator off so Start builds no floor,
+        // and returns before any template room is hidden.
         if (!startRoom)
         {
             Debug.LogError("No startRoom selected for FloorGenerator.");
+            enabled = false;
             return;
         }
 
         if (!bossRoom)
         {
             Debug.LogError("No endRoom selected for FloorGenerator.");
+            enabled = false;
             return;
         }
 
