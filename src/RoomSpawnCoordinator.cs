@@ -430,6 +430,10 @@ public class RoomSpawnCoordinator : MonoBehaviour
         queuedCount = new int[numberOfEnemiesToSpawn.Length];
         haveReachedEndOfCurve = false;
         haveReachedNextTimestamp = false;
+        perkMenuShown = false;
+        roomEndBehaviorDone = false;
+        roomEndBehaviorInProgress = false;
+        hasPlayedRoomClearAudio = false;
         StartCoroutine(CommenceTheAttack());
         exitArrows = new List<Transform>();
         // A room with no boss, no enemy prefabs and nothing alive is inactive at once.

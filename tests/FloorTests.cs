@@ -329,6 +329,22 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void ARoomEnabledAgainWhileItsPerkMenuIsDueEndsAgainWithThePerkMenu()
+    {
+        Enemy bug = PerkShopTests.RunWithOneEnemy(250);
+        RoomSpawnCoordinator room = GameCoordinator.Instance.activeRoom;
+        Hit(bug, 100);
+        Run(1f); // the full bar's menu is due 2 s after the room ends
+        room.gameObject.SetActive(false);
+        room.gameObject.SetActive(true);
+
+        RunUntil(() => PoolManager.Pools["Enemy"].Count > 0, 5f);
+        Hit(PoolManager.Pools["Enemy"][0].GetComponent<Enemy>(), 100);
+        Run(2.1f);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PerkMenu>());
+    }
+
+    [Fact]
     public void OnceEveryPlayerTouchesTheFloorExitTheNextFloorLoadsWithTheirHealthAndPower()
     {
         PlayerController groom = Play(() => Floor(), "Bride");
