@@ -1,9 +1,9 @@
 /*
  * Waits until every PlayerController in the scene is touching this open doorway. It then asks the
  * room navigator to switch rooms in this trigger's direction and moves every player to the
- * opposite side of the new room. Touching players are tracked in a list that only changes while
- * the trigger is open. The trigger stays open until the whole group has arrived, and it closes
- * once it has fired, so it fires again only after something sets isOpen back to true.
+ * opposite side of the new room. Touching players are added to a list while the trigger is open
+ * and removed whenever they leave. The trigger stays open until the whole group has arrived, and it
+ * closes once it has fired, so it fires again only after something sets isOpen back to true.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -28,8 +28,8 @@ public class HallwayTrigger : MonoBehaviour
     public HallwayTriggerDirection direction;
 
     /// <summary>
-    /// Players in contact with the trigger. Exits are removed only while it is open, so entries can
-    /// remain after it closes.
+    /// Players in contact with the trigger. Contacts are added only while it is open, and exits are
+    /// removed whether it is open or not, so no one who left counts as touching once it reopens.
     /// </summary>
     private List<PlayerController> playersTouching;
     
@@ -108,7 +108,7 @@ public class HallwayTrigger : MonoBehaviour
     {
         PlayerController otherPlayer = collision.gameObject.GetComponent<PlayerController>();
 
-        if (otherPlayer && isOpen)
+        if (otherPlayer)
         {
             playersTouching.Remove(otherPlayer);
         }

@@ -300,6 +300,36 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void APlayerWhoLeftTheDoorwayWhileALevelUpLockedItNoLongerCountsAsThere()
+    {
+        PlayerController groom = Play(() => Floor(middle: 1), "Bride");
+        RoomSpawnCoordinator start = GameCoordinator.Instance.activeRoom;
+        Run(0.1f); // an empty room ends at once
+        groom.transform.position = new Vector3(14.4f, 1);
+        P1.SetAxis("Move Horizontal", 1);
+        Run(0.5f);
+
+        // A kill fills the bar: the doors lock and the groom walks back before the perk menu.
+        Enemy enemy = TestWorld.SpawnEnemy(new Vector3(0, 5));
+        enemy.experienceValue = 250;
+        Hit(enemy, 100);
+        P1.SetAxis("Move Horizontal", -1);
+        Run(0.3f);
+        P1.SetAxis("Move Horizontal", 0);
+        PerkShopTests.Flip(PerkShopTests.Cards[0]); // reveal one
+        FrontEndTests.Press(P1, "UISubmit", 0.6f);
+        PerkShopTests.Flip(PerkShopTests.Cards[0]); // and awaken it
+        Run(0.6f);
+        FrontEndTests.Press(P1, "Fire", 0.15f);
+        Assert.True(Doorway(start, Dir.Right).isOpen);
+
+        GameCoordinator.Instance.player2.transform.position = new Vector3(14.4f, -1);
+        P2.SetAxis("Move Horizontal", 1);
+        Run(0.5f);
+        Assert.Same(start, GameCoordinator.Instance.activeRoom);
+    }
+
+    [Fact]
     public void TheFloorOnePreBossRoomFadesTheMusicAndLightsUpBeforeItsDoorsOpen()
     {
         Play(() => Floor(preBoss: LitRoom()));

@@ -31,12 +31,12 @@ public class PerkShopTests : GameTest
 
     static bool RightWayOpen => !TestFloor.Wall(GameCoordinator.Instance.activeRoom, Dir.Right).enabled;
 
-    static CardButton[] Cards => Object.FindObjectOfType<PerkMenu>().GetComponentsInChildren<CardButton>();
+    internal static CardButton[] Cards => Object.FindObjectOfType<PerkMenu>().GetComponentsInChildren<CardButton>();
 
     static string Prompt => Part(Object.FindObjectOfType<PerkMenu>(), "Prompt").GetComponent<Text>().text;
 
     /// <summary>Picks the card (through the UI) and lets its flip clip play out.</summary>
-    static void Flip(CardButton card)
+    internal static void Flip(CardButton card)
     {
         Choose(card.GetComponent<Button>());
         Run(0.6f);
