@@ -1,8 +1,8 @@
 /*
  * Plays a door's open animation, and after a delay spawns a pooled enemy from the "Enemy" pool one
  * unit inside the room from the door's wall. The door closes timeForDoorToClose seconds after the
- * latest spawn. Each OpenDoorAndSpawnEnemy call runs its own spawn coroutine, and all of them
- * share one close coroutine that each spawn cancels and restarts.
+ * last pending spawn. Each OpenDoorAndSpawnEnemy call runs its own spawn coroutine, and all of them
+ * share one close coroutine that each spawn cancels and the last pending one restarts.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +72,10 @@ public class Door : MonoBehaviour
         {
             StopCoroutine(closeDoorRoutine);
         }
-        closeDoorRoutine = StartCoroutine(CloseDoor());
+        if (enemySpawningCount == 0)
+        {
+            closeDoorRoutine = StartCoroutine(CloseDoor());
+        }
     }
 
     private IEnumerator CloseDoor()
