@@ -506,6 +506,14 @@ public class RoomSpawnCoordinator : MonoBehaviour
     private void UnlockDoors()
     {
         doorsLocked = false;
+        // The arrows of an earlier unlock go first, so unlocking again after a level-up's lock
+        // adds no second set.
+        foreach (Transform arrow in exitArrows)
+        {
+            if (arrow)
+                Destroy(arrow.gameObject);
+        }
+        exitArrows.Clear();
         foreach (HallwayTrigger hallTrigger in hallwayTriggers)
         {
             // Only hallways in the exitHallways flags open; each gets an arrow offset two units
