@@ -2,10 +2,11 @@
  * Builds one floor as a single path of rooms on a square grid. The start room sits in the centre
  * cell; then middleRoomCount distinct rooms from otherRooms are added one step at a time, followed
  * by the optional pre-boss room and the boss room. GenerateNextRoom places one room per call and
- * calls itself again. Whenever a placement is impossible, it calls ConstructFloor to throw the
- * whole layout away and begin again. Each cell on the path records in exitDirection the one
- * direction to the next room, and SetUpRoomNavigator walks that chain from the centre,
- * instantiates the rooms and hands the filled grid to the RoomNavigator on the same object.
+ * calls itself again. Whenever a placement is impossible, it marks the floor for a rebuild and
+ * returns, and Start calls ConstructFloor to throw the whole layout away and begin again. Each
+ * cell on the path records in exitDirection the one direction to the next room, and
+ * SetUpRoomNavigator walks that chain from the centre, instantiates the rooms and hands the filled
+ * grid to the RoomNavigator on the same object.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -38,6 +39,7 @@ public class FloorGenerator : MonoBehaviour
     /// </summary>
     private Vector2Int currentIndex;
     private int roomsGenerated;
+    private bool rebuildFloor;
 
     /// <summary>
     /// currentDifficulty is the target for the next middle room, and a room is accepted only if it
@@ -67,16 +69,19 @@ public class FloorGenerator : MonoBehaviour
 
     private void Awake()
     {
-        // Each failed check logs an error and returns before any template room is hidden.
+        // Each failed check logs an error, switches the generator off so Start builds no floor,
+        // and returns before any template room is hidden.
         if (!startRoom)
         {
             Debug.LogError("No startRoom selected for FloorGenerator.");
+            enabled = false;
             return;
         }
 
         if (!bossRoom)
         {
             Debug.LogError("No endRoom selected for FloorGenerator.");
+            enabled = false;
             return;
         }
 
@@ -107,6 +112,12 @@ public class FloorGenerator : MonoBehaviour
     private void Start()
     {
         ConstructFloor();
+        // A failed layout only marks the floor for a rebuild and unwinds, so each new attempt
+        // starts here instead of nesting inside the failed one.
+        while (rebuildFloor)
+        {
+            ConstructFloor();
+        }
     }
 #endregion
 
@@ -142,12 +153,13 @@ public class FloorGenerator : MonoBehaviour
         currentDifficulty = 0;
         maxDifficulty = GetMaxDifficulty();
         roomsGenerated = 0;
+        rebuildFloor = false;
         hasReachedMaxDifficulty = false;
         hasReachedMinDifficulty = false;
 
 
-        // Generation runs to completion inside this call, including any retries, which re-enter
-        // ConstructFloor from deeper in the recursion.
+        // Generation runs to completion inside this call, or until a placement fails and marks
+        // the floor for a rebuild, which Start then begins.
         GenerateNextRoom();
     }
 
@@ -218,7 +230,7 @@ public class FloorGenerator : MonoBehaviour
                 {
                     // If no valid path found that way, need to start over
                     Debug.LogWarning("Last middle room generated could not exit to preBossRoom. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 
@@ -230,13 +242,13 @@ public class FloorGenerator : MonoBehaviour
                     // the occupancy check.
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
                     currentIndex.x--;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
                     // If the target cell is already on the path, the walk has looped back on
                     // itself, so the whole floor is rebuilt rather than overwriting that room.
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -245,11 +257,11 @@ public class FloorGenerator : MonoBehaviour
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                     currentIndex.x++;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -258,11 +270,11 @@ public class FloorGenerator : MonoBehaviour
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y--;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -270,12 +282,12 @@ public class FloorGenerator : MonoBehaviour
                 else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                 {
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
-                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
+                    currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y++;
                     if (floorGenerated[currentIndex.x, currentIndex.y] != null)
                     {
                         Debug.LogWarning("preBossRoom tried to overwrite existing room. Reconstructing.");
-                        ConstructFloor();
+                        rebuildFloor = true;
                         return;
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
@@ -310,7 +322,7 @@ public class FloorGenerator : MonoBehaviour
             {
                 // If no valid path found that way, need to start over
                 Debug.LogWarning("Last room generated could not exit to endRoom. Reconstructing.");
-                ConstructFloor();
+                rebuildFloor = true;
                 return;
             }
             
@@ -322,7 +334,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -334,7 +346,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -346,7 +358,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -358,7 +370,7 @@ public class FloorGenerator : MonoBehaviour
                 if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                 {
                     Debug.LogWarning("End room tried to overwrite existing room. Reconstructing.");
-                    ConstructFloor();
+                    rebuildFloor = true;
                     return;
                 }
                 floorGenerated[currentIndex.x,currentIndex.y] = bossRoom;
@@ -440,11 +452,11 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
                             currentIndex.x -= 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             // A room is marked as used only after its cell proves free; if the
@@ -463,11 +475,11 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                             currentIndex.x += 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Right;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Left;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -485,11 +497,11 @@ public class FloorGenerator : MonoBehaviour
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                             
                             currentIndex.y -= 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -506,11 +518,11 @@ public class FloorGenerator : MonoBehaviour
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
                             currentIndex.y += 1;
-                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Top;
+                            currentRoomExits = newRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
                             if (floorGenerated[currentIndex.x,currentIndex.y] != null)
                             {
                                 Debug.LogWarning("Tried to overwrite existing room. Reconstructing.");
-                                ConstructFloor();
+                                rebuildFloor = true;
                                 return;
                             }
                             roomAlreadyGenerated[potentialNextRoom] = true;
@@ -555,7 +567,7 @@ public class FloorGenerator : MonoBehaviour
             }
 
             Debug.LogWarning("Could not find suitable next room for this path. Reconstructing.");
-            ConstructFloor();
+            rebuildFloor = true;
             return;
         }
         

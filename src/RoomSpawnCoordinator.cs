@@ -430,6 +430,10 @@ public class RoomSpawnCoordinator : MonoBehaviour
         queuedCount = new int[numberOfEnemiesToSpawn.Length];
         haveReachedEndOfCurve = false;
         haveReachedNextTimestamp = false;
+        perkMenuShown = false;
+        roomEndBehaviorDone = false;
+        roomEndBehaviorInProgress = false;
+        hasPlayedRoomClearAudio = false;
         StartCoroutine(CommenceTheAttack());
         exitArrows = new List<Transform>();
         // A room with no boss, no enemy prefabs and nothing alive is inactive at once.
@@ -502,6 +506,14 @@ public class RoomSpawnCoordinator : MonoBehaviour
     private void UnlockDoors()
     {
         doorsLocked = false;
+        // The arrows of an earlier unlock go first, so unlocking again after a level-up's lock
+        // adds no second set.
+        foreach (Transform arrow in exitArrows)
+        {
+            if (arrow)
+                Destroy(arrow.gameObject);
+        }
+        exitArrows.Clear();
         foreach (HallwayTrigger hallTrigger in hallwayTriggers)
         {
             // Only hallways in the exitHallways flags open; each gets an arrow offset two units

@@ -51,6 +51,44 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void ARoomMayLeaveStraightOnAndOnlyTheWayBackIsBarred()
+    {
+        // Each room enters from the left or below and leaves to the right or up.
+        RoomSpawnCoordinator[] others = Enumerable.Range(0, 4).Select(i => TestFloor.Room("Room" + i, In, Out)).ToArray();
+        RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
+        RoomSpawnCoordinator preBoss = TestFloor.Room("PreBoss", In, Out);
+        RoomSpawnCoordinator boss = TestFloor.Room("Boss", In, Dir.None);
+
+        var straight = new List<string>();
+        for (int floor = 0; floor < 3; floor++)
+        {
+            RoomNavigator navigator = TestFloor.Floor(start, preBoss, boss, 4, others);
+            Run(Step);
+            List<RoomSpawnCoordinator> path = Path(navigator);
+            straight.AddRange(Enumerable.Range(1, 5).Where(i => path[i].exitHallways == path[i - 1].exitHallways).Select(i => path[i].name));
+        }
+
+        Assert.Contains("PreBoss(Clone)", straight);
+        Assert.Contains(straight, name => name.StartsWith("Room"));
+    }
+
+    [Fact]
+    public void ThePreBossAndTheBossAreEnteredOnTheSideTheRoomBeforeLeadsTo()
+    {
+        // Of each one's two entries only the later one in the order tried faces the room before.
+        RoomSpawnCoordinator start = TestFloor.Room("Start", Dir.None, Dir.Right);
+        RoomSpawnCoordinator preBoss = TestFloor.Room("PreBoss", Dir.Right | Dir.Left, Dir.Top);
+        RoomSpawnCoordinator boss = TestFloor.Room("Boss", Dir.Top | Dir.Bottom, Dir.None);
+
+        RoomNavigator navigator = TestFloor.Floor(start, preBoss, boss, 0);
+        Run(Step);
+
+        List<RoomSpawnCoordinator> path = Path(navigator);
+        Assert.Equal(new[] { Dir.Right, Dir.Top, Dir.None }, path.Select(r => r.exitHallways));
+        AssertJoined(path, new[] { start, preBoss, boss }.ToDictionary(r => r.name + "(Clone)"));
+    }
+
+    [Fact]
     public void ALayoutThatRunsIntoADeadEndStartsOver()
     {
         // A room leaving downwards leads nowhere: no room enters from above. Only the path
@@ -80,6 +118,23 @@ public class FloorTests : GameTest
             Assert.DoesNotContain("DeadEnd(Clone)", path.Select(r => r.name));
             AssertJoined(path, templates);
         }
+    }
+
+    [Fact]
+    public void ThousandsOfFailedLayoutsInARowStartOverOneAfterAnother()
+    {
+        // Nine rooms lead on and seven lead down to nowhere, so one layout in C(16, 9) = 11440 fits.
+        RoomSpawnCoordinator[] others = Enumerable.Range(0, 16).Select(i => TestFloor.Room("Room" + i, In, i < 9 ? Out : Dir.Bottom)).ToArray();
+        RoomNavigator navigator = null;
+
+        string log = Logged(() =>
+        {
+            navigator = TestFloor.Floor(TestFloor.Room("Start", Dir.None, Dir.Right), null, TestFloor.Room("Boss", In, Dir.None), 9, others);
+            Run(Step);
+        });
+
+        Assert.InRange(log.Split("Reconstructing").Length, 5000, int.MaxValue);
+        Assert.Equal(11, Path(navigator).Count);
     }
 
     [Fact]
@@ -245,6 +300,36 @@ public class FloorTests : GameTest
     }
 
     [Fact]
+    public void APlayerWhoLeftTheDoorwayWhileALevelUpLockedItNoLongerCountsAsThere()
+    {
+        PlayerController groom = Play(() => Floor(middle: 1), "Bride");
+        RoomSpawnCoordinator start = GameCoordinator.Instance.activeRoom;
+        Run(0.1f); // an empty room ends at once
+        groom.transform.position = new Vector3(14.4f, 1);
+        P1.SetAxis("Move Horizontal", 1);
+        Run(0.5f);
+
+        // A kill fills the bar: the doors lock and the groom walks back before the perk menu.
+        Enemy enemy = TestWorld.SpawnEnemy(new Vector3(0, 5));
+        enemy.experienceValue = 250;
+        Hit(enemy, 100);
+        P1.SetAxis("Move Horizontal", -1);
+        Run(0.3f);
+        P1.SetAxis("Move Horizontal", 0);
+        PerkShopTests.Flip(PerkShopTests.Cards[0]); // reveal one
+        FrontEndTests.Press(P1, "UISubmit", 0.6f);
+        PerkShopTests.Flip(PerkShopTests.Cards[0]); // and awaken it
+        Run(0.6f);
+        FrontEndTests.Press(P1, "Fire", 0.15f);
+        Assert.True(Doorway(start, Dir.Right).isOpen);
+
+        GameCoordinator.Instance.player2.transform.position = new Vector3(14.4f, -1);
+        P2.SetAxis("Move Horizontal", 1);
+        Run(0.5f);
+        Assert.Same(start, GameCoordinator.Instance.activeRoom);
+    }
+
+    [Fact]
     public void TheFloorOnePreBossRoomFadesTheMusicAndLightsUpBeforeItsDoorsOpen()
     {
         Play(() => Floor(preBoss: LitRoom()));
@@ -291,6 +376,22 @@ public class FloorTests : GameTest
         Run(0.2f);
         Assert.True(music.isPlaying);
         Assert.Same(Get<AudioClip>(preBoss, "loopingMusic"), music.clip);
+    }
+
+    [Fact]
+    public void ARoomEnabledAgainWhileItsPerkMenuIsDueEndsAgainWithThePerkMenu()
+    {
+        Enemy bug = PerkShopTests.RunWithOneEnemy(250);
+        RoomSpawnCoordinator room = GameCoordinator.Instance.activeRoom;
+        Hit(bug, 100);
+        Run(1f); // the full bar's menu is due 2 s after the room ends
+        room.gameObject.SetActive(false);
+        room.gameObject.SetActive(true);
+
+        RunUntil(() => PoolManager.Pools["Enemy"].Count > 0, 5f);
+        Hit(PoolManager.Pools["Enemy"][0].GetComponent<Enemy>(), 100);
+        Run(2.1f);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PerkMenu>());
     }
 
     [Fact]
