@@ -313,33 +313,21 @@ public class EnemyTests : GameTest
         Assert.Equal(0, GUIContainer.Instance.ScoreGUI.leftPointValue);
     }
 
-    [Fact]
-    public void MoveAwayThenExplodeMakesItsThreeMovesThenBursts()
+    /// Free to walk, it makes its three moves and then bursts; unable to move, it bursts early.
+    [Theory]
+    [InlineData(2f, 0f, -8f, 1.4f, 0.2f)]
+    [InlineData(0f, 3f, 3f, 0.4f, 0.3f)]
+    public void MoveAwayThenExplodeBurstsAfterItsMovesOrEarlyWhenItCannotMove(float speed, float x, float y, float calmFor, float burstWithin)
     {
         TestWorld.StartRun();
         Enemy prefab = TestEnemies.Enemy<Enemy>("Grape");
-        prefab.movementSpeed = 2f;
+        prefab.movementSpeed = speed;
         Exploder(prefab, TestEnemies.Shot<EnemyProjectile>("Seed"));
-        Enemy enemy = TestEnemies.Spawn(prefab, 0f, -8f);
+        Enemy enemy = TestEnemies.Spawn(prefab, x, y);
 
-        Run(1.4f);
+        Run(calmFor);
         Assert.False(InState(enemy.animator, "Explode"));
-        Run(0.2f);
-        Assert.True(InState(enemy.animator, "Explode"));
-    }
-
-    [Fact]
-    public void MoveAwayThenExplodeBurstsEarlyWhenItCannotMove()
-    {
-        TestWorld.StartRun();
-        Enemy prefab = TestEnemies.Enemy<Enemy>("Grape");
-        prefab.movementSpeed = 0f;
-        Exploder(prefab, TestEnemies.Shot<EnemyProjectile>("Seed"));
-        Enemy enemy = TestEnemies.Spawn(prefab, 3f, 3f);
-
-        Run(0.4f);
-        Assert.False(InState(enemy.animator, "Explode"));
-        Run(0.3f);
+        Run(burstWithin);
         Assert.True(InState(enemy.animator, "Explode"));
     }
 
