@@ -929,7 +929,7 @@ public class PlayerController : MovingObject
                     }
 
                     // For the super pistol, one BiggerBullets perk is not enough; it needs two or
-                    // more, or the BigSuper bonus. The super shotgun at 1002 needs only one.
+                    // more, or the BigSuper bonus. The super shotgun below needs only one.
                     if (biggerBulletPerkCount > 1 || Singleton<PerkContainer>.Instance.HasMatchTwoBonus(MatchTwo.MatchTwoType.BigSuper) >= 0f)
                     {
                         modifiedPistolProjectile = pistolSuperBigProjectile;
