@@ -68,10 +68,9 @@ public class InteractableObject : MonoBehaviour
                 }
                 else
                 {
-                    Sprite controllerKeySprite = keyboardKeySprite;
-                    bool spriteChanged = interactSpriteRenderer.sprite != controllerKeySprite;
-                    interactSpriteRenderer.sprite = controllerKeySprite;
-                    if (controllerKeySprite && spriteChanged)
+                    bool spriteChanged = interactSpriteRenderer.sprite != keyboardKeySprite;
+                    interactSpriteRenderer.sprite = keyboardKeySprite;
+                    if (keyboardKeySprite && spriteChanged)
                     {
                         // Turning the prompt off and on in one frame runs its OnDisable and
                         // OnEnable handlers again, once for each change of sprite.
