@@ -32,8 +32,7 @@ public class DiagonalMovement : MonoBehaviour
         {
             // Reflecting off the hit normal turns a diagonal into its mirror, e.g. (0.71, 0.71)
             // off a right wall becomes (-0.71, 0.71).
-            Vector2 direction = Vector2.Reflect(ray.direction, rayHit.normal);
-            travelDirection = direction;
+            travelDirection = Vector2.Reflect(ray.direction, rayHit.normal);
             enemy.moveDirection = travelDirection;
             UpdateAnimationTrigger();
         }
