@@ -77,10 +77,10 @@ public class CinematicBars : MonoBehaviour
                 leftBar.rectTransform.sizeDelta = new Vector2(startingLeftSize + changeInLeftSize, leftBar.rectTransform.sizeDelta.y);
                 rightBar.rectTransform.sizeDelta = new Vector2(startingRightSize + changeInRightSize, rightBar.rectTransform.sizeDelta.y);
             } else {
-                topBar.rectTransform.sizeDelta = new Vector2(topBar.rectTransform.sizeDelta.x, startingTopSize + (changeInTopSize * ((float)currentChangeSizeTime / (float)changeSizeTime)));
-                bottomBar.rectTransform.sizeDelta = new Vector2(bottomBar.rectTransform.sizeDelta.x, startingBottomSize + (changeInBottomSize * ((float)currentChangeSizeTime / (float)changeSizeTime)));
-                leftBar.rectTransform.sizeDelta = new Vector2(startingLeftSize + (changeInLeftSize * ((float)currentChangeSizeTime / (float)changeSizeTime)), leftBar.rectTransform.sizeDelta.y);
-                rightBar.rectTransform.sizeDelta = new Vector2(startingRightSize + (changeInRightSize * ((float)currentChangeSizeTime / (float)changeSizeTime)), rightBar.rectTransform.sizeDelta.y);
+                topBar.rectTransform.sizeDelta = new Vector2(topBar.rectTransform.sizeDelta.x, startingTopSize + (changeInTopSize * (currentChangeSizeTime / changeSizeTime)));
+                bottomBar.rectTransform.sizeDelta = new Vector2(bottomBar.rectTransform.sizeDelta.x, startingBottomSize + (changeInBottomSize * (currentChangeSizeTime / changeSizeTime)));
+                leftBar.rectTransform.sizeDelta = new Vector2(startingLeftSize + (changeInLeftSize * (currentChangeSizeTime / changeSizeTime)), leftBar.rectTransform.sizeDelta.y);
+                rightBar.rectTransform.sizeDelta = new Vector2(startingRightSize + (changeInRightSize * (currentChangeSizeTime / changeSizeTime)), rightBar.rectTransform.sizeDelta.y);
                 // Advanced after the sizes are applied, so the first frame shows the start size.
                 // Time.deltaTime is scaled, so the bars stop moving while Time.timeScale is zero.
                 currentChangeSizeTime += Time.deltaTime;

@@ -75,7 +75,7 @@ public class SuperGUIHandler : MonoBehaviour
         if (percentage >= 1 && leftFlashCoroutine == null) {
             leftFlashCoroutine = StartCoroutine(FlashLeftBar());
             if (!GameCoordinator.Instance.hasShownPowerOverlay) {
-                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay() as PowerOverlay;
+                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay();
                 menu.SetLeftPosition();
             }
         } else if (percentage < Mathf.Epsilon && leftFlashCoroutine != null) {
@@ -90,7 +90,7 @@ public class SuperGUIHandler : MonoBehaviour
         if (percentage >= 1 && rightFlashCoroutine == null) {
             rightFlashCoroutine = StartCoroutine(FlashRightBar());
             if (!GameCoordinator.Instance.hasShownPowerOverlay) {
-                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay() as PowerOverlay;
+                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay();
                 menu.SetRightPosition();
             }
         } else if (percentage < Mathf.Epsilon && rightFlashCoroutine != null) {
