@@ -111,8 +111,7 @@ public class MenuPresenter : Singleton<MenuPresenter>
     /// </summary>
     public GameMenu CreateMenu(GameMenu menu)
     {
-        GameObject gameObject = PoolManager.Pools["Menu"].Spawn(menu.transform, SceneCanvas.transform).gameObject;
-        GameMenu gameMenu = gameObject.GetComponent<GameMenu>();
+        GameMenu gameMenu = PoolManager.Pools["Menu"].Spawn(menu.transform, SceneCanvas.transform).GetComponent<GameMenu>();
 
         //hierarchy order
         if (gameMenu.GetType() == typeof(PerkMenu))

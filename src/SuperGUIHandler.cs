@@ -75,8 +75,7 @@ public class SuperGUIHandler : MonoBehaviour
         if (percentage >= 1 && leftFlashCoroutine == null) {
             leftFlashCoroutine = StartCoroutine(FlashLeftBar());
             if (!GameCoordinator.Instance.hasShownPowerOverlay) {
-                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay();
-                menu.SetLeftPosition();
+                MenuPresenter.Instance.OpenPowerOverlay().SetLeftPosition();
             }
         } else if (percentage < Mathf.Epsilon && leftFlashCoroutine != null) {
             StopCoroutine(leftFlashCoroutine);
@@ -90,8 +89,7 @@ public class SuperGUIHandler : MonoBehaviour
         if (percentage >= 1 && rightFlashCoroutine == null) {
             rightFlashCoroutine = StartCoroutine(FlashRightBar());
             if (!GameCoordinator.Instance.hasShownPowerOverlay) {
-                PowerOverlay menu = MenuPresenter.Instance.OpenPowerOverlay();
-                menu.SetRightPosition();
+                MenuPresenter.Instance.OpenPowerOverlay().SetRightPosition();
             }
         } else if (percentage < Mathf.Epsilon && rightFlashCoroutine != null) {
             StopCoroutine(rightFlashCoroutine);
