@@ -76,36 +76,36 @@ public class AudioHandler : MonoBehaviour
         
         //This is a safety check, but cuts down on cheap sound effects being very loud
         if (audioClipDictionary.ContainsKey(clip)) {
-            ArrayList arrayList = audioClipDictionary[clip];
+            ArrayList clipObjects = audioClipDictionary[clip];
             
             //Remove the Null objects from the list before reducing volume
             ArrayList placeHolderList = new ArrayList();
             // The bool test uses Unity's null check, which is false for GameObjects already
             // destroyed by DestroyOnFinishPlaying.
-            foreach (GameObject go in arrayList) {
+            foreach (GameObject go in clipObjects) {
                 if (go) {
                     placeHolderList.Add(go);
                 }
             }
 
-            arrayList = placeHolderList;
-            audioClipDictionary[clip] = arrayList;
+            clipObjects = placeHolderList;
+            audioClipDictionary[clip] = clipObjects;
 
             //Decrease the volume of all other chords being played, for organizational purposes.
-            foreach (GameObject go in arrayList) {
+            foreach (GameObject go in clipObjects) {
                 var goAudioSource = go.GetComponent<AudioSource>();
                 // Every live copy is scaled by 0.2 divided by the copy count, while the new copy
                 // keeps its full volume: two copies at 0.5 each drop to 0.05.
-                goAudioSource.volume = goAudioSource.volume * .2f / arrayList.Count;            
+                goAudioSource.volume = goAudioSource.volume * .2f / clipObjects.Count;            
             }
 
             //Create a new object
-            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
+            clipObjects.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
         } 
         else {
-            ArrayList arrayList = new ArrayList();
-            arrayList.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
-            audioClipDictionary.Add(clip, arrayList);
+            ArrayList clipObjects = new ArrayList();
+            clipObjects.Add(CreateNewAudioGameObject(clip, positionToPlayFrom, volume, pitchBasis, randomPitch));
+            audioClipDictionary.Add(clip, clipObjects);
         }      
     }
 

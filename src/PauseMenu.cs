@@ -31,8 +31,8 @@ public class PauseMenu : GameMenu
         Time.timeScale = 1;
         MenuPresenter.Instance.PlayMenuBack();
 
-        PlayerController[] pcs = FindObjectsOfType<PlayerController>();
-        foreach (PlayerController player in pcs)
+        PlayerController[] playerControllers = FindObjectsOfType<PlayerController>();
+        foreach (PlayerController player in playerControllers)
         {
             if (player)
             {

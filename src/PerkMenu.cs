@@ -302,23 +302,23 @@ public class PerkMenu : GameMenu
 
     public void HandleStatusCancel()
 	{
-        bool cancelButton = false;
+        bool cancelButtonPressed = false;
 
         Player player1 = ReInput.players.GetPlayer(0);
         if (player1.GetButtonDown("UICancel"))
         {
-            cancelButton = true;
+            cancelButtonPressed = true;
         } 
         else if (GameCoordinator.Instance.isTwoPlayer)
         {
             Player player2 = ReInput.players.GetPlayer(1);
             if (player2.GetButtonDown("UICancel"))
             {
-                cancelButton = true;
+                cancelButtonPressed = true;
             }
         }
 
-        if (cancelButton)
+        if (cancelButtonPressed)
         {
             // With a card's details open, cancel reopens a fresh card menu to go back to the grid
             // instead of leaving status.
