@@ -40,8 +40,8 @@ public class PauseMenu : GameMenu
             }
         }
 
-        // Existing comment aside, this reset also keeps a cancelled restart or quit from being
-        // remembered as the next confirmation target.
+        // This reset also keeps a cancelled restart or quit from being remembered as the next
+        // confirmation target.
         lastButtonClicked = exitMenuButton; // so that if you pause again the exit button is highlighted
         MenuPresenter.Instance.SelectionImage.SetActive(false);
         MenuPresenter.Instance.DestroyMenu(this);
