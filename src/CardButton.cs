@@ -36,12 +36,12 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
     public bool SetPerk(Perk perk)
     {
         this.perk = perk;
-        if(yaSingleton.Singleton<PerkContainer>.Instance.collectedPerkList.Contains(this.perk))
+        if(PerkContainer.Instance.collectedPerkList.Contains(this.perk))
         {
             perkCollected = true;
 
             // HasMatchTwoBonus returns a negative value when none is held.
-            if(this.perk.matchTwoBonus && yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
+            if(this.perk.matchTwoBonus && PerkContainer.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
             {
                 goldBorderImage.gameObject.SetActive(true);
             }
@@ -66,7 +66,7 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
     {
         if(playSelectSound)
         {
-            yaSingleton.Singleton<MenuPresenter>.Instance.PlayMenuSelect();
+            MenuPresenter.Instance.PlayMenuSelect();
         }
         else
         {
@@ -108,21 +108,21 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         {
             if(!perkCollected)
             {
-                yaSingleton.Singleton<MenuPresenter>.Instance.PlayMenuError();
+                MenuPresenter.Instance.PlayMenuError();
                 return;
             }
 
             if(buttonClicked)
             {
                 // User selected the perk they had not collected, cancel out
-                yaSingleton.Singleton<MenuPresenter>.Instance.DestroyMenu(GetComponentInParent<PerkMenu>());
-                yaSingleton.Singleton<MenuPresenter>.Instance.OpenPerkMenu();
-                yaSingleton.Singleton<MenuPresenter>.Instance.PlayMenuBack(Vector3.zero);
+                MenuPresenter.Instance.DestroyMenu(GetComponentInParent<PerkMenu>());
+                MenuPresenter.Instance.OpenPerkMenu();
+                MenuPresenter.Instance.PlayMenuBack(Vector3.zero);
             }
             else
             {
                 buttonClicked = true;
-                yaSingleton.Singleton<MenuPresenter>.Instance.PlayMenuClick();
+                MenuPresenter.Instance.PlayMenuClick();
                 GetComponentInParent<PerkMenu>().ReduceToOneButton(this);
             }
 
@@ -153,7 +153,7 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         {
             if(!unflipInProgress)
             {
-                yaSingleton.Singleton<MenuPresenter>.Instance.PlayMenuError();
+                MenuPresenter.Instance.PlayMenuError();
                 return;
             }
         }
@@ -191,10 +191,10 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         }
 
         // Can confirm the perk was collected!
-        yaSingleton.Singleton<PerkContainer>.Instance.AddPerk(perk);
+        PerkContainer.Instance.AddPerk(perk);
 
         perkCollected = true;
-        if(this.perk.matchTwoBonus && yaSingleton.Singleton<PerkContainer>.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
+        if(this.perk.matchTwoBonus && PerkContainer.Instance.HasMatchTwoBonus(this.perk.matchTwoBonus.matchTwoType) >= 0) // Already has this type
         {
             goldBorderImage.gameObject.SetActive(true);
         }
@@ -293,10 +293,10 @@ public class CardButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
     {
         if(shouldShow)
         {
-            yaSingleton.Singleton<MenuPresenter>.Instance.SelectionImage.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+            MenuPresenter.Instance.SelectionImage.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
         }
 
-        yaSingleton.Singleton<MenuPresenter>.Instance.SelectionImage.SetActive(shouldShow);
+        MenuPresenter.Instance.SelectionImage.SetActive(shouldShow);
     }
 
     public void CancelPressed()
