@@ -53,7 +53,7 @@ public class FloatUpText : MonoBehaviour
 
                 moveTime += deltaTime;
                 if (moveTime >= moveUpTime) {
-                    PathologicalGames.PoolManager.Pools["Extra"].Despawn(transform);
+                    PoolManager.Pools["Extra"].Despawn(transform);
                 }
                 else {
                     transform.position = new Vector3(transform.position.x, transform.position.y + moveUpSpeed * deltaTime, transform.position.z);
