@@ -225,8 +225,8 @@ public class FloorGenerator : MonoBehaviour
             {
                 // Any overlap lets the pre-boss in. The side then used is the first one present in
                 // that overlap, checked in the order Right, Left, Top, Bottom.
-                HallwayTrigger.HallwayTriggerDirection possibleConnections4 = preBossRoom.entryWays & possibleEntranceIndices;
-                if (possibleConnections4 == 0) 
+                HallwayTrigger.HallwayTriggerDirection preBossConnections = preBossRoom.entryWays & possibleEntranceIndices;
+                if (preBossConnections == 0) 
                 {
                     // If no valid path found that way, need to start over
                     Debug.LogWarning("Last middle room generated could not exit to preBossRoom. Reconstructing.");
@@ -235,7 +235,7 @@ public class FloorGenerator : MonoBehaviour
                 }
                 
                 // Else, just choose one and break loop
-                if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
+                if ((preBossConnections & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
                 {
                     // A Right entry means the pre-boss sits one cell to the left, so Left is
                     // recorded as the exit of the cell being left behind. The index moves before
@@ -253,7 +253,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 }
-                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
+                else if ((preBossConnections & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
                     currentIndex.x++;
@@ -266,7 +266,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 } 
-                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
+                else if ((preBossConnections & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
                 {
                     exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
                     currentIndex.y--;
@@ -279,7 +279,7 @@ public class FloorGenerator : MonoBehaviour
                     }
                     floorGenerated[currentIndex.x, currentIndex.y] = preBossRoom;
                 }
-                else if ((possibleConnections4 & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
+                else if ((preBossConnections & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                 {
                     exitDirection[currentIndex.x, currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Top;
                     currentRoomExits = preBossRoom.exitHallways & ~HallwayTrigger.HallwayTriggerDirection.Bottom;
@@ -424,8 +424,8 @@ public class FloorGenerator : MonoBehaviour
             }
             // These are the sides where the candidate has an entry and the current room has a
             // matching exit; zero means the candidate cannot attach here.
-            HallwayTrigger.HallwayTriggerDirection possibleConnections1 = potentialNextRoom.entryWays & possibleEntranceIndices;
-            if (possibleConnections1 != 0)
+            HallwayTrigger.HallwayTriggerDirection candidateConnections = potentialNextRoom.entryWays & possibleEntranceIndices;
+            if (candidateConnections != 0)
             {
                 // Fisher-Yates shuffle for direction check
                 int[] shuffled = { 0, 1, 2, 3 };
@@ -447,7 +447,7 @@ public class FloorGenerator : MonoBehaviour
                     
                     if (index == 0)
                     {
-                        if ((possibleConnections1 & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
+                        if ((candidateConnections & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
                         {
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Left;
@@ -470,7 +470,7 @@ public class FloorGenerator : MonoBehaviour
                     else if (index == 1)
                     {
                         // Check if this newRoom has a right exit, and current room has a left entrance
-                        if ((possibleConnections1 & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
+                        if ((candidateConnections & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
                         {
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Right;
@@ -491,7 +491,7 @@ public class FloorGenerator : MonoBehaviour
                     else if (index == 2)
                     {
                         // Check if this newRoom has a bottom exit, and current room has a top entrance
-                        if ((possibleConnections1 & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
+                        if ((candidateConnections & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
                         {
                             newRoom = potentialNextRoom;
                             exitDirection[currentIndex.x,currentIndex.y] = HallwayTrigger.HallwayTriggerDirection.Bottom;
@@ -512,7 +512,7 @@ public class FloorGenerator : MonoBehaviour
                     else if (index == 3)
                     {
                         // Check if this newRoom has a top exit, and current room has a bottom entrance
-                        if ((possibleConnections1 & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
+                        if ((candidateConnections & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                         {
                             
                             newRoom = potentialNextRoom;
