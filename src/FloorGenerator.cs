@@ -197,24 +197,24 @@ public class FloorGenerator : MonoBehaviour
         }
 
         // Get which ways current room can be exited from
-        HallwayTrigger.HallwayTriggerDirection possibleEntranceIndices = 0;
+        HallwayTrigger.HallwayTriggerDirection possibleEntrances = 0;
         // An exit on one side of the current room needs an entry on the opposite side of its
         // neighbour: a Left exit maps to a Right entry, Top maps to Bottom, and so on.
         if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
         {
-            possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Right;
+            possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Right;
         }
         if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
         {
-            possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Left;
+            possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Left;
         }
         if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
         {
-            possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Bottom;
+            possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Bottom;
         }
         if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
         {
-            possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Top;
+            possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Top;
         }
         
         // If have reached the end of middle rooms, stop
@@ -225,7 +225,7 @@ public class FloorGenerator : MonoBehaviour
             {
                 // Any overlap lets the pre-boss in. The side then used is the first one present in
                 // that overlap, checked in the order Right, Left, Top, Bottom.
-                HallwayTrigger.HallwayTriggerDirection preBossConnections = preBossRoom.entryWays & possibleEntranceIndices;
+                HallwayTrigger.HallwayTriggerDirection preBossConnections = preBossRoom.entryWays & possibleEntrances;
                 if (preBossConnections == 0) 
                 {
                     // If no valid path found that way, need to start over
@@ -295,29 +295,29 @@ public class FloorGenerator : MonoBehaviour
 
                 // Recomputed from the pre-boss room's exits, so the boss is matched against the
                 // pre-boss and not against the last middle room.
-                possibleEntranceIndices = 0;
+                possibleEntrances = 0;
                 if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Left) != 0)
                 {
-                    possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Right;
+                    possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Right;
                 }
                 if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Right) != 0)
                 {
-                    possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Left;
+                    possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Left;
                 }
                 if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Top) != 0)
                 {
-                    possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Bottom;
+                    possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Bottom;
                 }
                 if ((currentRoomExits & HallwayTrigger.HallwayTriggerDirection.Bottom) != 0)
                 {
-                    possibleEntranceIndices |= HallwayTrigger.HallwayTriggerDirection.Top;
+                    possibleEntrances |= HallwayTrigger.HallwayTriggerDirection.Top;
                 }
             }
             
             // The boss attaches the same way as the pre-boss: any overlap is enough, and it takes
             // the first side of that overlap in the order Right, Left, Top, Bottom. The boss's own
             // exits are never read.
-            HallwayTrigger.HallwayTriggerDirection possibleConnections = bossRoom.entryWays & possibleEntranceIndices;
+            HallwayTrigger.HallwayTriggerDirection possibleConnections = bossRoom.entryWays & possibleEntrances;
             if (possibleConnections == 0) 
             {
                 // If no valid path found that way, need to start over
@@ -413,9 +413,9 @@ public class FloorGenerator : MonoBehaviour
         }
         
 
-        for (int indexPair = 0; indexPair < fisherArray.Length; indexPair++)
+        for (int candidateIndex = 0; candidateIndex < fisherArray.Length; candidateIndex++)
         {
-            RoomSpawnCoordinator potentialNextRoom = fisherArray[indexPair];
+            RoomSpawnCoordinator potentialNextRoom = fisherArray[candidateIndex];
             // Only rooms within one of the target difficulty qualify; for example, a target of 2
             // accepts difficulties 1, 2 and 3.
             if (potentialNextRoom.roomDifficulty > currentDifficulty + 1 || potentialNextRoom.roomDifficulty < currentDifficulty - 1)
@@ -424,7 +424,7 @@ public class FloorGenerator : MonoBehaviour
             }
             // These are the sides where the candidate has an entry and the current room has a
             // matching exit; zero means the candidate cannot attach here.
-            HallwayTrigger.HallwayTriggerDirection candidateConnections = potentialNextRoom.entryWays & possibleEntranceIndices;
+            HallwayTrigger.HallwayTriggerDirection candidateConnections = potentialNextRoom.entryWays & possibleEntrances;
             if (candidateConnections != 0)
             {
                 // Fisher-Yates shuffle for direction check
@@ -602,10 +602,10 @@ public class FloorGenerator : MonoBehaviour
         // is replaced only once it has been visited.
         while (currentRoom != bossRoom)
         {
-            RoomSpawnCoordinator tempRoom = Instantiate(currentRoom, transform);
+            RoomSpawnCoordinator roomCopy = Instantiate(currentRoom, transform);
             // The copy keeps only the one exit on the path, whatever exits its template had.
-            tempRoom.exitHallways = exitDirection[currentIndex.x, currentIndex.y];
-            floorGenerated[currentIndex.x, currentIndex.y] = tempRoom;
+            roomCopy.exitHallways = exitDirection[currentIndex.x, currentIndex.y];
+            floorGenerated[currentIndex.x, currentIndex.y] = roomCopy;
             switch (exitDirection[currentIndex.x, currentIndex.y])
             {
                 case HallwayTrigger.HallwayTriggerDirection.Left:
