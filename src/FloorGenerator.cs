@@ -580,7 +580,7 @@ public class FloorGenerator : MonoBehaviour
         // middleRoomCount 4 and maxDifficulty 3, the targets after one to four rooms are
         // round(0.75) = 1, round(1.5) = 2, round(2.25) = 2 and 3, while the first room was chosen
         // with target 0.
-        currentDifficulty = (int) Mathf.Round((float)roomsGenerated / (float)middleRoomCount * maxDifficulty);
+        currentDifficulty = (int) Mathf.Round((float)roomsGenerated / middleRoomCount * maxDifficulty);
 
         GenerateNextRoom();
     }
