@@ -784,12 +784,11 @@ public class RoomSpawnCoordinator : MonoBehaviour
         } else
         {
             float totalTimeToTarget = nextDifficultyTimestamp - startDifficultyTimestamp;
-            // Despite the name this is seconds elapsed in the segment, not a fraction.
-            float percentageTimePassed = totalTimeToTarget - timeToNextTimestamp;
+            float timePassedInSegment = totalTimeToTarget - timeToNextTimestamp;
             int amountToDifficulty = nextDifficulty - difficultyCurveStartValue;
             // Linear interpolation, e.g. start 10, target 50, segment 0..20 s, at 5 s gives 10 +
             // (5/20)*40 = 20.
-            currentDifficulty = difficultyCurveStartValue + (int)((percentageTimePassed / totalTimeToTarget) * amountToDifficulty);
+            currentDifficulty = difficultyCurveStartValue + (int)((timePassedInSegment / totalTimeToTarget) * amountToDifficulty);
         }
     }
 }
