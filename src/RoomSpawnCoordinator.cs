@@ -617,20 +617,20 @@ public class RoomSpawnCoordinator : MonoBehaviour
                         
             // randomly distribute amount to spawn across all hallways
             // caclulate number to spawn per hallway
-            int numSpawnedOverall = 0;
+            int hallwaysVisited = 0;
             float timeCounter = 0;
             // Start at a random hallway and walk round the array so no hallway is always favoured.
-            int randomStart = UnityEngine.Random.Range(0, hallwaySpawnPoints.Length);
+            int hallwayIndex = UnityEngine.Random.Range(0, hallwaySpawnPoints.Length);
             while (amountToSpawn > 0)
             {
                 int numToSpawnInHall = 0;
                 // The last hallway visited takes whatever is left, so the loop ends after at most
                 // one full pass; before that each hallway takes a random 0..remaining.
-                if (numSpawnedOverall == hallwaySpawnPoints.Length - 1)
+                if (hallwaysVisited == hallwaySpawnPoints.Length - 1)
                     numToSpawnInHall = amountToSpawn;
                 else
                     numToSpawnInHall = UnityEngine.Random.Range(0, amountToSpawn+1);
-                hallwaySpawnPoints[randomStart].SpawnEnemyInHallway(enemyPrefabs[enemyPrefabIndex], numToSpawnInHall, timeCounter);
+                hallwaySpawnPoints[hallwayIndex].SpawnEnemyInHallway(enemyPrefabs[enemyPrefabIndex], numToSpawnInHall, timeCounter);
                 // Queued enemies count against the cap until reportEnemySpawned takes them off, so
                 // the next update doesn't queue them twice.
                 queuedCount[enemyPrefabIndex] += numToSpawnInHall;
@@ -638,12 +638,12 @@ public class RoomSpawnCoordinator : MonoBehaviour
                 amountToSpawn -= numToSpawnInHall;
                 // Each later hallway's batch is delayed another half second, staggering arrivals.
                 timeCounter += 0.5f;
-                if (randomStart == hallwaySpawnPoints.Length - 1)
-                    randomStart = 0;
+                if (hallwayIndex == hallwaySpawnPoints.Length - 1)
+                    hallwayIndex = 0;
                 else
-                    randomStart += 1;
+                    hallwayIndex += 1;
 
-                numSpawnedOverall += 1;
+                hallwaysVisited += 1;
             }
         }
         yield return new WaitForSeconds(secondsBetweenCoordinatorUpdates);
