@@ -336,7 +336,7 @@ public class AppleKing : EnemyBoss
 
                     // Jitter of up to 0.125 units around the anchor. Movement is capped at 2
                     // units/s, so the jitter reads as a tremble rather than a teleport.
-                    transform.position = Vector2.MoveTowards(transform.position, originalPosition + (Vector3)Random.insideUnitSphere * 0.125f, step);
+                    transform.position = Vector2.MoveTowards(transform.position, originalPosition + Random.insideUnitSphere * 0.125f, step);
                 }
             }
         }
@@ -346,7 +346,7 @@ public class AppleKing : EnemyBoss
         if (hasDied && isShaking)
         {
             float step = 2 * Time.deltaTime;
-            transform.position = Vector2.MoveTowards(transform.position, originalPosition + (Vector3)Random.insideUnitSphere * 0.125f, step);
+            transform.position = Vector2.MoveTowards(transform.position, originalPosition + Random.insideUnitSphere * 0.125f, step);
         }
     }
     #endregion

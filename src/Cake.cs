@@ -24,7 +24,7 @@ public partial class Cake : MonoBehaviour
 
     void Awake()
     {
-        currentHealth = (float) healthSpriteRenderers.Length;
+        currentHealth = healthSpriteRenderers.Length;
     }
 
     void CheckForGameOver()

@@ -106,7 +106,7 @@ public class InfestedCake : EnemyBoss
 
 	private Vector3 originalPosition;
 
-	private float circleAngle = -(float)Mathf.PI;
+	private float circleAngle = -Mathf.PI;
 
 	private Coroutine fireCoroutine;
 
@@ -121,7 +121,7 @@ public class InfestedCake : EnemyBoss
 	protected override void Start()
 	{
 		base.Start();
-		if ((bool)GetComponent<PreRuntimePoolItem>())
+		if (GetComponent<PreRuntimePoolItem>())
 		{
 			GUIContainer.Instance.HealthGUI.EnableBossHealth();
 			foreach (Turret turret in turrets)
@@ -308,7 +308,7 @@ public class InfestedCake : EnemyBoss
 	protected override void DisableAndChangeLayersForDeath()
 	{
 		GUIContainer.Instance.HealthGUI.SetBossHealth(0f);
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -510,7 +510,7 @@ public class InfestedCake : EnemyBoss
 		{
 			for (int i = 0; i < numberOfProjectiles; i++)
 			{
-				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / (float)numberOfProjectiles * (float)i);
+				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / numberOfProjectiles * i);
 				Projectile firedProjectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt).GetComponent<Projectile>();
 				// Projectiles spawn inside the boss, beyond projectileWall, so they must pass
 				// through it.

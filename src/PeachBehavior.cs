@@ -574,13 +574,13 @@ public class PeachBehavior : EnemyBehavior
 
                     for (int bulletSpawnPositionsCount = 0; bulletSpawnPositionsCount < bulletSpawnPositions.Length; bulletSpawnPositionsCount++)
                     {
-                        Vector2 direction = (Vector2)(targetPosition - bulletSpawnPositions[bulletSpawnPositionsCount].position).normalized;
+                        Vector2 direction = (targetPosition - bulletSpawnPositions[bulletSpawnPositionsCount].position).normalized;
                         if (weapons.Length > 0)
                         {
                             // When guns exist, each bullet follows its gun's facing rather than
                             // the direct line to the target, so the shots go where the gun sprite
                             // points.
-                            direction = (Vector2)weapons[bulletSpawnPositionsCount].transform.right;
+                            direction = weapons[bulletSpawnPositionsCount].transform.right;
                         }
                         float zRotationAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
                         Quaternion zRotation = Quaternion.Euler(0f, 0f, zRotationAngle);
@@ -663,10 +663,10 @@ public class PeachBehavior : EnemyBehavior
 
                 for (int bulletSpawnPositionsCount = 0; bulletSpawnPositionsCount < bulletSpawnPositions.Length; bulletSpawnPositionsCount++)
                 {
-                    Vector2 direction = (Vector2)(target.position - bulletSpawnPositions[bulletSpawnPositionsCount].position).normalized;
+                    Vector2 direction = (target.position - bulletSpawnPositions[bulletSpawnPositionsCount].position).normalized;
                     if (weapons.Length > 0)
                     {
-                        direction = (Vector2)weapons[bulletSpawnPositionsCount].transform.right;
+                        direction = weapons[bulletSpawnPositionsCount].transform.right;
                     }
                     float zRotationAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
                     Quaternion zRotation = Quaternion.Euler(0f, 0f, zRotationAngle);

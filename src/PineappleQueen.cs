@@ -484,7 +484,7 @@ public class PineappleQueen : EnemyBoss
             }
             if (target && target.gameObject.activeInHierarchy)
             {
-                Vector2 differenceVector = (Vector2)(target.position - rodPosition.position).normalized;
+                Vector2 differenceVector = (target.position - rodPosition.position).normalized;
                 float angle = Mathf.Atan2(differenceVector.y, differenceVector.x) * Mathf.Rad2Deg;
 
                 Quaternion shotRotation = Quaternion.Euler(0.0f, 0.0f, angle);
@@ -585,7 +585,7 @@ public class PineappleQueen : EnemyBoss
 
             if (target && target.gameObject.activeInHierarchy)
             {
-                Vector2 differenceVector = (Vector2)(target.position - rodPosition.position).normalized;
+                Vector2 differenceVector = (target.position - rodPosition.position).normalized;
                 float angle = Mathf.Atan2(differenceVector.y, differenceVector.x) * Mathf.Rad2Deg;
 
                 Quaternion shotRotation = Quaternion.Euler(0.0f, 0.0f, angle);
