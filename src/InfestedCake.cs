@@ -365,7 +365,7 @@ public class InfestedCake : EnemyBoss
 		isShaking = true;
 		int i = 0;
 		// About 4.6 s of explosions, alternating the two kinds every 1/6 s, around 28 in all.
-		float timeToExplode = 3f + 1.5999999f;
+		float timeToExplode = 4.6f;
 		float timePassed = 0f;
 		while (timePassed < timeToExplode)
 		{
