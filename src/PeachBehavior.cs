@@ -753,7 +753,7 @@ public class PeachBehavior : EnemyBehavior
     {
         // The animator's Moving flag follows the navigator's desired velocity rather than the
         // actual movement.
-        enemy.animator.SetBool("Moving", pathNavigator.desiredVelocity.x == 0f && pathNavigator.desiredVelocity.y == 0f ? false : true);
+        enemy.animator.SetBool("Moving", pathNavigator.desiredVelocity.x != 0f || pathNavigator.desiredVelocity.y != 0f);
         
         if (!target || !target.gameObject.activeInHierarchy)
         {
