@@ -429,8 +429,7 @@ public class InfestedCake : EnemyBoss
 		isShaking = false;
 		animator.SetTrigger("Dead");
 		Object.FindObjectOfType<LightingManager2D>().darknessColor = Color.white;
-		GamePanel frame = Object.FindObjectOfType<GamePanel>();
-		frame.panelFrameImage.sprite = whitePanelSprite;
+		Object.FindObjectOfType<GamePanel>().panelFrameImage.sprite = whitePanelSprite;
 		GUIContainer.Instance.HealthGUI.DisableBossHealth();
 		StartCoroutine(RestoreMaterial(0f));
 		projectileWall.enabled = false;
