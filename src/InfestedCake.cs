@@ -274,14 +274,14 @@ public class InfestedCake : EnemyBoss
 	{
 		yield return new WaitForSeconds(time);
 		Vector3 destination = new Vector3(0f, 2f, 0f);
-		Vector3 originalPosition = base.transform.position;
+		Vector3 startPosition = base.transform.position;
 		float timePassed = 0f;
 		while (!hasDied && base.transform.position != destination)
 		{
 			timePassed += Time.deltaTime;
 			// Moving from the fixed start point by elapsed time times speed gives a constant-speed
 			// glide to (0, 2).
-			base.transform.position = Vector2.MoveTowards(originalPosition, destination, timePassed * movementSpeed);
+			base.transform.position = Vector2.MoveTowards(startPosition, destination, timePassed * movementSpeed);
 			yield return null;
 		}
 		// The circle is centred at (0, 4) with radius 2, so at the starting angle of -pi it begins
