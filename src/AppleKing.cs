@@ -1040,18 +1040,18 @@ public class AppleKing : EnemyBoss
                     int shotDir = Random.Range(0, 3);
                     if (shotDir == 0)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else if (shotDir == 1)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 225f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 225f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 180f));
-                        StartCoroutine(OrbFire(bottomOrb, true));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 180f));
+                        StartCoroutine(OrbFire(darkOrb, true));
                     }
 				}
 				else
@@ -1059,18 +1059,18 @@ public class AppleKing : EnemyBoss
                     int shotDir = Random.Range(0, 3);
                     if (shotDir == 0)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else if (shotDir == 1)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 315f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 315f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 0f));
-                        StartCoroutine(OrbFire(bottomOrb, true));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 0f));
+                        StartCoroutine(OrbFire(darkOrb, true));
                     }
 				}
 			}
