@@ -397,12 +397,12 @@ public class PineappleQueen : EnemyBoss
         }
         else if (isEnraged)
         {
-            int attacksToChooseFrom = Random.Range(0, 3);
-            if (attacksToChooseFrom == 0)
+            int chosenAttack = Random.Range(0, 3);
+            if (chosenAttack == 0)
             {
                 StartCoroutine(FireRings());
             }
-            else if (attacksToChooseFrom == 1)
+            else if (chosenAttack == 1)
             {
                 StartCoroutine(FireWaves());
             }
@@ -415,8 +415,8 @@ public class PineappleQueen : EnemyBoss
         {
             // Before enraging, erratic shots never happen; rings and waves each have a 50 percent
             // chance.
-            int attacksToChooseFrom = Random.Range(0, 2);
-            if (attacksToChooseFrom == 0)
+            int chosenAttack = Random.Range(0, 2);
+            if (chosenAttack == 0)
             {
                 StartCoroutine(FireRings());
             }
