@@ -336,7 +336,7 @@ public class AppleKing : EnemyBoss
 
                     // Jitter of up to 0.125 units around the anchor. Movement is capped at 2
                     // units/s, so the jitter reads as a tremble rather than a teleport.
-                    transform.position = Vector2.MoveTowards(transform.position, originalPosition + (Vector3)Random.insideUnitSphere * 0.125f, step);
+                    transform.position = Vector2.MoveTowards(transform.position, originalPosition + Random.insideUnitSphere * 0.125f, step);
                 }
             }
         }
@@ -346,7 +346,7 @@ public class AppleKing : EnemyBoss
         if (hasDied && isShaking)
         {
             float step = 2 * Time.deltaTime;
-            transform.position = Vector2.MoveTowards(transform.position, originalPosition + (Vector3)Random.insideUnitSphere * 0.125f, step);
+            transform.position = Vector2.MoveTowards(transform.position, originalPosition + Random.insideUnitSphere * 0.125f, step);
         }
     }
     #endregion
@@ -1040,18 +1040,18 @@ public class AppleKing : EnemyBoss
                     int shotDir = Random.Range(0, 3);
                     if (shotDir == 0)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else if (shotDir == 1)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 225f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 225f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 180f));
-                        StartCoroutine(OrbFire(bottomOrb, true));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 180f));
+                        StartCoroutine(OrbFire(darkOrb, true));
                     }
 				}
 				else
@@ -1059,18 +1059,18 @@ public class AppleKing : EnemyBoss
                     int shotDir = Random.Range(0, 3);
                     if (shotDir == 0)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 270f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else if (shotDir == 1)
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 315f));
-                        StartCoroutine(OrbFire(bottomOrb, false));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 315f));
+                        StartCoroutine(OrbFire(darkOrb, false));
                     }
                     else
                     {
-                        Transform bottomOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 0f));
-                        StartCoroutine(OrbFire(bottomOrb, true));
+                        Transform darkOrb = PoolManager.Pools["Projectile"].Spawn(darkOrbProjectile.transform, rodPosition.position, Quaternion.Euler(0f, 0f, 0f));
+                        StartCoroutine(OrbFire(darkOrb, true));
                     }
 				}
 			}

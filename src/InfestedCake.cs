@@ -106,7 +106,7 @@ public class InfestedCake : EnemyBoss
 
 	private Vector3 originalPosition;
 
-	private float circleAngle = -(float)Mathf.PI;
+	private float circleAngle = -Mathf.PI;
 
 	private Coroutine fireCoroutine;
 
@@ -121,7 +121,7 @@ public class InfestedCake : EnemyBoss
 	protected override void Start()
 	{
 		base.Start();
-		if ((bool)GetComponent<PreRuntimePoolItem>())
+		if (GetComponent<PreRuntimePoolItem>())
 		{
 			GUIContainer.Instance.HealthGUI.EnableBossHealth();
 			foreach (Turret turret in turrets)
@@ -274,14 +274,14 @@ public class InfestedCake : EnemyBoss
 	{
 		yield return new WaitForSeconds(time);
 		Vector3 destination = new Vector3(0f, 2f, 0f);
-		Vector3 originalPosition = base.transform.position;
+		Vector3 startPosition = base.transform.position;
 		float timePassed = 0f;
 		while (!hasDied && base.transform.position != destination)
 		{
 			timePassed += Time.deltaTime;
 			// Moving from the fixed start point by elapsed time times speed gives a constant-speed
 			// glide to (0, 2).
-			base.transform.position = Vector2.MoveTowards(originalPosition, destination, timePassed * movementSpeed);
+			base.transform.position = Vector2.MoveTowards(startPosition, destination, timePassed * movementSpeed);
 			yield return null;
 		}
 		// The circle is centred at (0, 4) with radius 2, so at the starting angle of -pi it begins
@@ -308,7 +308,7 @@ public class InfestedCake : EnemyBoss
 	protected override void DisableAndChangeLayersForDeath()
 	{
 		GUIContainer.Instance.HealthGUI.SetBossHealth(0f);
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -365,7 +365,7 @@ public class InfestedCake : EnemyBoss
 		isShaking = true;
 		int i = 0;
 		// About 4.6 s of explosions, alternating the two kinds every 1/6 s, around 28 in all.
-		float timeToExplode = 3f + 1.5999999f;
+		float timeToExplode = 4.6f;
 		float timePassed = 0f;
 		while (timePassed < timeToExplode)
 		{
@@ -429,8 +429,7 @@ public class InfestedCake : EnemyBoss
 		isShaking = false;
 		animator.SetTrigger("Dead");
 		Object.FindObjectOfType<LightingManager2D>().darknessColor = Color.white;
-		GamePanel frame = Object.FindObjectOfType<GamePanel>();
-		frame.panelFrameImage.sprite = whitePanelSprite;
+		Object.FindObjectOfType<GamePanel>().panelFrameImage.sprite = whitePanelSprite;
 		GUIContainer.Instance.HealthGUI.DisableBossHealth();
 		StartCoroutine(RestoreMaterial(0f));
 		projectileWall.enabled = false;
@@ -510,7 +509,7 @@ public class InfestedCake : EnemyBoss
 		{
 			for (int i = 0; i < numberOfProjectiles; i++)
 			{
-				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / (float)numberOfProjectiles * (float)i);
+				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / numberOfProjectiles * i);
 				Projectile firedProjectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt).GetComponent<Projectile>();
 				// Projectiles spawn inside the boss, beyond projectileWall, so they must pass
 				// through it.

@@ -397,12 +397,12 @@ public class PineappleQueen : EnemyBoss
         }
         else if (isEnraged)
         {
-            int attacksToChooseFrom = Random.Range(0, 3);
-            if (attacksToChooseFrom == 0)
+            int chosenAttack = Random.Range(0, 3);
+            if (chosenAttack == 0)
             {
                 StartCoroutine(FireRings());
             }
-            else if (attacksToChooseFrom == 1)
+            else if (chosenAttack == 1)
             {
                 StartCoroutine(FireWaves());
             }
@@ -415,8 +415,8 @@ public class PineappleQueen : EnemyBoss
         {
             // Before enraging, erratic shots never happen; rings and waves each have a 50 percent
             // chance.
-            int attacksToChooseFrom = Random.Range(0, 2);
-            if (attacksToChooseFrom == 0)
+            int chosenAttack = Random.Range(0, 2);
+            if (chosenAttack == 0)
             {
                 StartCoroutine(FireRings());
             }
@@ -484,7 +484,7 @@ public class PineappleQueen : EnemyBoss
             }
             if (target && target.gameObject.activeInHierarchy)
             {
-                Vector2 differenceVector = (Vector2)(target.position - rodPosition.position).normalized;
+                Vector2 differenceVector = (target.position - rodPosition.position).normalized;
                 float angle = Mathf.Atan2(differenceVector.y, differenceVector.x) * Mathf.Rad2Deg;
 
                 Quaternion shotRotation = Quaternion.Euler(0.0f, 0.0f, angle);
@@ -585,7 +585,7 @@ public class PineappleQueen : EnemyBoss
 
             if (target && target.gameObject.activeInHierarchy)
             {
-                Vector2 differenceVector = (Vector2)(target.position - rodPosition.position).normalized;
+                Vector2 differenceVector = (target.position - rodPosition.position).normalized;
                 float angle = Mathf.Atan2(differenceVector.y, differenceVector.x) * Mathf.Rad2Deg;
 
                 Quaternion shotRotation = Quaternion.Euler(0.0f, 0.0f, angle);
