@@ -29,7 +29,7 @@ public class EnemyBehavior : MonoBehaviour
 	{
 		// Only objects placed in the scene before play take this path; pooled instances get the
 		// same setup in OnSpawned instead.
-		if ((bool)GetComponent<PreRuntimePoolItem>())
+		if (GetComponent<PreRuntimePoolItem>())
 		{
 			pathNavigator.enabled = true;
 			pathNavigator.canMove = true;

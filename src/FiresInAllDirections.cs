@@ -56,7 +56,7 @@ public class FiresInAllDirections : MonoBehaviour
 	private IEnumerator Fire()
 	{
 		yield return new WaitForSeconds(cooldown);
-		if ((bool)enemy && enemy.hasDied)
+		if (enemy && enemy.hasDied)
 		{
 			yield break;
 		}
@@ -72,7 +72,7 @@ public class FiresInAllDirections : MonoBehaviour
 		yield return new WaitForSeconds(timeToFlashBeforeFiring);
 		// Returning on death leaves the flash coroutines running; Flash restores the original
 		// material once hasDied is set.
-		if ((bool)enemy && enemy.hasDied)
+		if (enemy && enemy.hasDied)
 		{
 			yield break;
 		}
@@ -82,7 +82,7 @@ public class FiresInAllDirections : MonoBehaviour
 		for (int i = 0; i < numberOfProjectiles; i++)
 		{
 			// Spacing is 360 / count degrees: 6 projectiles fire at 0, 60, 120 ... 300.
-			Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / (float)numberOfProjectiles * (float)i);
+			Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / numberOfProjectiles * i);
 			PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt);
 		}
 		AudioHandler.Instance.PlayClipAtLocation(fireClip, base.transform.position, volume, 1f, randomPitch: true);
