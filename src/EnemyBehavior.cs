@@ -83,23 +83,23 @@ public class EnemyBehavior : MonoBehaviour
 		Vector2 target = Vector2.zero;
 		// Targets the axis line through the arena centre on the side the enemy is outside; inside
 		// the bounds the target stays at the origin.
-		if (base.transform.position.x < -13.75f)
+		if (transform.position.x < -13.75f)
 		{
-			target = new Vector2(0f, base.transform.position.y);
+			target = new Vector2(0f, transform.position.y);
 		}
-		else if (base.transform.position.x > 13.75f)
+		else if (transform.position.x > 13.75f)
 		{
-			target = new Vector2(0f, base.transform.position.y);
+			target = new Vector2(0f, transform.position.y);
 		}
-		else if (base.transform.position.y > 8.24f)
+		else if (transform.position.y > 8.24f)
 		{
-			target = new Vector2(base.transform.position.x, 0f);
+			target = new Vector2(transform.position.x, 0f);
 		}
-		else if (base.transform.position.y < -10.25f)
+		else if (transform.position.y < -10.25f)
 		{
-			target = new Vector2(base.transform.position.x, 0f);
+			target = new Vector2(transform.position.x, 0f);
 		}
-		enemy.moveDirection = (new Vector3(target.x, target.y, 0f) - base.transform.position).normalized;
+		enemy.moveDirection = (new Vector3(target.x, target.y, 0f) - transform.position).normalized;
 		pathNavigator.destination = target;
 		pathNavigator.SearchPath();
 	}
@@ -108,7 +108,7 @@ public class EnemyBehavior : MonoBehaviour
 	{
 		// The vertical bounds here (8.75, -10.5) are wider than the ones MoveTowardsPlayingArea
 		// steers by (8.24, -10.25).
-		if (base.transform.position.x < -13.75f || base.transform.position.x > 13.75f || base.transform.position.y > 8.75f || base.transform.position.y < -10.5f)
+		if (transform.position.x < -13.75f || transform.position.x > 13.75f || transform.position.y > 8.75f || transform.position.y < -10.5f)
 		{
 			return true;
 		}

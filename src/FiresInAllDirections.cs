@@ -83,9 +83,9 @@ public class FiresInAllDirections : MonoBehaviour
 		{
 			// Spacing is 360 / count degrees: 6 projectiles fire at 0, 60, 120 ... 300.
 			Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / numberOfProjectiles * i);
-			PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt);
+			PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, transform.position, rotationToFireAt);
 		}
-		AudioHandler.Instance.PlayClipAtLocation(fireClip, base.transform.position, volume, 1f, randomPitch: true);
+		AudioHandler.Instance.PlayClipAtLocation(fireClip, transform.position, volume, 1f, randomPitch: true);
 		// Chains a fresh cycle instead of looping, so each cycle waits the full cooldown again.
 		StartCoroutine(Fire());
 	}
