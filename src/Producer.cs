@@ -73,14 +73,14 @@ public class Producer : MonoBehaviour
         {
             yield break;
         }
-        Transform enemyTransfrom = PoolManager.Pools["Enemy"].Spawn(enemyPrefab.transform, new Vector3(transform.position.x + spawnOffset.x,
+        Transform enemyTransform = PoolManager.Pools["Enemy"].Spawn(enemyPrefab.transform, new Vector3(transform.position.x + spawnOffset.x,
             transform.position.y + spawnOffset.y, 0), Quaternion.identity);
         // Produced enemies never drop XP, and they reduce super only when this producer's flag is
         // set.
-        enemyTransfrom.GetComponent<Enemy>().shouldDropXp = false;
+        enemyTransform.GetComponent<Enemy>().shouldDropXp = false;
         if (shouldReduceSuper)
         {
-            enemyTransfrom.GetComponent<Enemy>().shouldReduceSuper = true;
+            enemyTransform.GetComponent<Enemy>().shouldReduceSuper = true;
         }
 
         if (spawnClip)
