@@ -73,7 +73,7 @@ public class Enemy : MovingObject
     [HideInInspector] public float startHealth;
     private float startKnockbackPowerResistance;
     private float deathKnockbackPower;
-    private int startSortingLayer;
+    private int startLayer;
     protected int deathNumber;
     [HideInInspector] public Material tempMaterial;
     [HideInInspector] public float slowPercentage;
@@ -188,7 +188,7 @@ public class Enemy : MovingObject
         startKnockbackPowerResistance = knockbackPowerResistance;
         // Holds the physics layer, not a sorting layer; death moves the object to "Dead" and spawn
         // restores this value.
-        startSortingLayer = gameObject.layer;
+        startLayer = gameObject.layer;
         lightSourceOriginallyEnabled = lightSource ? lightSource.enabled : false;
         lightColliderOriginallyEnabled = lightCollider ? lightCollider.enabled : false;
     }
@@ -254,7 +254,7 @@ public class Enemy : MovingObject
             rb2d.sharedMaterial = originalPhysicsMaterial;
         }
 
-        gameObject.layer = startSortingLayer;
+        gameObject.layer = startLayer;
         if (lightSource)
         {
             lightSource.enabled = lightSourceOriginallyEnabled;
