@@ -313,15 +313,15 @@ public class Enemy : MovingObject
     /// <summary>
     /// Returns degrees clockwise from +y in [0, 360): (1, 0) gives 90 and (-1, 0) gives 270.
     /// </summary>
-    public static float Angle(Vector2 p_vector2)
+    public static float Angle(Vector2 direction)
     {
-        if (p_vector2.x < 0)
+        if (direction.x < 0)
         {
-            return 360 - (Mathf.Atan2(p_vector2.x, p_vector2.y) * Mathf.Rad2Deg * -1);
+            return 360 - (Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg * -1);
         }
         else
         {
-            return Mathf.Atan2(p_vector2.x, p_vector2.y) * Mathf.Rad2Deg;
+            return Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
         }
     }
 
