@@ -158,13 +158,13 @@ public class EnemySeekingMissile : MonoBehaviour
         }
 
         // Only the first 20 overlaps are damaged; further colliders in the radius are ignored.
-        Collider2D[] objs = new Collider2D[20];
+        Collider2D[] hits = new Collider2D[20];
 
-        int num = Physics2D.OverlapCircle(explosionPoint.position, radius, filter, objs);
+        int hitCount = Physics2D.OverlapCircle(explosionPoint.position, radius, filter, hits);
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < hitCount; i++)
         {
-            Enemy en = objs[i].gameObject.GetComponent<Enemy>();
+            Enemy en = hits[i].gameObject.GetComponent<Enemy>();
 
             if (en)
             {
