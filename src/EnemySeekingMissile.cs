@@ -129,7 +129,7 @@ public class EnemySeekingMissile : MonoBehaviour
                 closestDist = currentDist;
                 // Spawners only win if nearer than every living enemy, since closestDist carries
                 // over.
-                target = enemy.GetComponent<Enemy>(); ;
+                target = enemy.GetComponent<Enemy>();
             }
         }
     }
