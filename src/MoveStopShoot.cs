@@ -413,8 +413,8 @@ public class MoveStopShoot : EnemyBehavior
 
                     // Angle of the direction in degrees about z; e.g. pointing straight up gives
                     // 90.
-                    float rOffset = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
-                    Quaternion bulletRotation = Quaternion.Euler(0f, 0f, rOffset);
+                    float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
+                    Quaternion bulletRotation = Quaternion.Euler(0f, 0f, angle);
                     if (scatterShots)
                     {
                         bulletRotation *= Quaternion.Euler(new Vector3(0f, 0f, Random.Range(-scatterAngle, scatterAngle)));
