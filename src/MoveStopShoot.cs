@@ -304,11 +304,11 @@ public class MoveStopShoot : EnemyBehavior
 
         // The navigator may be disabled; it is switched on only long enough to accept the
         // destination and path request, then restored.
-        bool stillEnabled = pathNavigator.enabled;
+        bool wasEnabled = pathNavigator.enabled;
         pathNavigator.enabled = true;
         pathNavigator.destination = destination;
         pathNavigator.SearchPath();
-        pathNavigator.enabled = stillEnabled;
+        pathNavigator.enabled = wasEnabled;
         isMoving = true;
     }
 
