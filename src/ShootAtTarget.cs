@@ -87,14 +87,14 @@ public class ShootAtTarget : MonoBehaviour
 
         var modifiedFireRate = fireRate;
         
-        for (int a = 0; a < Singleton<PerkContainer>.Instance.collectedPerkList.Count; a++)
+        for (int i = 0; i < Singleton<PerkContainer>.Instance.collectedPerkList.Count; i++)
         {
-            if (Singleton<PerkContainer>.Instance.collectedPerkList[a].perkType == Perk.PerkType.MineBuffs)
+            if (Singleton<PerkContainer>.Instance.collectedPerkList[i].perkType == Perk.PerkType.MineBuffs)
             {
                 // Each MineBuffs perk takes its percentage off the base rate and stacks
                 // additively, e.g. 3s with 20 and 30 gives 3 - 0.6 - 0.9 = 1.5s; totals of 100 or
                 // more give no wait.
-                modifiedFireRate = modifiedFireRate - ((fireRate * Singleton<PerkContainer>.Instance.collectedPerkList[a].perkTypeValue) / 100.0f);
+                modifiedFireRate = modifiedFireRate - ((fireRate * Singleton<PerkContainer>.Instance.collectedPerkList[i].perkTypeValue) / 100.0f);
             }
         }
         
