@@ -73,7 +73,7 @@ public class Enemy : MovingObject
     [HideInInspector] public float startHealth;
     private float startKnockbackPowerResistance;
     private float deathKnockbackPower;
-    private int startSortingLayer;
+    private int startLayer;
     protected int deathNumber;
     [HideInInspector] public Material tempMaterial;
     [HideInInspector] public float slowPercentage;
@@ -188,7 +188,7 @@ public class Enemy : MovingObject
         startKnockbackPowerResistance = knockbackPowerResistance;
         // Holds the physics layer, not a sorting layer; death moves the object to "Dead" and spawn
         // restores this value.
-        startSortingLayer = gameObject.layer;
+        startLayer = gameObject.layer;
         lightSourceOriginallyEnabled = lightSource ? lightSource.enabled : false;
         lightColliderOriginallyEnabled = lightCollider ? lightCollider.enabled : false;
     }
@@ -254,7 +254,7 @@ public class Enemy : MovingObject
             rb2d.sharedMaterial = originalPhysicsMaterial;
         }
 
-        gameObject.layer = startSortingLayer;
+        gameObject.layer = startLayer;
         if (lightSource)
         {
             lightSource.enabled = lightSourceOriginallyEnabled;
@@ -313,15 +313,15 @@ public class Enemy : MovingObject
     /// <summary>
     /// Returns degrees clockwise from +y in [0, 360): (1, 0) gives 90 and (-1, 0) gives 270.
     /// </summary>
-    public static float Angle(Vector2 p_vector2)
+    public static float Angle(Vector2 direction)
     {
-        if (p_vector2.x < 0)
+        if (direction.x < 0)
         {
-            return 360 - (Mathf.Atan2(p_vector2.x, p_vector2.y) * Mathf.Rad2Deg * -1);
+            return 360 - (Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg * -1);
         }
         else
         {
-            return Mathf.Atan2(p_vector2.x, p_vector2.y) * Mathf.Rad2Deg;
+            return Mathf.Atan2(direction.x, direction.y) * Mathf.Rad2Deg;
         }
     }
 

@@ -304,11 +304,11 @@ public class MoveStopShoot : EnemyBehavior
 
         // The navigator may be disabled; it is switched on only long enough to accept the
         // destination and path request, then restored.
-        bool stillEnabled = pathNavigator.enabled;
+        bool wasEnabled = pathNavigator.enabled;
         pathNavigator.enabled = true;
         pathNavigator.destination = destination;
         pathNavigator.SearchPath();
-        pathNavigator.enabled = stillEnabled;
+        pathNavigator.enabled = wasEnabled;
         isMoving = true;
     }
 
@@ -413,8 +413,8 @@ public class MoveStopShoot : EnemyBehavior
 
                     // Angle of the direction in degrees about z; e.g. pointing straight up gives
                     // 90.
-                    float rOffset = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
-                    Quaternion bulletRotation = Quaternion.Euler(0f, 0f, rOffset);
+                    float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
+                    Quaternion bulletRotation = Quaternion.Euler(0f, 0f, angle);
                     if (scatterShots)
                     {
                         bulletRotation *= Quaternion.Euler(new Vector3(0f, 0f, Random.Range(-scatterAngle, scatterAngle)));
