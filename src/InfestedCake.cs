@@ -156,7 +156,7 @@ public class InfestedCake : EnemyBoss
 		if (hasDied && isShaking)
 		{
 			float maxDistance = 2f * Time.deltaTime;
-			base.transform.position = Vector2.MoveTowards(base.transform.position, originalPosition + Random.insideUnitSphere * 0.125f, maxDistance);
+			transform.position = Vector2.MoveTowards(transform.position, originalPosition + Random.insideUnitSphere * 0.125f, maxDistance);
 		}
 	}
 
@@ -234,28 +234,28 @@ public class InfestedCake : EnemyBoss
 		{
 			if (enrageStage == 1)
 			{
-				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(firstStageEnemies[Random.Range(0, firstStageEnemies.Length)].transform, new Vector3(base.transform.position.x - 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(firstStageEnemies[Random.Range(0, firstStageEnemies.Length)].transform, new Vector3(transform.position.x - 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
-				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(firstStageEnemies[Random.Range(0, firstStageEnemies.Length)].transform, new Vector3(base.transform.position.x + 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(firstStageEnemies[Random.Range(0, firstStageEnemies.Length)].transform, new Vector3(transform.position.x + 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
 			}
 			else if (enrageStage == 2)
 			{
-				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(secondStageEnemies[Random.Range(0, secondStageEnemies.Length)].transform, new Vector3(base.transform.position.x - 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(secondStageEnemies[Random.Range(0, secondStageEnemies.Length)].transform, new Vector3(transform.position.x - 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
-				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(secondStageEnemies[Random.Range(0, secondStageEnemies.Length)].transform, new Vector3(base.transform.position.x + 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(secondStageEnemies[Random.Range(0, secondStageEnemies.Length)].transform, new Vector3(transform.position.x + 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
 			}
 			else if (enrageStage == 3)
 			{
-				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(thirdStageEnemies[Random.Range(0, thirdStageEnemies.Length)].transform, new Vector3(base.transform.position.x - 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				Enemy spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(thirdStageEnemies[Random.Range(0, thirdStageEnemies.Length)].transform, new Vector3(transform.position.x - 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
-				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(thirdStageEnemies[Random.Range(0, thirdStageEnemies.Length)].transform, new Vector3(base.transform.position.x + 2f, base.transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
+				spawnedEnemy = PoolManager.Pools["Enemy"].Spawn(thirdStageEnemies[Random.Range(0, thirdStageEnemies.Length)].transform, new Vector3(transform.position.x + 2f, transform.position.y - 1f, 0f), Quaternion.identity).GetComponent<Enemy>();
 				spawnedEnemy.shouldReduceSuper = true;
 				spawnedEnemy.shouldDropXp = false;
 			}
@@ -274,14 +274,14 @@ public class InfestedCake : EnemyBoss
 	{
 		yield return new WaitForSeconds(time);
 		Vector3 destination = new Vector3(0f, 2f, 0f);
-		Vector3 startPosition = base.transform.position;
+		Vector3 startPosition = transform.position;
 		float timePassed = 0f;
-		while (!hasDied && base.transform.position != destination)
+		while (!hasDied && transform.position != destination)
 		{
 			timePassed += Time.deltaTime;
 			// Moving from the fixed start point by elapsed time times speed gives a constant-speed
 			// glide to (0, 2).
-			base.transform.position = Vector2.MoveTowards(startPosition, destination, timePassed * movementSpeed);
+			transform.position = Vector2.MoveTowards(startPosition, destination, timePassed * movementSpeed);
 			yield return null;
 		}
 		// The circle is centred at (0, 4) with radius 2, so at the starting angle of -pi it begins
@@ -296,7 +296,7 @@ public class InfestedCake : EnemyBoss
 		{
 			circleAngle += movementSpeed * Time.deltaTime;
 			Vector2 offset = new Vector2(Mathf.Sin(circleAngle), Mathf.Cos(circleAngle)) * 2f;
-			base.transform.position = new Vector2(0f, 4f) + offset;
+			transform.position = new Vector2(0f, 4f) + offset;
 			yield return null;
 		}
 	}
@@ -340,7 +340,7 @@ public class InfestedCake : EnemyBoss
 		animator.SetBool("IsShaking", false);
 		StartCoroutine(StartFlashingDeathRed());
 		StartCoroutine(StartExplosionsAfterTime());
-		originalPosition = base.transform.position;
+		originalPosition = transform.position;
 		isShaking = true;
 		foreach (Producer producer in infestedSpawners)
 		{
@@ -360,7 +360,7 @@ public class InfestedCake : EnemyBoss
 
 	private IEnumerator StartExplosionsAfterTime()
 	{
-		originalPosition = base.transform.position;
+		originalPosition = transform.position;
 		yield return new WaitForSeconds(3f);
 		isShaking = true;
 		int i = 0;
@@ -369,7 +369,7 @@ public class InfestedCake : EnemyBoss
 		float timePassed = 0f;
 		while (timePassed < timeToExplode)
 		{
-			Vector3 position = new Vector3(base.transform.position.x + Random.Range(-3f, 3f), base.transform.position.y + Random.Range(-4f, 4f), base.transform.position.z);
+			Vector3 position = new Vector3(transform.position.x + Random.Range(-3f, 3f), transform.position.y + Random.Range(-4f, 4f), transform.position.z);
 			if (i % 2 == 0)
 			{
 				PoolManager.Pools["Extra"].Spawn(explosionOne, position, Quaternion.identity);
@@ -408,7 +408,7 @@ public class InfestedCake : EnemyBoss
 		}
 		tempMaterial.SetColor("_Color", Color.white);
 		spriteRenderer.material = tempMaterial;
-		AudioHandler.Instance.PlayClipAtLocation(deathClip, base.transform.position, 1f, 1f, randomPitch: false);
+		AudioHandler.Instance.PlayClipAtLocation(deathClip, transform.position, 1f, 1f, randomPitch: false);
 		GetComponent<LightingSpriteRenderer2D>().type = LightingSpriteRenderer2D.Type.WhiteMask;
 		StartCoroutine(StartExpanding());
 	}
@@ -436,7 +436,7 @@ public class InfestedCake : EnemyBoss
 		GetComponent<CapsuleCollider2D>().size = new Vector2(2f, 2f);
 		GetComponent<CapsuleCollider2D>().offset = new Vector2(0f, -0.5f);
 		GetComponent<CapsuleCollider2D>().enabled = true;
-		base.transform.position = new Vector3(base.transform.position.x, base.transform.position.y - 2f);
+		transform.position = new Vector3(transform.position.x, transform.position.y - 2f);
 		yield return new WaitForSeconds(2f);
 		SpriteRenderer circleSpriteRenderer = whiteCircle.GetComponent<SpriteRenderer>();
 		// Alpha drops about 0.2 per second, so the fade takes about 5 s.
@@ -510,12 +510,12 @@ public class InfestedCake : EnemyBoss
 			for (int i = 0; i < numberOfProjectiles; i++)
 			{
 				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, 360f / numberOfProjectiles * i);
-				Projectile firedProjectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt).GetComponent<Projectile>();
+				Projectile firedProjectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, transform.position, rotationToFireAt).GetComponent<Projectile>();
 				// Projectiles spawn inside the boss, beyond projectileWall, so they must pass
 				// through it.
 				firedProjectile.TempIgnoreWall();
 			}
-			AudioHandler.Instance.PlayClipAtLocation(fireClip, base.transform.position, fireVolume, 1f, randomPitch: true);
+			AudioHandler.Instance.PlayClipAtLocation(fireClip, transform.position, fireVolume, 1f, randomPitch: true);
 		}
 		else
 		{
@@ -527,9 +527,9 @@ public class InfestedCake : EnemyBoss
 			for (int projectilesSpawned = 0; projectilesSpawned < numberOfProjectiles * enrageStage * 2; projectilesSpawned++)
 			{
 				Quaternion rotationToFireAt = Quaternion.Euler(0f, 0f, angle);
-				Projectile projectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, base.transform.position, rotationToFireAt).GetComponent<Projectile>();
+				Projectile projectile = PoolManager.Pools["Projectile"].Spawn(projectilePrefab.transform, transform.position, rotationToFireAt).GetComponent<Projectile>();
 				projectile.TempIgnoreWall();
-				AudioHandler.Instance.PlayClipAtLocation(fireClip, base.transform.position, fireVolume, 1f, randomPitch: true);
+				AudioHandler.Instance.PlayClipAtLocation(fireClip, transform.position, fireVolume, 1f, randomPitch: true);
 				yield return new WaitForSeconds(timeBetweenShots);
 				if (hasDied)
 				{
