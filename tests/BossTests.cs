@@ -1,4 +1,4 @@
-// The boss room intro and the four boss fights (jobs 30-34), then the rules their phases rest on.
+// The boss room intro and the four boss fights, then the rules their phases rest on.
 using System.Linq;
 using PathologicalGames;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Defending the cake from fruit (job 38).
+// Defending the cake from fruit.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Regular enemies (job 37): their health, hits and deaths, each behaviour, the doors that let them in and their shots.
+// Regular enemies: their health, hits and deaths, each behaviour, the doors that let them in and their shots.
 using System.Linq;
 using PathologicalGames;
 using UnityEngine;
