@@ -69,16 +69,15 @@ public class DialogBox : GameMenu
 
     public void FinishText()
     {
-        // This also stops the dots when typing had already completed, so their handle is cleared
-        // to start them again below.
+        // This also stops the dots when typing had already completed, so they are started again
+        // below.
         StopAllCoroutines();
-        continueCoroutine = null;
 
         // The raw string length is at least the number of rendered characters, so every character
         // becomes visible.
         dialogueText.maxVisibleCharacters = dialogueText.text.Length;
         finishedShowingText = true;
-        if (shouldShowContinue && continueCoroutine == null) {
+        if (shouldShowContinue) {
             continueCoroutine = StartCoroutine(ShowContinue());
         }
     }
