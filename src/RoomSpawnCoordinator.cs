@@ -223,12 +223,18 @@ public class RoomSpawnCoordinator : MonoBehaviour
         {
             PoolManager.Pools["Extra"].DespawnAll();
         }
+        DestroyExitArrows();
+        StopAllCoroutines();
+    }
+
+    private void DestroyExitArrows()
+    {
         foreach (Transform arrow in exitArrows)
         {
             if (arrow)
                 Destroy(arrow.gameObject);
         }
-        StopAllCoroutines();
+        exitArrows.Clear();
     }
 
 
@@ -508,12 +514,7 @@ public class RoomSpawnCoordinator : MonoBehaviour
         doorsLocked = false;
         // The arrows of an earlier unlock go first, so unlocking again after a level-up's lock
         // adds no second set.
-        foreach (Transform arrow in exitArrows)
-        {
-            if (arrow)
-                Destroy(arrow.gameObject);
-        }
-        exitArrows.Clear();
+        DestroyExitArrows();
         foreach (HallwayTrigger hallTrigger in hallwayTriggers)
         {
             // Only hallways in the exitHallways flags open; each gets an arrow offset two units
